@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Evrerel.Interface;
 using Evrerel.MathLib;
-using Evrerel.Animations;
 
 /// <summary>
 /// Scrolling dock that lays items out along one axis, making them larger near the selection and

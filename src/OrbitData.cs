@@ -1,5 +1,3 @@
-using Evrerel.Dialogs;
-using Evrerel.LangUtils;
 using Evrerel.Sky;
 
 /// <summary>

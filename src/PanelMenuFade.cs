@@ -3,7 +3,6 @@ using Evrerel.Interface;
 using Evrerel.Sky;
 using Evrerel;
 using Evrerel.MathLib;
-using Facebook.Unity;
 
 public class PanelMenuFade : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Evrerel.MathLib;
 using Evrerel.Sky;
-using Evrerel.VisualFX;
 
 /// <summary>
 /// Body provider that draws a SolarObject lit from the sun; stationary orbits get a fixed upward

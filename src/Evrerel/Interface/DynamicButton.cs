@@ -1,6 +1,4 @@
 using UnityEngine;
-using Evrerel.Animation;
-using Evrerel.General;
 using Evrerel.MathLib;
 using Evrerel.SolarWalk;
 using Evrerel.Sky;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SQLite;
 using UnityEngine;
-using Evrerel.LangUtils;
 using Evrerel.MathLib;
 using Evrerel.Sky;
 using Evrerel.Astronomy;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using SimpleJSON;
 using System.Collections.Generic;
 using System.Linq;
 using Evrerel.MathLib;

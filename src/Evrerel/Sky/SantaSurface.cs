@@ -1,9 +1,6 @@
-using Facebook.Unity;
-using I2.Loc;
 using UnityEngine;
 using Evrerel;
 using Evrerel.MathLib;
-using Evrerel.Threading;
 
 namespace Evrerel.Sky
 {

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Evrerel.Sky.Calendar.Solar;
-using Evrerel.Sky.Calendar.Events;
 using Evrerel.Sky;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using Evrerel.Interface;
 using Evrerel.Sky;
-using Evrerel.Sky.Calendar.Events;
 using System;
 using UnityEngine;
 using System.Linq;

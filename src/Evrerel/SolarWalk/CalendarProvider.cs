@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Evrerel.Network;
 using Evrerel.Service.Gallery;
 using Evrerel.Sky;
-using Evrerel.LiveData;
 
 namespace Evrerel.SolarWalk
 {

@@ -1,12 +1,8 @@
 using System;
 using UnityEngine;
 using System.Linq;
-using Evrerel.Data;
 using Evrerel.MathLib;
-using Evrerel.Render;
 using Evrerel.Sky;
-using Evrerel.Sky.LOD;
-using Evrerel.App;
 using Object = UnityEngine.Object;
 
 namespace Evrerel.SolarWalk

@@ -3,15 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Evrerel.Interface.TourScene;
 using Evrerel.Network;
 using Evrerel.Service.Gallery;
-using Evrerel.Service.Result;
 using Evrerel.Sky;
 using Evrerel.Sky.Atlas;
-using Evrerel.Utility;
-using EvrerelUtil;
-using EvrerelUtil.ConfigurationManager;
 using UnityEngine;
 
 namespace Evrerel.SolarWalk

@@ -5,7 +5,6 @@ using System;
 using Evrerel.Sky;
 using Evrerel.MathLib;
 using Evrerel.Astronomy;
-using SimpleJSON;
 
 namespace Evrerel.SolarWalk{
 	public class SkyViewerScript : MonoBehaviour, Evrerel.Sky.IViewer

@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Evrerel.Interface;
 using System.Linq;
-using Evrerel.Tools;
 using Evrerel.Sky;
-using Evrerel.Cameras.Position;
-using Evrerel.Cameras;
-using Evrerel.SceneController;
 
 namespace Evrerel.SolarWalk
 {
