@@ -82,7 +82,7 @@ public class PanelMenuFade : MonoBehaviour
 
 	void OnArrowClick(Button who)
 	{
-		Debug.Log("Arrow " + who.name + " pressed");
+		UnityEngine.Debug.Log("Arrow " + who.name + " pressed");
 		// Start arrows jump to position 0 and end arrows to the content size.
 		scrollView.ScrollToPos(who == btnLeft || who == btnTop ? 0 : scrollView.ContentSize, true);
 	}

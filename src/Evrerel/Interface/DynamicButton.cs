@@ -128,7 +128,7 @@ namespace Evrerel.Interface
             }
         }
 
-        public void SetAlpha(float alphaValue, bool immediately)
+        public void SetAlpha(float alphaValue, bool immediately = false)
         {
             targetAlpha = alphaValue;
             if(immediately)

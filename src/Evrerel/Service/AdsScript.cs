@@ -41,7 +41,7 @@ namespace Evrerel.Service
 			// This is the same running session length that OnDestroy updates, with 60 seconds used
 			// before anything has been saved.
 			float expectedSessionLength = PlayerPrefs.GetFloat(mediumSessionKey, 60);
-			adCenter = new AdCenter(AppIdentifier.ApplicationIdentifier, serverURL, expectedSessionLength);
+			adCenter = new AdCenter(EvrerelAppIdentifier.appID, serverURL, expectedSessionLength);
 			adInfos = LoadInfos();
 		}
 		

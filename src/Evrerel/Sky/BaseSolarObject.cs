@@ -15,7 +15,7 @@ namespace Evrerel.Sky
 		public List<SolarOrbit> orbits;
 		private SolarOrbit currentOrbit = null;
 
-		public BaseSolarObject(string name, Evrerel.Astronomy.IBodyMath body, BaseSolarObject parent, double radius, bool isRegular, double accuracy = 1) : this(name, radius)
+		public BaseSolarObject(string name, Evrerel.Astronomy.IBodyMath body, BaseSolarObject parent, double radius, bool isRegular = false, double accuracy = 1) : this(name, radius)
 		{
 			// For backwward compatibility
 			this.orbits = new List<SolarOrbit>() { new SolarOrbit(name, parent, SolarOrbit.OrbitType.Orbiting, body, isRegular, accuracy) };

@@ -215,7 +215,7 @@ namespace Evrerel.Sky
 			originalEllipse.finishJD = earthEllipsesJD;
 
 			MultiEllipseBodyMath moonElements = new MultiEllipseBodyMath("MissionOrbits/" + obj.name + "MoonElements");
-			SolarOrbit luna = new SolarOrbit(obj.name + " lunar", moon, SolarOrbit.OrbitType.Orbiting, moonElements, IsRegular(earthElements.MaxEccentricity));
+			SolarOrbit luna = new SolarOrbit(obj.name + " lunar", moon, SolarOrbit.OrbitType.Orbiting, moonElements, IsRegular(moonElements.MaxEccentricity));
 			luna.startJD = splineMath.LastJD;
 			// The lunar orbit is kept visible for at least a year past the current time, even if
 			// the stored elements end earlier.

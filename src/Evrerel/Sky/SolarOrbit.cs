@@ -37,18 +37,18 @@ namespace Evrerel.Sky
 		public double startJD = Double.NegativeInfinity;
 		public double finishJD = Double.PositiveInfinity;
 
-		public SolarOrbit(string name, BaseSolarObject parent, OrbitType orbitType, IBodyMath bodyMath, bool regularOrbit, double accuracy = 1.0)
+		public SolarOrbit(string name, BaseSolarObject parent, OrbitType orbitType, IBodyMath bodyMath, bool isRegular = false, double accuracy = 1.0, int objectType = 0)
 		{
             this.name = name;
 			this.parent = parent;
 			// The cache reads the parent's position through GetRealParentPosition, so each
 			// position is relative to the parent's current orbit.
-			orbit = new OrbitCache(name, bodyMath, GetRealParentPosition, regularOrbit, accuracy);
+			orbit = new OrbitCache(name, bodyMath, GetRealParentPosition, isRegular, accuracy);
 
 			this.bodyMath = bodyMath;
 			this.bodyMath.Cache = orbit;
 			this.orbitType = orbitType;
-			this.regularOrbit = regularOrbit;
+			this.regularOrbit = isRegular;
 
 			// GetSelfRotation stays null for bodies without rotation, so callers must check for
 			// null.

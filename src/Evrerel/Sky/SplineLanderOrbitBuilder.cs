@@ -57,7 +57,7 @@ namespace Evrerel.Sky
 			// Stops the spline from being evaluated beyond its last data point.
 			startSpline.MaxValidDate = startSpline.LastJD;
 
-			MissionData splineData = Objects.Instance.FindMissionById(splineId);
+			MissionSolarObject splineData = Objects.Instance.FindMissionById(splineId);
 			BaseSolarObject splineTarget = splineData.baseObject;
 			// Half of the spline's active span, used as the blend length at both ends.
 			double correctionTime = (startOrbit.finishJD - startSpline.FirstJD) * 0.5;

@@ -159,7 +159,7 @@ namespace Evrerel.Sky
 				double startFinishPericenter = 6591.0;
 
 				Astronomy.Planets.Celestia.EllipticalOrbit finishEllipticalOrbit = new Astronomy.Planets.Celestia.EllipticalOrbit(finishPericenter,
-					finishEccentricity, inclination, argOfPericenter, finishMeanAnomaly, finishAscNode,
+					finishEccentricity, inclination, finishAscNode, argOfPericenter, finishMeanAnomaly,
 					finishPeriod, finishEpochJD, false);
 
 				// A second orbit that starts at startFinishJD and lasts until stopJD.

@@ -16,7 +16,7 @@ namespace Evrerel.SolarWalk
 	/// Besides the three rest states, each remaining member names a transition from one rest state
 	/// to another, such as OPEN2HIDE going from OPENED to HIDDEN.
 	/// </summary>
-	public enum SliderState { OPENED = 0, CLOSED = 1, HIDDEN = 2, OPEN2HIDE = 3, OPEN2CLOSE = 4, CLOSE2HIDE = 5, HIDE2OPEN = 6, CLOSE2OPEN = 7, HIDE2CLOSE = 8 };
+	public enum SliderState { OPENED = 0, OPEN = OPENED, CLOSED = 1, HIDDEN = 2, OPEN2HIDE = 3, OPEN2CLOSE = 4, CLOSE2HIDE = 5, HIDE2OPEN = 6, CLOSE2OPEN = 7, HIDE2CLOSE = 8 };
 }
 namespace mset
 {

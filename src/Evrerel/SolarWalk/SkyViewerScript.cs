@@ -5,6 +5,7 @@ using System;
 using Evrerel.Sky;
 using Evrerel.MathLib;
 using Evrerel.Astronomy;
+using Time = UnityEngine.Time;
 
 namespace Evrerel.SolarWalk{
 	public class SkyViewerScript : MonoBehaviour, Evrerel.Sky.IViewer

@@ -1,0 +1,18 @@
+// Stand-in for the Unity engine's Vector4: a four-component vector (shader parameters), computed for real.
+namespace UnityEngine
+{
+	public struct Vector4
+	{
+		public float x;
+		public float y;
+		public float z;
+		public float w;
+
+		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+		public Vector4(float x, float y, float z) { this.x = x; this.y = y; this.z = z; w = 0f; }
+
+		public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
+		public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
+		public static implicit operator Vector4(Vector2 v) { return new Vector4(v.x, v.y, 0f, 0f); }
+	}
+}
