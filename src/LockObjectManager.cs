@@ -62,4 +62,9 @@ static public class LockObjectManager
 		get { return _isTalvato; }
 	}
 
+	public static bool IsAdlerVersion
+	{
+		get { return _lockOrganization == "Adler"; }
+	}
+
 }

@@ -63,7 +63,7 @@ namespace Evrerel
             return file;
         }
 
-        protected override string imageAttachment(GalleryPictureData picData, bool isThumb)
+        protected override string imageAttachment(Evrerel.Service.Gallery.MediaItem picData, bool isThumb)
         {
             Vector2I? useSize = null;
             Vector2I? otherSize = null;

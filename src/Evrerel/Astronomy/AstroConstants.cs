@@ -2,12 +2,14 @@ namespace Evrerel.Astronomy
 {
 	public static class AstroConstants
 	{
+		public const double AU = 149597870.7;   // km
+
 		/// <summary>
-		/// Pericenter distance of an orbit, in the unit of its semi-major axis.
+		/// Pericenter distance in km of an orbit whose semi-major axis is given in AU.
 		/// </summary>
 		public static double Pericenter(double semiMajorAxis, double eccentricity)
 		{
-			return semiMajorAxis * (1 - eccentricity);
+			return semiMajorAxis * (1 - eccentricity) * AU;
 		}
 	}
 }

@@ -71,7 +71,8 @@ namespace Evrerel.Interface
 			}
 		}
 
-		// TEMP: the engine's Input has no touch positions yet; touches read as the mouse.
+		// The position of a touch. The engine stand-in's Input holds no touch positions, so a touch
+		// reads as being at the mouse position.
 		static Vector2 Touch(int index)
 		{
 			return Input.mousePosition;
@@ -163,17 +164,11 @@ namespace Evrerel.Interface
 			}
 			if (moved)
 			{
+				// The step of the release frame counts only as a slide, since the press is over.
 				Vector2 delta = lastTouchCount >= 2 ? Vector2.zero : pos - lastPos;
-				if (delta != Vector2.zero)
+				if (delta.magnitude / Time.deltaTime > SlideSpeed)
 				{
-					if (delta.magnitude / Time.deltaTime > SlideSpeed)
-					{
-						scrolled.OnSlide(pos, delta, Time.deltaTime);
-					}
-					else
-					{
-						scrolled.OnMove(pos, delta);
-					}
+					scrolled.OnSlide(pos, delta, Time.deltaTime);
 				}
 				scrolled.OnEnd();
 			}
@@ -232,6 +227,7 @@ namespace Evrerel.Interface
 		/// </summary>
 		static Control Find(Vector2 pos)
 		{
+			Control.Enabled.RemoveAll(c => c == null);
 			Control best = null;
 			foreach (Control c in Control.Enabled)
 			{

@@ -117,7 +117,7 @@ namespace Evrerel.Interface
 			{
 				progress = animationTime > 0 ? Mathf.Max(0, progress - Time.deltaTime / animationTime) : 0;
 			}
-			if (NeedRedraw(progress))
+			if (state != State.Closed && NeedRedraw(progress))
 			{
 				drawnProgress = progress;
 				UpdateAppearanceProgress(progress);

@@ -19,7 +19,7 @@ namespace Evrerel.Sky
 		{
 			// Converts the light direction into the local space of this object so shaders get
 			// _LightDir in object space.
-			var invertLight = transform.InverseTransformDirection(baseBody.bodyObject.LightDirection);
+			var invertLight = transform.InverseTransformDirection((Vector3)baseBody.bodyObject.LightDirection);
 			Utils.UpdateMaterialRecursively(prefabLoader.lodGameObject.transform, x=>x.SetVector("_LightDir", invertLight));
 		}
 	}

@@ -13,7 +13,7 @@ namespace Evrerel.Sky
             string prefix = PathManager.AsteroidSurfacePathPrefix();
             // The model path is the loader's parent folder under the asteroid prefix, with a file
             // prefix to which the LOD is added.
-            prefabLoader.sourcePath = Path.Combine(prefix, Path.Combine(Directory.GetParent(prefabLoader.sourcePath).ToString(), "Default_Asteroid_"));
+            prefabLoader.sourcePath = Path.Combine(prefix, Path.Combine(Path.GetDirectoryName(prefabLoader.sourcePath), "Default_Asteroid_"));
 
             prefabLoader.NeededLOD = baseBody.LODNumber;
         }

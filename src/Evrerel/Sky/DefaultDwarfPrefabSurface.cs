@@ -12,7 +12,7 @@ namespace Evrerel.Sky
 
             string prefix = PathManager.DwarfSurfacePathPrefix();
             // Same path scheme as the asteroid model, under the dwarf-planet prefix.
-            prefabLoader.sourcePath = Path.Combine(prefix, Path.Combine(Directory.GetParent(prefabLoader.sourcePath).ToString(), "Default_Dwarf_"));
+            prefabLoader.sourcePath = Path.Combine(prefix, Path.Combine(Path.GetDirectoryName(prefabLoader.sourcePath), "Default_Dwarf_"));
 
             prefabLoader.NeededLOD = baseBody.LODNumber;
         }

@@ -133,7 +133,7 @@ namespace Evrerel.Sky
             _hdSurfaceImpl.SetCommonDrawLayer((int)(baseBody.bodyObject.PixelSize / 512f));
 
             var rotatedLight = baseBody.bodyObject.LightDirection;
-            Vector3 local = transform.InverseTransformDirection(rotatedLight);
+            Vector3 local = transform.InverseTransformDirection((Vector3)rotatedLight);
 
             // Packs the local light direction into 0..1 colour channels, with x and y negated; a
             // direction of (1,0,0) becomes (0,0.5,0.5,0.5).
@@ -147,7 +147,7 @@ namespace Evrerel.Sky
             if (ownerCloudsSurface != null)
             {
                 _hdSurfaceImpl.SetLightDir(
-                _hdSurfaceImpl.layers[_cloudsLayer].transform.InverseTransformDirection(rotatedLight));
+                _hdSurfaceImpl.layers[_cloudsLayer].transform.InverseTransformDirection((Vector3)rotatedLight));
             }
 
             // Switches to high detail once the body covers more than half the shorter screen side,

@@ -85,7 +85,7 @@ namespace Evrerel.Sky {
         /// Skips the launch segment setup; used when an orbit builder supplies every segment
         /// itself.
         /// </summary>
-        public MissionSolarObject(int id, string name, BaseSolarObject baseObject, bool unused) : base(id, SkyObjectType.Mission, name, baseObject) {
+        public MissionSolarObject(int id, string name, BaseSolarObject baseObject, bool unused) : base(id, SkyObjectType.Mission, name, baseObject, false) {
             MinAllowablePixelSize = 8 * Utils.PixelScale(1);
         }
         public MissionSolarObject(int id, string name, BaseSolarObject obj, ILaunched launched) : this (id, name, obj, launched.launchSiteID, launched.launchTime) {
@@ -95,7 +95,7 @@ namespace Evrerel.Sky {
         /// Prepends a launch segment and a merge segment before the first existing orbit, so
         /// baseObject must already hold at least one orbit.
         /// </summary>
-        public MissionSolarObject(int id, string name, BaseSolarObject obj, int launchSiteID = -1, double launchTimeJD = 0) : base(id, SkyObjectType.Mission, name, obj) {
+        public MissionSolarObject(int id, string name, BaseSolarObject obj, int launchSiteID = -1, double launchTimeJD = 0) : base(id, SkyObjectType.Mission, name, obj, false) {
             MinAllowablePixelSize = 8 * Utils.PixelScale(1);
             LaunchTimeJD = launchTimeJD;
             LaunchSiteID = launchSiteID;
@@ -346,7 +346,7 @@ namespace Evrerel.Sky {
 
         public override string Comment {
             get {
-                return Localization.Localize("MISSION_TYPE_TAG_VALUE_" + tag, "comment");
+                return Localization.Localize("MISSION_TYPE_TAG_VALUE_" + tag, "info");
             }
         }
 

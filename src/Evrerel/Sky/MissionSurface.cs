@@ -108,7 +108,7 @@ namespace Evrerel.Sky
         protected override void UpdateMaterial()
         {
             Vector3D solarObjectPosition = baseBody.bodyObject.Position;
-            var inverseLight = transform.InverseTransformDirection(baseBody.bodyObject.LightDirection);
+            var inverseLight = transform.InverseTransformDirection((Vector3)baseBody.bodyObject.LightDirection);
 
             transform.UpdateMaterialRecursively((x) =>
             {

@@ -95,10 +95,10 @@ namespace Evrerel.Sky
         {
             float lightRadius = (float)lightObject.baseObject.Radius;
             float localRadius = (float)baseBody.bodyObject.Radius;
-            Vector3 localSurfacePoint = baseBody.bodyObject.Position;
-            Vector3 sunPoint = lightObject.position;
+            Vector3 localSurfacePoint = (Vector3)baseBody.bodyObject.Position;
+            Vector3 sunPoint = (Vector3)lightObject.position;
             float shadowRadius = (float)shadowObject.baseObject.Radius;
-            Vector3 shadowPos = shadowObject.position;
+            Vector3 shadowPos = (Vector3)shadowObject.position;
             float shadowDistance = Vector3.Distance(sunPoint, shadowPos);
             float localShadowDistance = Vector3.Distance(localSurfacePoint, shadowPos);
             float localUmbra = shadowRadius;

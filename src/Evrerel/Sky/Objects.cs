@@ -164,9 +164,9 @@ namespace Evrerel.Sky
             map[SkyObjectType.Star] = list;
 
             // The sort runs on a copy, and the finished list replaces the map entry in one
-            // reference swap, so readers never see a half-sorted list. Until the swap, the map
-            // holds the database order. The thread writes into Instance, not this, and the stars
-            // field keeps the unsorted order.
+            // reference swap. Fill waits for the thread, so the map is never written from two
+            // threads at once. The thread writes into Instance, not this, and the stars field
+            // keeps the unsorted order.
             Thread thr = new Thread(() => {
 
                 List<SkyObject> stars = new List<SkyObject>(Instance.map[SkyObjectType.Star]);
@@ -178,6 +178,7 @@ namespace Evrerel.Sky
             });
 
             thr.Start();
+            thr.Join();
         }
 
         #endregion

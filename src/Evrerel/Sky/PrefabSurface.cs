@@ -61,7 +61,7 @@ namespace Evrerel.Sky
         {
             // The light direction is converted into this surface's local space, so the shader gets
             // it in the model's own frame.
-            var invertLight = transform.InverseTransformDirection(baseBody.bodyObject.LightDirection);
+            var invertLight = transform.InverseTransformDirection((Vector3)baseBody.bodyObject.LightDirection);
             prefabLoader.lodGameObject.transform.UpdateMaterialRecursively(x => x.SetVector("_LightDir", invertLight));
             Color color = mainColor;
             color.a *= opacity;

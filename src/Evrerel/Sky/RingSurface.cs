@@ -29,7 +29,7 @@ namespace Evrerel.Sky
             base.UpdateMaterial();
             transform.rotation = baseBody.bodyObject.Rotation;
             var lightposition = baseBody.bodyObject.LightPosition;
-            var localLight = transform.InverseTransformPoint(lightposition);
+            var localLight = transform.InverseTransformPoint((Vector3)lightposition);
             // The shadow texture is turned to face away from the light around the ring's vertical
             // axis; adding 180 degrees points it at the far side.
             float angle = Mathf.Atan2(localLight.x, localLight.z) * Mathf.Rad2Deg + 180;

@@ -177,7 +177,7 @@ namespace Evrerel.Sky
 		{
 			OrbitLocalMultiplierforEditor = solarObject.baseObject.OrbitLocalMultiplier;
 			OrbitGlobalMultiplierForEditor = solarObject.baseObject.OrbitGlobalMultiplier;
-			transform.localPosition = solarObject.position;
+			transform.localPosition = (Vector3)solarObject.position;
 
 			if (null != pointBody)
 			{

@@ -24,7 +24,7 @@ namespace Evrerel.Sky
 			// while the body is scaled.
 			float r1 = minRingRadius * baseBody.bodyObject.CurrentRadiusScale;
 			float r2 = maxRingRadius * baseBody.bodyObject.CurrentRadiusScale;
-			var shadowMatrix = CalculateCircleShadowMatrix(r2, Vector3.zero, Vector3.up, transform.InverseTransformPoint(baseBody.bodyObject.LightPosition), Vector3.zero, 1.0f / (float)baseBody.bodyObject.SurfaceRadius);
+			var shadowMatrix = CalculateCircleShadowMatrix(r2, Vector3.zero, Vector3.up, transform.InverseTransformPoint((Vector3)baseBody.bodyObject.LightPosition), Vector3.zero, 1.0f / (float)baseBody.bodyObject.SurfaceRadius);
 			m.SetMatrix("shadowMatrix", shadowMatrix);
 
 			// This is the inner-to-outer radius ratio. For example, radii 20 and 40 give 0.5, and

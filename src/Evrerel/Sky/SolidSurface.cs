@@ -130,7 +130,7 @@ namespace Evrerel.Sky
 
         protected virtual void UpdateLightDir(Vector3D light)
         {
-            meshRenderer.material.SetVector("_LightDir", transform.InverseTransformDirection(light));
+            meshRenderer.material.SetVector("_LightDir", transform.InverseTransformDirection((Vector3)light));
         }
     }
 }

@@ -57,7 +57,7 @@ namespace Evrerel.SolarWalk
             OrientationChanged();
         }
 
-        void OnDestroy()
+        protected void OnDestroy()
         {
             // Cached views are not shown by the list, so they are destroyed here.
             foreach(var ctrl in _itemCache)

@@ -74,6 +74,7 @@ public class CalendarEventType
 	/// have icons but no ID here, so parsing never produces them.
 	/// </summary>
 	public static Dictionary<string, EventType> TypeByID = new Dictionary<string, EventType> () {
+		{ "eventType_2_Custom", EventType.Custom },
 		{ "eventType_2_0868946C-1D46-1634-8DBB-584B8F154EA3", EventType.Solstice },
 		{ "eventType_2_0E0630E6-BCA3-ED56-BE88-517FC647A4A4", EventType.FullMoon },
 		{ "eventType_2_DFD4CEEC-C5A2-6842-93B5-EAF1940D2178", EventType.NewMoon },

@@ -106,6 +106,7 @@ public class CalendarGeneralEventList : CalendarEventList
 			_dummyRow.transform.parent = null;
 			_dummyRow = null;
 		}
+		base.OnDestroy ();
 	}
 
 	public override void OnLayout ()
@@ -175,6 +176,14 @@ public class CalendarGeneralEventList : CalendarEventList
 		return item;
 	}
 
+	public override void OnItemClick (int section, int index)
+	{
+		// The today row is no event; rows after it map back to event index - 1, as in CreateItem.
+		if (index != _todayIndex) {
+			base.OnItemClick (section, _todayIndex >= 0 && index > _todayIndex ? index - 1 : index);
+		}
+	}
+
 	public override bool WillItemDestroy (Control ctrl, int section, int index)
 	{
 		// Keep the dummy row alive; it is reused, never recreated.
@@ -205,7 +214,7 @@ public class CalendarGeneralEventList : CalendarEventList
 
 		var i = _initialViewIndex;
 		// Convert the event index to a list index past the today row.
-		if (i > _todayIndex) {
+		if (_todayIndex >= 0 && i >= _todayIndex) {
 			++i;
 		}
 

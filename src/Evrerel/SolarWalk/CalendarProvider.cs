@@ -41,7 +41,8 @@ namespace Evrerel.SolarWalk
         private List<CalendarEvent> _events = new List<CalendarEvent>();
         private Dictionary<string, CalendarEventType> _eventTypes = new Dictionary<string, CalendarEventType>();
         private List<CalendarCategory> _categories = new List<CalendarCategory>();
-        private string serverUrl = "http://calendar-host.example/calendars/SolarWalk2/v6/";
+        // This machine's server (stubs/servers) unless the environment variable CALENDAR_SERVER_URL names another.
+        private string serverUrl = Environment.GetEnvironmentVariable("CALENDAR_SERVER_URL") ?? "http://localhost:8765/calendars/SolarWalk2/v6/";
 
         private string TimeZoneKey = "TimeZone";
 
@@ -144,15 +145,8 @@ namespace Evrerel.SolarWalk
                 {
                     DownloadFile.LoadWithDate(new Uri(url), filePath, delegate(DownloadFile.DownloadStatus status)
                                               {
-                        // On NotModified the chained callbacks are dropped without being called,
-                        // and the cached file stays as it is.
-                        if (status == DownloadFile.DownloadStatus.NotModified)
-                        {
-                            eventsDownloaded = null;
-                            downloadingEvents = false;
-                            return;
-                        }
-                        bool success = false;
+                        // On NotModified the cached file, already loaded, stays as it is.
+                        bool success = status == DownloadFile.DownloadStatus.NotModified;
                         if (status == DownloadFile.DownloadStatus.Completed)
                         {
                             _events = LoadEvents();
@@ -309,13 +303,7 @@ namespace Evrerel.SolarWalk
                 {
                     DownloadFile.LoadWithDate(new Uri(url), filePath, delegate(DownloadFile.DownloadStatus status)
                                               {
-                        if (status == DownloadFile.DownloadStatus.NotModified)
-                        {
-                            eventTypesDownloaded = null;
-                            downloadingEventTypes = false;
-                            return;
-                        }
-                        bool success = false;
+                        bool success = status == DownloadFile.DownloadStatus.NotModified;
                         if (status == DownloadFile.DownloadStatus.Completed)
                         {
                             _eventTypes = LoadEventTypes();
@@ -417,13 +405,7 @@ namespace Evrerel.SolarWalk
                 {
                     DownloadFile.LoadWithDate(new Uri(url), filePath, delegate(DownloadFile.DownloadStatus status)
                                               {
-                        if (status == DownloadFile.DownloadStatus.NotModified)
-                        {
-                            categoriesDownloaded = null;
-                            downloadingCategories = false;
-                            return;
-                        }
-                        bool success = false;
+                        bool success = status == DownloadFile.DownloadStatus.NotModified;
                         if (status == DownloadFile.DownloadStatus.Completed)
                         {
                             _categories = LoadCategories();
@@ -495,13 +477,12 @@ namespace Evrerel.SolarWalk
                         var typeCategory = category as CalendarCategoryByType;
                         if (typeCategory != null)
                         {
-                            // The indexer throws if the category names a type missing from
-                            // _eventTypes.
-                            typeCategory.eventType = _eventTypes["eventType_2_" + (category as CalendarCategoryByType).EventTypeID];
+                            // A category naming a type missing from _eventTypes matches no event.
+                            typeCategory.eventType = _eventTypes.GetOrElse("eventType_2_" + (category as CalendarCategoryByType).EventTypeID, null);
                             bool found = false;
                             foreach (string typeID in typeIDSet)
                             {
-                                if (CalendarEvent.EventTypeMatchesCategoryType(typeID, typeCategory.eventType.ID))
+                                if (typeCategory.eventType != null && CalendarEvent.EventTypeMatchesCategoryType(typeID, typeCategory.eventType.ID))
                                 {
                                     found = true;
                                     break;
@@ -690,10 +671,9 @@ namespace Evrerel.SolarWalk
                 }
             }
 
-            // The search text becomes part of a regular expression without escaping, and it must
-            // match at the start of a word. For example "mar" matches "Mars" and "Red Mars" but
-            // not "Omar".
-            string regex = @"(\s|^)" + searchString;
+            // The search text must match at the start of a word. For example "mar" matches "Mars"
+            // and "Red Mars" but not "Omar".
+            string regex = @"(\s|^)" + System.Text.RegularExpressions.Regex.Escape(searchString);
 
             var items = events.Where(delegate(CalendarEvent e)
                                      {
@@ -736,12 +716,14 @@ namespace Evrerel.SolarWalk
         }
 
         /// <summary>
-        /// obj must be a SkyObject, because so is dereferenced without a null check. The ID is
-        /// built in the same "&lt;type&gt;-&lt;id&gt;" form used by events.
+        /// Null when obj is not a SkyObject (or null). The ID is built in the same
+        /// "&lt;type&gt;-&lt;id&gt;" form used by events.
         /// </summary>
         public IList<CalendarEvent> GetEvents(IInfoObject obj)
         {
             var so = obj as SkyObject;
+            if (so == null)
+                return null;
             var objId = string.Empty + (int)so.type + "-" + so.id;
 
             var items = new List<CalendarEvent>();

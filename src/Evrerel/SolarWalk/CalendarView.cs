@@ -404,7 +404,7 @@ namespace Evrerel.SolarWalk
 		/// <summary>
 		/// The base class finds nothing. Subclasses supply the lookup.
 		/// </summary>
-		public virtual T GetCalendarSubview<T>(string name) where T : class
+		public virtual T GetCalendarSubview<T>(string name = null) where T : class
 		{
 			return null;
 		}

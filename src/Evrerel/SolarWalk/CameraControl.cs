@@ -498,7 +498,7 @@ namespace Evrerel.SolarWalk
             var dot = Vector3D.Dot(dir, pos - screenCenter);
             var vdot = dir * dot;
             var vml = vdot.normalized;
-            var ml = Vector3D.Distance(ref pos, ref screenCenter);
+            var ml = Vector3D.Distance(pos, screenCenter);
             pos = screenCenter + vml * ml;
 
             var zero = Vector3D.forward * CameraDistance;

@@ -332,10 +332,10 @@ namespace Evrerel.SolarWalk
                         {
                             continue;
                         }
-                        var orbitRadius = SkyCore.skyViewer.OrbitRadius(moon);
-                        if (max < orbitRadius && !double.IsInfinity(orbitRadius))
+                        var moonOrbitRadius = SkyCore.skyViewer.OrbitRadius(moon);
+                        if (max < moonOrbitRadius && !double.IsInfinity(moonOrbitRadius))
                         {
-                            max = orbitRadius;
+                            max = moonOrbitRadius;
                         }
                     }
                     // max stays 0 when no usable moon exists, and the code then falls through to
@@ -831,7 +831,7 @@ namespace Evrerel.SolarWalk
             if (flying)
             {
                 CameraDistance = flight.LookDistance;
-                SkyCore.skyViewer.Position = flight.LookPoint - QuaternionD.Inverse(SkyCore.skyViewer.ExtRotation) * flight.LookRotation * Vector3D.forward * CameraDistance;
+                SkyCore.skyViewer.Position = flight.LookPoint - QuaternionD.Inverse(flight.LookExtRotation) * flight.LookRotation * Vector3D.forward * CameraDistance;
                 SkyCore.skyViewer.Rotation = flight.LookRotation;
                 SkyCore.skyViewer.ExtRotation = flight.LookExtRotation;
                 relativePosition = -((followedObject.position - SkyCore.skyViewer.Position).normalized);
@@ -1458,7 +1458,7 @@ namespace Evrerel.SolarWalk
                         Vector3D objForward = SkyObjectExtensions.GetLocalRotation(skyObj, targetJD) * Vector3D.forward;
                         Vector3D objUp = SkyObjectExtensions.GetLocalRotation(skyObj, targetJD) * Vector3D.up;
                         targetQuaternion = QuaternionD.LookRotation((objForward * 0.8 - objUp * 0.2).normalized, objUp);
-                        if (SkyObjectExtensions.IsSolarObjectAtLaunch(skyObj, TimeManager.Instance.JD))
+                        if (SkyObjectExtensions.IsSolarObjectAtLaunch(skyObj, targetJD))
                         {
                             SkyObject launchParent = SkyObjectExtensions.GetParent(skyObj, targetJD);
                             if (launchParent != null)

@@ -25,6 +25,7 @@ namespace Evrerel.SolarWalk
 		int drum = -1;
 		float offset;
 		float velocity;
+		bool touched;
 
 		public DrumTimePicker()
 		{
@@ -60,6 +61,12 @@ namespace Evrerel.SolarWalk
 			Stop();
 			float left = position.x + Screen.width / 2f - size.x * PixelScale / 2;
 			drum = Mathf.Clamp((int)((pos.x - left) / (size.x * PixelScale / Drums)), 0, Drums - 1);
+			touched = true;
+		}
+
+		public override void OnEnd()
+		{
+			touched = false;
 		}
 
 		public override void OnMove(Vector2 pos, Vector2 deltaPos)
@@ -76,7 +83,7 @@ namespace Evrerel.SolarWalk
 
 		void Update()
 		{
-			if (drum < 0)
+			if (drum < 0 || touched)
 			{
 				return;
 			}
@@ -85,7 +92,7 @@ namespace Evrerel.SolarWalk
 				Turn(velocity * UnityEngine.Time.deltaTime);
 				velocity *= Mathf.Exp(-Friction * UnityEngine.Time.deltaTime);
 			}
-			else if (MouseManager.ScrolledControl != this)
+			else
 			{
 				// Settles on the nearest value.
 				if (offset > rowHeight / 2)

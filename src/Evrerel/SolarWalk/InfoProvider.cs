@@ -774,9 +774,9 @@ namespace Evrerel.SolarWalk
                                         ? currentSolarObject.objString
                                         : ((int)currentSkyObject.type).ToString() + "-" + currentSkyObject.id;
 
-                        // FirstOrDefault returns null when no link matches, so reading startJD
-                        // then throws.
-                        TimeManager.Instance.JD = item.tagLinks.FirstOrDefault(link => link.objID == objID).startJD;
+                        // A mission with no time link to this object keeps the time shown.
+                        var timeLink = item.tagLinks.FirstOrDefault(link => link.objID == objID);
+                        if (timeLink != null) TimeManager.Instance.JD = timeLink.startJD;
                         InterfaceScript.Instance.SetOrreryMode(false, true);
                         SkyCore.selection.SelectedObject = mission;
                     }

@@ -33,7 +33,7 @@ namespace Evrerel.SolarWalk
 			"TEMPERATURE"
 		};
 		private static readonly string VERSION_FILE_NAME = "version.txt";
-		private static readonly string URL_PREFIX = "http://cdn.example";
+		private static readonly string URL_PREFIX = Environment.GetEnvironmentVariable("INFOGRAPHICS_SERVER_URL") ?? "http://localhost:8765";
 
 		public static void GetImagesAsync(
 			String objectName,
@@ -340,7 +340,7 @@ namespace Evrerel.SolarWalk
 			var path = Path.Combine(GetBaseDir(), VERSION_FILE_NAME);
 			if (!File.Exists(path))
 				return null;
-			var str = ReadAllText(path);
+			var str = ReadAllText(path)?.Trim();
 			return string.IsNullOrEmpty(str) ? null : str;
 		}
 		

@@ -224,7 +224,7 @@ namespace Evrerel.SolarWalk
                 case SkyObjectType.Satellite:
                     return CreateBody<SolarBody>("Mission", pi);
                 default:
-                    if (pi.solarObject.ObjectModelType == ObjectModelType.Sphere)
+                    if (pi.solarObject.ObjectModelType == ModelType.Simple)
                         return CreateBody<SolarBody>("PlanetBody", pi);
                     else
                         return CreateBody<SolarBody>("PlanetHardBody", pi);

@@ -9,7 +9,7 @@ namespace Evrerel.SolarWalk
 	/// </summary>
 	public class PanelManager : MonoBehaviour
 	{
-		// TEMP: KeyCode has no Escape yet.
+		// Escape (Unity's key code 27), the back key of the desktop and of Android.
 		static readonly KeyCode BackKey = (KeyCode)27;
 		static readonly List<Panel> opened = new List<Panel>();
 

@@ -118,15 +118,16 @@ namespace Evrerel.SolarWalk
                 stopJD = mission.StopJD;
             }
 
-            // The target and the limits are applied together in one call.
-            SolarWalkTimeManager.Instance.SetJDAndLimits(_targetJD, launchJD, stopJD);
+            // Nothing keeps the current time (and now mode) and only applies the limits.
+            if (_mode == SelectionMode.Nothing)
+                SolarWalkTimeManager.Instance.SetJDLimits(launchJD, stopJD);
+            else
+                SolarWalkTimeManager.Instance.SetJDAndLimits(_targetJD, launchJD, stopJD);
         }
 
         public bool Equals(SelectTime other)
         {
-            // _jd1 is compared only in Exact mode, and _jd2 never, so two ExactOrNothing values
-            // with different ranges compare equal.
-            return _mode == other._mode && (_mode != SelectionMode.Exact || _jd1 == other._jd1);
+            return _mode == other._mode && _jd1 == other._jd1 && _jd2 == other._jd2;
         }
 
         public override bool Equals(object obj)

@@ -195,7 +195,7 @@ namespace Evrerel.SolarWalk{
 							// This is the reverse case, where the mission has moved close to its
 							// real parent. The parent is inserted at stage 1, pushing the old
 							// stage 1 to index 2, which is then removed.
-							double probableMaxRadiusAfterShift = 20.0 * currentlyFollowObject.SurfaceRadiusAtMaximalZoom;
+							double probableMaxRadiusAfterShift = 20.0 * realParent.SurfaceRadiusAtMaximalZoom;
 							IList<SolarObject> realParentMoons = SkyCore.solar.GetMoons (realParent);
 							if (realParentMoons.Count > 0) {
 								probableMaxRadiusAfterShift = Math.Max (probableMaxRadiusAfterShift, (realParentMoons [realParentMoons.Count - 1].realPosition - realParent.realPosition).magnitude);

@@ -159,7 +159,7 @@ namespace Evrerel.SolarWalk
 			if (!gameObject.activeSelf)
 				return;
 
-			transform.localPosition = star.position;
+			transform.localPosition = (Vector3)star.position;
 			
 			var isVisible = SkyCore.Viewer.IsVisible(star);
 			

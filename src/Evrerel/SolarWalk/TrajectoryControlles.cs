@@ -70,7 +70,7 @@ namespace Evrerel.SolarWalk
 				if( !States.isOrbits )
 				{
 					var trajetories = TrajectoryManager.Instance.GetTrajectoryObjects( SkyCore.skyViewer );
-					for( int i = 0; i != trajetories.Count; i++ ) // Foreach cannot be used since trajectories can be changed in the loop
+					for( int i = trajetories.Count - 1; i >= 0; i-- ) // Foreach cannot be used since trajectories can be changed in the loop
 					{
 						var trajectory = trajetories[i];
 

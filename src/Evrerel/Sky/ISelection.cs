@@ -1,0 +1,10 @@
+namespace Evrerel.Sky
+{
+	/// <summary>
+	/// What the user has selected.
+	/// </summary>
+	public interface ISelection
+	{
+		SkyObject SelectedObject { get; }
+	}
+}

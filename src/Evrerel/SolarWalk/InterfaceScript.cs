@@ -1,0 +1,241 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Evrerel.Interface;
+using Evrerel.MathLib;
+using Evrerel.Sky;
+
+namespace Evrerel.SolarWalk
+{
+	/// <summary>
+	/// The interface root (the scene object "Interface"). It lays out the controls below it, hands
+	/// a tap on the sky to the selection, switches the orrery, holds the top bar and opens and
+	/// closes the panels: info (the top bar's info button), search (its title), calendar (its menu
+	/// button) and, on the first start, the tutorial. The top bar and the panels are copies of the
+	/// prefabs the inspector fields name; a panel starts closed.
+	/// </summary>
+	public class InterfaceScript : MonoBehaviour
+	{
+		/// <summary>
+		/// Seconds the orrery takes to switch.
+		/// </summary>
+		const float OrreryTime = 1f;
+
+		public static InterfaceScript Instance { get; private set; }
+
+		public TopBar topBar;
+		public Panel infoPanel;
+		public Panel searchPanel;
+		public Panel calendarPanel;
+		public Panel tutorialPanel;
+
+		readonly List<Panel> panels = new List<Panel>();
+		readonly AnimatedFloat orreryProgress = new AnimatedFloat();
+
+		public bool IsInfo { get; private set; }
+
+		SolarWalkSearchProvider searchProvider;
+		CalendarProvider calendarProvider;
+
+		void Awake()
+		{
+			Instance = this;
+		}
+
+		/// <summary>
+		/// A copy of the prefab below this object; a panel is added to the panels, closed.
+		/// </summary>
+		T Create<T>(T prefab) where T : Control
+		{
+			if (prefab == null)
+				return null;
+			T control = Instantiate(prefab);
+			control.name = prefab.name;
+			control.transform.SetParent(transform, false);
+			var panel = control as Panel;
+			if (panel != null)
+			{
+				panels.Add(panel);
+				panel.SetActive(false);
+			}
+			return control;
+		}
+
+		/// <summary>
+		/// The top bar and the panels are made here, after the camera control the viewer puts
+		/// below this object, so they lie over it and get the taps first.
+		/// </summary>
+		void Start()
+		{
+			topBar = Create(topBar);
+			infoPanel = Create(infoPanel);
+			searchPanel = Create(searchPanel);
+			calendarPanel = Create(calendarPanel);
+			tutorialPanel = Create(tutorialPanel);
+
+			searchProvider.ItemSelected += item =>
+			{
+				CloseAll();
+				SkyCore.selection.SelectObjectFromSearch(item.SkyObject, item.SelectTime);
+			};
+			if (searchPanel != null)
+			{
+				SearchView searchView = searchPanel.GetComponentsInChildren<SearchView>(true)[0];
+				searchView.Provider = searchProvider;
+				searchProvider.SearchView = searchView;
+			}
+			if (calendarPanel != null)
+				((CalendarView)calendarPanel).Provider = calendarProvider;
+
+			if (topBar != null)
+			{
+				topBar.BackButton.OnButtonClick += b => SkyCore.selection.SelectPrevious();
+				topBar.OrreryButton.OnButtonClick += b => SetOrreryMode(!States.isOrreryMode, false);
+				topBar.InfoButton.OnButtonClick += b =>
+				{
+					if (IsInfo)
+						CloseInfo();
+					else
+						OpenInfo();
+				};
+				topBar.TitleButton.OnButtonClick += b => Open(searchPanel);
+				topBar.MenuButton.OnButtonClick += b => Open(calendarPanel);
+			}
+
+			if (States.shouldShowTutorial && tutorialPanel != null)
+			{
+				States.shouldShowTutorial = false;
+				States.Save();
+				Open(tutorialPanel);
+			}
+		}
+
+		void Update()
+		{
+			if (orreryProgress.Processing)
+				ApplyOrreryProgress(orreryProgress.Update(Time.deltaTime), true);
+
+			if (topBar != null)
+			{
+				SkyObject selected = SkyCore.selection.SelectedObject;
+				SkyObject previous = SkyCore.selection.PreviousInHistory;
+				string title = selected == null ? string.Empty : selected.Title;
+				string previousTitle = previous == null ? string.Empty : previous.ShortTitle;
+				if (topBar.Title.Text != title)
+					topBar.Title.Text = title;
+				if (topBar.Previous.Text != previousTitle)
+					topBar.Previous.Text = previousTitle;
+				topBar.OrreryButton.SetOn(States.isOrreryMode);
+				topBar.InfoButton.SetOn(IsInfo);
+			}
+
+			foreach (Transform child in transform)
+			{
+				Control control = child.GetComponent<Control>();
+				if (control != null && child.gameObject.activeSelf)
+					control.Layout(null);
+			}
+		}
+
+		/// <summary>
+		/// The search panel gets this provider, whose picks select with their time, and the
+		/// calendar panel these events, once they are made.
+		/// </summary>
+		public void SetProviders(SolarWalkSearchProvider searchProvider, CalendarProvider calendarProvider)
+		{
+			this.searchProvider = searchProvider;
+			this.calendarProvider = calendarProvider;
+		}
+
+		/// <summary>
+		/// A tap on the sky selects what lies under it.
+		/// </summary>
+		public void OnClick(Vector2 pos)
+		{
+			SkyCore.selection.Click(pos);
+		}
+
+		/// <summary>
+		/// Closes the open panels and leaves info mode; true if anything was open.
+		/// </summary>
+		public bool CloseAll()
+		{
+			bool closed = IsInfo;
+			IsInfo = false;
+			foreach (Panel panel in panels)
+			{
+				if (panel.IsOpened)
+				{
+					panel.Close();
+					closed = true;
+				}
+			}
+			return closed;
+		}
+
+		void Open(Panel panel)
+		{
+			if (panel != null)
+				panel.Open();
+		}
+
+		void OpenInfo()
+		{
+			IsInfo = true;
+			Open(infoPanel);
+		}
+
+		/// <summary>
+		/// Leaves info mode and closes the info panel.
+		/// </summary>
+		public void CloseInfo()
+		{
+			IsInfo = false;
+			if (infoPanel != null)
+				infoPanel.Close();
+		}
+
+		/// <summary>
+		/// Turns the orrery (bodies and orbits at exaggerated sizes) on or off, over OrreryTime
+		/// with the camera keeping its zoom, or at once when a flight or a new selection follows.
+		/// </summary>
+		public void SetOrreryMode(bool orreryMode, bool immediately)
+		{
+			States.isOrreryMode = orreryMode;
+			States.Save();
+			Objects.Instance.ResetGlobalMultiplier(orreryMode);
+			float target = orreryMode ? 1 : 0;
+			if (immediately)
+			{
+				orreryProgress.StopAnimation();
+				ApplyOrreryProgress(target, false);
+			}
+			else
+			{
+				orreryProgress.StartAnimation(target, Objects.Instance.FakeSizeProgress, Curve.NonLinear, OrreryTime);
+			}
+		}
+
+		void ApplyOrreryProgress(float progress, bool keepZoom)
+		{
+			SkyViewerScript.TaggedSkyObject follow = SkyCore.skyViewer.FollowTaggedObject;
+			double radius = follow == null ? 0 : SkyCore.skyViewer.GetSurfaceRadius(follow.GetObj());
+			Objects.Instance.FakeSizeProgress = progress;
+			if (keepZoom && follow != null)
+				SkyCore.skyViewer.cameraManager.ChangeCameraOnOrreryProgress(follow, radius);
+		}
+
+		/// <summary>
+		/// A button from the prefab of that name under Prefabs/Interface, placed below parent with
+		/// these anchors, that calls onClick when tapped.
+		/// </summary>
+		public static Button CreateButton(string name, Control.anchor anchorX, Control.anchor anchorY, Transform parent, Button.OnClickDelegate onClick)
+		{
+			var button = ((GameObject)Instantiate(Resources.Load("Prefabs/Interface/" + name))).GetComponent<Button>();
+			button.name = name;
+			button.transform.SetParent(parent, false);
+			button.Anchor = new Control.anchor[] { anchorX, anchorY };
+			button.OnButtonClick += onClick;
+			return button;
+		}
+	}
+}
