@@ -69,6 +69,7 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
+		Escape = 27,
 		C = 99,
 		O = 111
 	}

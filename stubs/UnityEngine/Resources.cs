@@ -25,13 +25,18 @@ namespace UnityEngine
 		// Loaded assets by file, kept only while something else holds them; loading a file again gives the same asset.
 		static readonly Dictionary<string, WeakReference<Object>> loaded = new Dictionary<string, WeakReference<Object>>();
 
+		// A null path gives null, like a missing one.
 		public static Object Load(string path)
 		{
+			if (path == null)
+				return null;
 			return LoadFile(Path.Combine(Application.dataPath, "Resources", path), typeof(Object));
 		}
 
 		public static T Load<T>(string path) where T : Object
 		{
+			if (path == null)
+				return null;
 			return (T)LoadFile(Path.Combine(Application.dataPath, "Resources", path), typeof(T));
 		}
 

@@ -10,7 +10,7 @@ namespace Evrerel.SolarWalk
 	public class PanelManager : MonoBehaviour
 	{
 		// Escape (Unity's key code 27), the back key of the desktop and of Android.
-		static readonly KeyCode BackKey = (KeyCode)27;
+		static readonly KeyCode BackKey = KeyCode.Escape;
 		static readonly List<Panel> opened = new List<Panel>();
 
 		internal static void Opened(Panel panel)
