@@ -11,6 +11,9 @@ namespace UnityEngine
 		string objectName;
 		internal bool destroyed;
 
+		// Kept as set; nothing is saved or unloaded with a scene here.
+		public HideFlags hideFlags { get; set; }
+
 		public string name
 		{
 			get { return this is Component component ? component.gameObject.name : objectName; }
@@ -97,5 +100,11 @@ namespace UnityEngine
 			}
 			return null;
 		}
+	}
+
+	public enum HideFlags
+	{
+		None = 0,
+		DontSave = 52
 	}
 }

@@ -5,7 +5,10 @@ namespace UnityEngine
 {
 	public static class Random
 	{
-		static readonly System.Random generator = new System.Random();
+		static System.Random generator = new System.Random();
+
+		// The numbers from here on repeat for the same seed.
+		public static void InitState(int seed) { generator = new System.Random(seed); }
 
 		// Uniform in [0, 1], both ends included.
 		public static float value { get { return (float)(generator.Next(0x1000001) / (double)0x1000000); } }

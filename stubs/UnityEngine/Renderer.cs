@@ -22,6 +22,12 @@ namespace UnityEngine
 			}
 		}
 
+		public Material[] sharedMaterials
+		{
+			get { return (Material[])_materials.Clone(); }
+			set { _materials = (Material[])value.Clone(); }
+		}
+
 		// The first material, copied for this renderer the first time it is asked for.
 		public Material material
 		{

@@ -5,7 +5,10 @@ namespace UnityEngine
 	{
 		Color[] pixels;
 
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height, format, mipmap, false) { }
+
+		// linear: colours are not sRGB; nothing is drawn, so only the size and pixels are kept.
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear)
 		{
 			pixelWidth = width;
 			pixelHeight = height;

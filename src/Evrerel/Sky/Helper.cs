@@ -27,12 +27,15 @@ namespace Evrerel.Sky
 		}
 
 		/// <summary>
-		/// A texture made at run time. linear and dontSave stand for Unity's colour space and DontSave
-		/// options; the callers ask for sRGB, and a texture made in the player is never saved.
+		/// A texture made at run time: linear, its colours are not sRGB; dontSave, it is not saved
+		/// with the scene nor unloaded with it.
 		/// </summary>
 		public static Texture2D CreateTempTexture2D(int width, int height, TextureFormat format, bool mipmap, bool linear, bool dontSave)
 		{
-			return new Texture2D(width, height, format, mipmap);
+			var texture = new Texture2D(width, height, format, mipmap, linear);
+			if (dontSave)
+				texture.hideFlags = HideFlags.DontSave;
+			return texture;
 		}
 
 		public static void Destroy(Object obj)
@@ -45,6 +48,26 @@ namespace Evrerel.Sky
 		{
 			var component = gameObject.GetComponent<T>();
 			return component != null ? component : gameObject.AddComponent<T>();
+		}
+
+		/// <summary>
+		/// The material is added to the renderer's materials, once.
+		/// </summary>
+		public static void AddMaterial(MeshRenderer renderer, Material material)
+		{
+			var materials = new List<Material>(renderer.sharedMaterials);
+			if (materials.Contains(material))
+				return;
+			materials.Add(material);
+			renderer.sharedMaterials = materials.ToArray();
+		}
+
+		/// <summary>
+		/// Random numbers from here on repeat for the same seed.
+		/// </summary>
+		public static void BeginRandomSeed(int seed)
+		{
+			UnityEngine.Random.InitState(seed);
 		}
 
 		// Zero when b is zero.
@@ -105,9 +128,25 @@ namespace Evrerel.Sky
 			material.SetFloat("_Rayleigh", strength);
 		}
 
+		// The walks of Utils, in the extension form the surfaces call them in.
 		public static void UpdateMaterialRecursively(this Transform transform, Action<Material> update)
 		{
 			Utils.UpdateMaterialRecursively(transform, update);
+		}
+
+		/// <summary>
+		/// As UpdateMaterialRecursively, on the shared materials, so every user of them changes.
+		/// </summary>
+		public static void UpdateSharedMaterialRecursively(this Transform transform, Action<Material> update)
+		{
+			var renderer = transform.GetComponent<Renderer>();
+			if (renderer != null)
+			{
+				foreach (var material in renderer.sharedMaterials)
+					update(material);
+			}
+			foreach (Transform child in transform)
+				UpdateSharedMaterialRecursively(child, update);
 		}
 
 		public static void SetLayerRecursively(this GameObject gameObject, int layer)

@@ -10,7 +10,9 @@ namespace Evrerel.Sky
 	/// Reads meshes, textures and prefabs for the surfaces. A request for an asset already in
 	/// LodResourceCache is done at once and calls nothing back; any other waits in the queue and
 	/// calls back (with null when there is no such asset) when the loader's next Update reads it.
-	/// A path with a level of detail is the path followed by the level's number.
+	/// A path with a level of detail is the path followed by the level's number. The asset stays
+	/// cached while it has users (user, when given, is one until it releases it) or, when
+	/// persistent, until LodResourceCache.RemoveAndDisposeUnusedPersistentResources.
 	/// </summary>
 	public class LodResourceLoader : MonoBehaviour
 	{
@@ -31,7 +33,6 @@ namespace Evrerel.Sky
 			internal string key;
 			internal string path;
 			internal ResourceSourceType sourceType;
-			internal Action<LodResource<T>> loaded;
 			internal object user;
 			internal bool persistent;
 
@@ -96,7 +97,7 @@ namespace Evrerel.Sky
 			var worker = new Worker<T>
 			{
 				key = typeof(T).Name + ":" + sourceType + ":" + path,
-				path = path, sourceType = sourceType, loaded = loaded, user = user, persistent = persistent
+				path = path, sourceType = sourceType, user = user, persistent = persistent
 			};
 			if (!worker.Complete(false))
 			{

@@ -89,6 +89,7 @@ namespace Evrerel.Sky.HiRes
 			if (level == this.level)
 				return;
 			this.level = level;
+			waiting = 0;
 			for (int i = 0; i < layers.Count; i++)
 			{
 				var material = layers[i].GetComponent<MeshRenderer>().sharedMaterial;
@@ -103,15 +104,19 @@ namespace Evrerel.Sky.HiRes
 			}
 		}
 
+		/// <summary>
+		/// A texture of an older level is dropped. The textures are big, so none stays cached: the
+		/// material showing it is the only one to keep it.
+		/// </summary>
 		void TextureLoaded(Material material, string property, int level, LodResource<Texture> resource)
 		{
 			if (resource != null)
-			{
-				material.SetTexture(property, resource.Asset);
 				LodResourceCache.Release(resource.key, this);
-			}
-			if (level == this.level)
-				waiting--;
+			if (level != this.level)
+				return;
+			if (resource != null)
+				material.SetTexture(property, resource.Asset);
+			waiting--;
 		}
 
 		public void SetAngleRotForLayer(float angle, int layer)
