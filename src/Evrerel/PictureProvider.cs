@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Evrerel.Service.Gallery;
 using UnityEngine;
 
@@ -26,19 +25,7 @@ namespace Evrerel
 		/// <summary>
 		/// The stored size to show, as its attachment name "WIDTHxHEIGHT".
 		/// </summary>
-		protected virtual string imageAttachment(MediaItem picData, bool isThumb)
-		{
-			return imageAttachment((GalleryPictureData)picData, isThumb);
-		}
-
-		/// <summary>
-		/// The largest stored size.
-		/// </summary>
-		protected virtual string imageAttachment(GalleryPictureData picData, bool isThumb)
-		{
-			var size = picData.sizes.OrderBy(s => s.x * s.y).Last();
-			return size.x + "x" + size.y;
-		}
+		protected abstract string imageAttachment(MediaItem picData, bool isThumb);
 
 		public MediaItem mediaData(string id)
 		{

@@ -40,7 +40,7 @@ namespace Evrerel.Sky
 		/// With this on, bodies get a projection of their own built in double precision
 		/// (UpdateMatrix), so near bodies far from the zero point keep their depth precision.
 		/// </summary>
-		public static bool ProjectionHighQuality { get; set; }
+		public static bool ProjectionHighQuality { get; set; } = true;
 
 		/// <summary>
 		/// The missions surfaces currently enabled on bodies.
