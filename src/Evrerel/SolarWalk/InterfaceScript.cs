@@ -85,6 +85,12 @@ namespace Evrerel.SolarWalk
 			}
 			if (calendarPanel != null)
 				((CalendarView)calendarPanel).Provider = calendarProvider;
+			// "View" on an event shows its object at the event's time.
+			calendarProvider.OnShowEvent = e =>
+			{
+				CloseAll();
+				SkyCore.selection.SelectObjectFromSearch(e.SelectedObject, SelectTime.Exact(e.StartDate.Value));
+			};
 
 			if (topBar != null)
 			{
