@@ -188,6 +188,10 @@ namespace Evrerel.SolarWalk
 		{
 			IsInfo = true;
 			Open(infoPanel);
+			// The panel slides in fully and fills its sections for the selection.
+			InfoView infoView = (InfoView)infoPanel;
+			infoView.ExternalProgress = 1;
+			infoView.Prepare(true, true);
 		}
 
 		/// <summary>

@@ -1,0 +1,31 @@
+using Evrerel.Interface;
+using Evrerel.Sky;
+using Evrerel.SolarWalk;
+using UnityEngine;
+using Xunit;
+
+public class InfoPanelTests : EngineTest
+{
+	[Fact]
+	public void TheInfoButtonOpensThePanelWithTheSelectionsSections()
+	{
+		PlayerPrefs.SetInt( "ShouldShowTutorial", 0 );
+		new GameObject( "SkyCore" ).AddComponent<SkyCore>();
+		for( int i = 0; i < 10; i++ )
+			EngineLoop.RunFrame();
+
+		TopBar topBar = Object.FindObjectOfType<TopBar>();
+		topBar.InfoButton.OnButtonClick( topBar.InfoButton );
+		for( int i = 0; i < 30; i++ )
+			EngineLoop.RunFrame();
+
+		Assert.True( InterfaceScript.Instance.IsInfo );
+		Assert.True( Object.FindObjectOfType<InfoView>().IsOpened );
+		InfoProvider info = InfoProvider.Instance;
+		Assert.Equal( "Earth", info.Tag );
+		Assert.Equal( Localization.Localize( "info_Earth", "info" ), info.generalInfoBody );
+		Assert.Contains( "GenInfo", info.availableItems );
+		Assert.Contains( "Infographics", info.availableItems );
+		Assert.Contains( "Calendar", info.availableItems );
+	}
+}
