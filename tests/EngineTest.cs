@@ -11,7 +11,19 @@ using Xunit;
 /// </summary>
 public abstract class EngineTest : IDisposable
 {
-	readonly string folder = Path.Combine( Path.GetTempPath(), "solar-tests-" + Guid.NewGuid().ToString( "N" ) );
+	// One parent for the run: the catalogue's database stays open in the folder of the test that opened it
+	// first (it lives as long as the program), so the folders go when the run ends.
+	static readonly string run = Path.Combine( Path.GetTempPath(), "solar-tests-" + Guid.NewGuid().ToString( "N" ) );
+	readonly string folder = Path.Combine( run, Guid.NewGuid().ToString( "N" ) );
+
+	static EngineTest()
+	{
+		AppDomain.CurrentDomain.ProcessExit += ( sender, e ) =>
+		{
+			if( Directory.Exists( run ) )
+				Directory.Delete( run, true );
+		};
+	}
 
 	protected EngineTest()
 	{
@@ -23,7 +35,5 @@ public abstract class EngineTest : IDisposable
 	public virtual void Dispose()
 	{
 		EngineLoop.Reset();
-		if( Directory.Exists( folder ) )
-			Directory.Delete( folder, true );
 	}
 }

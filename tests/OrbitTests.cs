@@ -4,9 +4,11 @@ using Evrerel.Astronomy.Planets.Celestia;
 using Evrerel.Astronomy.Planets.Celestia.Rotation;
 using Evrerel.MathLib;
 using Evrerel.Sky;
+using Evrerel.SolarWalk;
+using UnityEngine;
 using Xunit;
 
-public class OrbitTests
+public class OrbitTests : EngineTest
 {
 	const double AU = 23481.07;   // Earth radii
 	const double EarthRadiusKm = 6371;
@@ -78,5 +80,49 @@ public class OrbitTests
 	static double Dot( QuaternionD a, QuaternionD b )
 	{
 		return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+	}
+
+	// A mission as the catalogue builds it from the shipped mission data, at the program's start.
+	// The tests above build bodies of their own on the planets' shared body maths, which points
+	// those maths at their orbits; they are pointed back at the catalogue's, as it built them.
+	static BaseSolarObject Mission( string name )
+	{
+		TimeManager.Instance = null;
+		new GameObject( "SkyCore" ).AddComponent<SkyCore>();
+		foreach( SolarObject body in Objects.Instance.solarObjects )
+			body.baseObject.orbits[0].bodyMath.Cache = body.baseObject.orbits[0].orbit;
+		return Objects.Instance.missionObjects.Find( mission => mission.name == name ).baseObject;
+	}
+
+	[Fact]
+	public void OrbitByJDPicksTheSegmentWhoseDatesHoldTheDate()
+	{
+		BaseSolarObject mission = Mission( "Apollo 11 Eagle" );
+		var orbits = mission.orbits;
+		Assert.Equal( 9, orbits.Count );
+		for( int i = 0; i + 1 < orbits.Count; i++ )
+		{
+			Assert.Same( orbits[i], mission.OrbitByJD( orbits[i].startJD ) );
+			Assert.Same( orbits[i], mission.OrbitByJD( ( orbits[i].startJD + orbits[i].finishJD ) / 2 ) );
+		}
+		Assert.Same( orbits[0], mission.OrbitByJD( orbits[0].startJD - 10 ) );
+		Assert.Same( orbits[8], mission.OrbitByJD( orbits[8].startJD + 10 ) );
+	}
+
+	[Theory]
+	[InlineData( "Apollo 11 Eagle" )]         // Earth and Moon legs, landing, lift-off
+	[InlineData( "Pioneer Venus Orbiter" )]   // launch, transfer round the Sun, Venus orbit
+	public void ConsecutiveSegmentsOfABuiltMissionMeetAtTheirBoundary( string name )
+	{
+		BaseSolarObject mission = Mission( name );
+		const double dt = 1e-7;   // days, about 9 ms
+		for( int i = 1; i < mission.orbits.Count; i++ )
+		{
+			double jd = mission.orbits[i].startJD;
+			BaseSolarObject parent = mission.orbits[i - 1].parent;
+			Vector3D before = mission.GetHeliocentricEclipticPosition( jd - dt ) - parent.GetHeliocentricEclipticPosition( jd - dt );
+			Vector3D after = mission.GetHeliocentricEclipticPosition( jd + dt ) - parent.GetHeliocentricEclipticPosition( jd + dt );
+			Assert.True( ( after - before ).magnitude < 1e-3 * before.magnitude, name + " jumps at the start of segment " + i );
+		}
 	}
 }

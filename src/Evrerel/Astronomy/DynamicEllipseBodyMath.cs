@@ -8,10 +8,11 @@ namespace Evrerel.Astronomy
 	/// <summary>
 	/// An ellipse (in frame) whose elements may change with time: each delegate that is set
 	/// replaces the element of the starting orbit (pericenter in km, angles in degrees, the plane
-	/// as a rotation in the frame's Unity-like axes). The period follows Kepler's third law from
-	/// the starting orbit. Epoches, when set, are the pericenter passages: between two of them the
-	/// mean anomaly runs once round (plus the mean anomaly at epoch), so the phase stays continuous
-	/// while the period changes. GetCorrection is added to the position (Earth radii).
+	/// as a rotation in the frame's Unity-like axes). Without Epoches the mean anomaly runs with
+	/// the starting orbit's period. Epoches, when set, are the pericenter passages: between two of
+	/// them the mean anomaly runs once round (plus the mean anomaly at epoch), so the phase stays
+	/// continuous while the period follows Kepler's third law. GetCorrection is added to the
+	/// position (Earth radii).
 	/// </summary>
 	public class DynamicEllipseBodyMath : BaseBodyMath
 	{
@@ -77,7 +78,7 @@ namespace Evrerel.Astronomy
 			double m0 = MeanAnomalyInEpoch(jd);
 			if (Epoches == null || Epoches.Count == 0)
 			{
-				return m0 + 360 * (jd - orbit.epoch) / KeplerPeriod(jd);
+				return m0 + 360 * (jd - orbit.epoch) / orbit.period;
 			}
 			int k = EpochIndex(jd);
 			if (jd >= Epoches[0] && k + 1 < Epoches.Count)

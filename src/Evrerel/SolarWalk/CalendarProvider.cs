@@ -866,6 +866,12 @@ namespace Evrerel.SolarWalk
                         return;
                     }
 
+                    // The answers come in any order, so the events and categories are rebuilt
+                    // from the files in the constructor's order once all three are in.
+                    _events = LoadEvents();
+                    _lastSearchEventsResult = null;
+                    _categories = LoadCategories();
+
                     // Overall success requires all three requests to succeed.
                     bool success = eventsAreOk.Value && eventTypesAreOk.Value && categoriesAreOk.Value;
 

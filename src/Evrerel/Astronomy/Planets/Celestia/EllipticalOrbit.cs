@@ -70,11 +70,13 @@ namespace Evrerel.Astronomy.Planets.Celestia
 		}
 
 		/// <summary>
-		/// The plane turned by angle (radians) about axis, given in the frame's Unity-like axes.
+		/// The pericenter turned to axis (in the frame's Unity-like axes), then the plane tilted
+		/// about it by angle (radians) plus a right angle: the callers' -π/2 keeps it flat, so an
+		/// ellipse starting at its pericenter starts at axis.
 		/// </summary>
 		public static QuaternionD PlaneRotation(Vector3D axis, double angle)
 		{
-			return QuaternionD.AngleAxis(angle, axis);
+			return QuaternionD.AngleAxis(angle + Math.PI / 2, axis) * QuaternionD.FromToRotation(Vector3D.right, axis);
 		}
 
 		public void SetPlaneRotation(Vector3D axis, double angle)

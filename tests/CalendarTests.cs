@@ -1,0 +1,342 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using Evrerel.Interface;
+using Evrerel.Sky;
+using Evrerel.SolarWalk;
+using UnityEngine;
+using Xunit;
+
+public class CalendarTests : EngineTest
+{
+	// Event type ids as the server writes them (CalendarEventType.TypeByID without its prefix).
+	const string FullMoon = "0E0630E6-BCA3-ED56-BE88-517FC647A4A4";
+	const string Opposition = "9B7EF054-1CB8-E3C1-83B5-DD73100EF880";
+	const string Conjunction = "42A43680-72F3-C465-8032-FC1940762696";
+	const string Occultation = "D6F59F02-528F-D5EC-9106-928AA714A25E";
+	const string MeteorShower = "7A4EAC91-E739-CA38-A4A2-D61CE0C19C2F";
+
+	/// <summary>
+	/// Runs only where python3 is found, for the local server.
+	/// </summary>
+	class FactWithPythonAttribute : FactAttribute
+	{
+		public FactWithPythonAttribute()
+		{
+			if( Python == null )
+				Skip = "python3 is missing: the local calendar server cannot start";
+		}
+	}
+
+	static string Python
+	{
+		get
+		{
+			return ( Environment.GetEnvironmentVariable( "PATH" ) ?? "" ).Split( Path.PathSeparator )
+				.Select( dir => Path.Combine( dir, "python3" ) ).FirstOrDefault( File.Exists );
+		}
+	}
+
+	static string Repository( [CallerFilePath] string file = "" )
+	{
+		return Path.GetDirectoryName( Path.GetDirectoryName( file ) );
+	}
+
+	static void Frame( int n = 1 )
+	{
+		for( int i = 0; i < n; i++ )
+			EngineLoop.RunFrame();
+	}
+
+	// Runs frames until done, for at most ten seconds.
+	static void FramesUntil( Func<bool> done )
+	{
+		var clock = Stopwatch.StartNew();
+		while( !done() && clock.Elapsed.TotalSeconds < 10 )
+		{
+			EngineLoop.RunFrame();
+			System.Threading.Thread.Sleep( 2 );
+		}
+	}
+
+	static void Tap( Control control )
+	{
+		Input.mousePosition = control.position + new Vector2( Screen.width, Screen.height ) / 2;
+		Input.SetMouseButton( 0, true );
+		Frame();
+		Input.SetMouseButton( 0, false );
+		Frame();
+	}
+
+	static double JD( DateTime time )
+	{
+		return 2440587.5 + ( time.ToUniversalTime() - DateTime.UnixEpoch ).TotalDays;
+	}
+
+	// One document of the calendar's events file; the first object is the one the event shows.
+	static string Event( string id, string name, string media, string type, double start, params string[] objects )
+	{
+		string ids = string.Join( ",", objects.Select( o => "\"" + o + "\"" ) );
+		return "{\"doc\":{\"_id\":\"" + id + "\",\"data\":{\"name\":\"" + name + "\",\"media\":\"" + media + "\",\"type\":\"" + type
+			+ "\",\"objects\":[" + ids + "],\"selectedObject\":\"" + objects.FirstOrDefault() + "\",\"startDate\":"
+			+ start.ToString( CultureInfo.InvariantCulture ) + "}}}";
+	}
+
+	static void WriteEvents( string folder, params string[] events )
+	{
+		Directory.CreateDirectory( folder );
+		File.WriteAllText( Path.Combine( folder, "events.txt" ), "{\"rows\":[" + string.Join( ",", events ) + "]}" );
+	}
+
+	// Where the provider keeps its downloads, and reads them first.
+	static string CacheFolder
+	{
+		get { return Path.Combine( Application.temporaryCachePath, "Calendar" ); }
+	}
+
+	static void StartScene()
+	{
+		PlayerPrefs.SetInt( "ShouldShowTutorial", 0 );
+		new GameObject( "SkyCore" ).AddComponent<SkyCore>();
+		Frame();
+	}
+
+	[Fact]
+	public void TheProviderLoadsTheShippedEventsSortedByStart()
+	{
+		var provider = new CalendarProvider();
+
+		var events = provider.GetEvents();
+		string shipped = File.ReadAllText( Path.Combine( Application.streamingAssetsPath, "calendar", "events.txt" ) );
+		Assert.Equal( shipped.Split( "\"_id\"" ).Length - 1, events.Count );
+		Assert.Equal( events.OrderBy( e => e.StartDate ), events );
+		Assert.All( events, e => Assert.NotNull( e.TypeOfEvent ) );
+		Assert.NotEmpty( provider.GetCategories() );
+	}
+
+	[Fact]
+	public void EventsWithoutNameMediaOrKnownTypeAndExcludedKindsAreDropped()
+	{
+		WriteEvents( CacheFolder,
+			Event( "conjunction", "Jupiter and Saturn", "m", Conjunction, 2461300, "4-5", "4-6" ),
+			Event( "opposition", "Jupiter at opposition", "m", Opposition, 2461200, "4-5" ),
+			Event( "typeMedia", "Full Moon", "", FullMoon, 2461100, "4-31" ),
+			Event( "custom", "Open day", "m", "", 2461150 ),
+			Event( "noName", "", "m", Opposition, 2461000, "4-5" ),
+			Event( "noMedia", "Open night", "", "", 2461000 ),
+			Event( "unknownType", "Something", "m", "00000000-0000-0000-0000-000000000000", 2461000 ),
+			Event( "occultation", "Moon covers Mars", "m", Occultation, 2461000, "4-31", "4-4" ),
+			Event( "meteors", "Perseids", "m", MeteorShower, 2461000 ),
+			Event( "starConjunction", "Moon near Regulus", "m", Conjunction, 2461000, "4-31", "1-49669" ) );
+
+		var provider = new CalendarProvider();
+
+		// A missing media id is taken from the event's type; a missing type is the custom type.
+		Assert.Equal( new[] { "typeMedia", "custom", "opposition", "conjunction" }, provider.GetEvents().Select( e => e.EventID ) );
+		Assert.Equal( "type_FullMoon", provider.GetEvents()[0].MediaID );
+	}
+
+	[Fact]
+	public void EventsAreFoundByCategoryObjectTextAndToday()
+	{
+		// The scene (for the catalogue) starts before the file is written, so the shared
+		// provider it may create keeps the shipped events for the other tests.
+		StartScene();
+		double now = JD( DateTime.UtcNow );
+		WriteEvents( CacheFolder,
+			Event( "moon", "Full Moon", "m", FullMoon, now - 1, "4-31" ),
+			Event( "open", "Open day (observatory)", "m", "", now + 0.5 ),
+			Event( "giant", "Giant at opposition", "m", Opposition, now + 2, "4-5" ),
+			Event( "pair", "Great pair", "m", Conjunction, now + 40, "4-5", "4-6" ) );
+		var provider = new CalendarProvider();
+		Func<IEnumerable<CalendarEvent>, string[]> ids = events => events.Select( e => e.EventID ).ToArray();
+
+		// Only the shipped categories that some event belongs to: by object first, then by type.
+		var categories = provider.GetCategories();
+		Assert.Equal( new[] { "Jupiter", "The Moon", "Oppositions" }, categories.Select( c => c.Name ) );
+		Assert.Equal( new[] { "giant", "pair" }, ids( provider.GetEvents( categories[0] ) ) );
+		Assert.Equal( new[] { "giant" }, ids( provider.GetEvents( categories[2] ) ) );
+
+		Assert.Equal( new[] { "giant", "pair" }, ids( provider.GetEvents( (IInfoObject)Objects.Instance.FindSolarObjectById( 5 ) ) ) );
+		Assert.Null( provider.GetEvents( (IInfoObject)null ) );
+
+		// Words of the name, the type or an object's title that begin with the text.
+		Assert.Equal( new[] { "giant", "pair" }, ids( provider.GetEvents( "jup" ) ) );
+		Assert.Equal( new[] { "giant", "pair" }, ids( provider.GetEvents( "g" ) ) );
+		Assert.Equal( new[] { "pair" }, ids( provider.GetEvents( "gr" ) ) );
+		Assert.Equal( new[] { "giant" }, ids( provider.GetEvents( "gi" ) ) );
+		Assert.Empty( provider.GetEvents( "upiter" ) );
+		Assert.Equal( new[] { "moon" }, ids( provider.GetEvents( "FULL" ) ) );
+		Assert.Equal( new[] { "open" }, ids( provider.GetEvents( "(obs" ) ) );
+		Assert.Empty( provider.GetEvents( "[" ) );
+
+		Assert.Equal( 1, provider.FindTodayIndex( provider.GetEvents() ) );
+	}
+
+	[FactWithPython]
+	public void UpdateDataDownloadsTheCalendarAndCompletesWhenNothingChanged()
+	{
+		// The server's files: one event of its own, the shipped types and categories.
+		string root = Path.Combine( Application.persistentDataPath, "server" );
+		string files = Path.Combine( root, "www", "calendars", "SolarWalk2", "v6" );
+		WriteEvents( files, Event( "served", "Saturn at opposition", "m", Opposition, 2461317.5, "4-6" ) );
+		foreach( string name in new[] { "eventTypes.txt", "categories.txt" } )
+			File.Copy( Path.Combine( Application.streamingAssetsPath, "calendar", name ), Path.Combine( files, name ) );
+
+		var listener = new TcpListener( IPAddress.Loopback, 0 );
+		listener.Start();
+		int port = ( (IPEndPoint)listener.LocalEndpoint ).Port;
+		listener.Stop();
+		var server = Process.Start( new ProcessStartInfo( Python )
+		{
+			ArgumentList = { Path.Combine( Repository(), "stubs", "servers", "servers.py" ), port.ToString(), root },
+			RedirectStandardOutput = true,
+			RedirectStandardError = true
+		} );
+		var answers = new List<string>();
+		server.ErrorDataReceived += ( sender, line ) => { lock( answers ) answers.Add( line.Data ); };
+		server.BeginErrorReadLine();
+		string url = Environment.GetEnvironmentVariable( "CALENDAR_SERVER_URL" );
+		try
+		{
+			Assert.StartsWith( "serving", server.StandardOutput.ReadLine() );
+			Environment.SetEnvironmentVariable( "CALENDAR_SERVER_URL", "http://localhost:" + port + "/calendars/SolarWalk2/v6/" );
+			var provider = new CalendarProvider();
+			var results = new List<bool>();
+
+			provider.UpdateData( results.Add );
+			FramesUntil( () => results.Count == 1 );
+			Assert.Equal( new[] { true }, results );
+			Assert.Equal( new[] { "served" }, provider.GetEvents().Select( e => e.EventID ) );
+			Assert.Equal( new[] { "Oppositions" }, provider.GetCategories().Select( c => c.Name ) );
+
+			// The server answers "not modified" for all three files.
+			provider.UpdateData( results.Add );
+			FramesUntil( () => results.Count == 2 );
+			Assert.Equal( new[] { true, true }, results );
+			Assert.False( provider.FailedToUpdateData );
+			lock( answers )
+				Assert.Equal( 3, answers.Count( line => line != null && line.Contains( "\" 304 " ) ) );
+			Assert.Equal( new[] { "served" }, provider.GetEvents().Select( e => e.EventID ) );
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable( "CALENDAR_SERVER_URL", url );
+			server.Kill();
+			server.WaitForExit();
+		}
+	}
+
+	[Fact]
+	public void RemindersComeOnePerTenOClockSlotForTheNext30DaysAndGoWhenSwitchedOff()
+	{
+		DateTime today = DateTime.Today;
+		WriteEvents( CacheFolder,
+			Event( "past", "Full Moon", "m", FullMoon, JD( today.AddDays( -1 ).AddHours( 12 ) ) ),
+			Event( "first", "Full Moon", "m", FullMoon, JD( today.AddDays( 2 ).AddHours( 12 ) ) ),
+			Event( "sameSlot", "Full Moon", "m", FullMoon, JD( today.AddDays( 3 ).AddHours( 9 ) ) ),
+			Event( "second", "Full Moon", "m", FullMoon, JD( today.AddDays( 5 ).AddHours( 11 ) ) ),
+			Event( "far", "Full Moon", "m", FullMoon, JD( today.AddDays( 40 ).AddHours( 12 ) ) ) );
+		var other = new NotificationScript.LocalNotification( DateTime.UtcNow.AddDays( 1 ), "other", "other", new Dictionary<string, string> { { "other", "1" } } );
+		Singleton<NotificationScript>.Instance.ScheduleLocalNotifications( new List<NotificationScript.LocalNotification> { other } );
+		var provider = new CalendarProvider();
+		Func<List<NotificationScript.LocalNotification>> reminders = () => Singleton<NotificationScript>.Instance.ScheduledLocalNotifications
+			.Where( n => n.UserInfo.ContainsKey( CalendarProvider.CalendarEventIDKey ) ).ToList();
+
+		// Switched on twice: the reminders are rebuilt, not doubled.
+		provider.UpdateCalendarNotifications( true, true );
+		provider.UpdateCalendarNotifications( true, true );
+		var scheduled = reminders();
+		Assert.Equal( new[] { "first", "second" }, scheduled.Select( n => n.UserInfo[CalendarProvider.CalendarEventIDKey] ) );
+		var tenOClock = new[] { today.AddDays( 2 ).AddHours( 10 ), today.AddDays( 5 ).AddHours( 10 ) };
+		Assert.All( scheduled.Zip( tenOClock ), pair => Assert.Equal( pair.Second, pair.First.FireDate.ToLocalTime(), TimeSpan.FromSeconds( 1 ) ) );
+		Assert.All( scheduled, n => Assert.Equal( "Today: Full Moon", n.Body ) );
+
+		provider.UpdateCalendarNotifications( false, false );
+		Assert.Empty( reminders() );
+		Assert.Contains( other, Singleton<NotificationScript>.Instance.ScheduledLocalNotifications );
+	}
+
+	[Fact]
+	public void TheCalendarListsEventsOpensATappedOneAndShowsItsObjectAtItsTime()
+	{
+		StartScene();
+		// Paid: events of any date open.
+		StoreManager.Instance.SetPaidForTests( true );
+		try
+		{
+			// No event is about the Sun.
+			SkyCore.selection.SelectedObject = Objects.sun;
+			Tap( InterfaceScript.Instance.topBar.MenuButton );
+			Frame( 60 );
+			var calendar = (CalendarView)InterfaceScript.Instance.calendarPanel;
+			Assert.True( calendar.IsOpened );
+			var list = calendar.GetComponentInChildren<CalendarGeneralEventList>();
+			var events = calendar.Provider.GetEvents();
+			Assert.Equal( events, list.Events );
+			Assert.Equal( calendar.Provider.FindTodayIndex( events ), list.TodayIndex );
+
+			// A row well inside the list, the first after the today row if there is one.
+			var rows = Enumerable.Range( 0, list.ItemCount( 0 ) ).Select( i => list.GetItem( 0, i ) as CalendarEventItemView )
+				.Where( row => row != null && Mathf.Abs( row.position.y - list.position.y ) < list.size.y / 2 - 2 * row.size.y ).ToList();
+			var tapped = rows.FirstOrDefault( row => list.GetItem( 0, list.TodayIndex + 1 ) == row ) ?? rows.Last();
+			Tap( tapped );
+			Frame( 80 );
+
+			var details = calendar.GetComponentInChildren<CalendarGeneralEventView>();
+			Assert.NotNull( details );
+			CalendarEvent shown = details.Event;
+			Assert.Equal( tapped.Text, calendar.Provider.Formatter.FormatName( shown ) );
+			Assert.Equal( tapped.Comment, calendar.Provider.Formatter.FormatDate( shown ) );
+
+			Tap( details.InfoList.ViewButton );
+			FramesUntil( () => SkyCore.selection.SelectedObject != Objects.sun );
+			Assert.False( calendar.IsOpened );
+			Assert.Same( shown.SelectedObject, SkyCore.selection.SelectedObject );
+			Assert.Equal( shown.StartDate.Value, TimeManager.Instance.JD, 0.001 );
+		}
+		finally
+		{
+			StoreManager.Instance.SetPaidForTests( false );
+		}
+	}
+
+	[Fact]
+	public void WithoutPremiumOnlyEventsOfTheNext30DaysOpenAndOthersOfferTheStore()
+	{
+		StartScene();
+		Tap( InterfaceScript.Instance.topBar.MenuButton );
+		Frame( 60 );
+		var calendar = (CalendarView)InterfaceScript.Instance.calendarPanel;
+		var list = calendar.GetComponentInChildren<CalendarGeneralEventList>();
+		double now = JD( DateTime.UtcNow );
+		var rows = Enumerable.Range( 0, list.ItemCount( 0 ) ).Select( i => list.GetItem( 0, i ) as CalendarEventItemView ).Where( row => row != null ).ToList();
+		Assert.All( rows, row =>
+		{
+			var ev = list.Events.Single( e => calendar.Provider.Formatter.FormatDate( e ) == row.Comment && calendar.Provider.Formatter.FormatName( e ) == row.Text );
+			Assert.Equal( ev.StartDate < now || ev.StartDate > now + 30, row.IsGrayedOut );
+		} );
+
+		int store = 0;
+		Action toStore = () => store++;
+		calendar.Provider.StoreSelected += toStore;
+		try
+		{
+			var greyed = rows.First( row => row.IsGrayedOut && Mathf.Abs( row.position.y - list.position.y ) < list.size.y / 2 - 2 * row.size.y );
+			Tap( greyed );
+			Frame( 80 );
+			Assert.Equal( 1, store );
+			Assert.Null( calendar.GetComponentInChildren<CalendarGeneralEventView>() );
+		}
+		finally
+		{
+			calendar.Provider.StoreSelected -= toStore;
+		}
+	}
+}

@@ -1,0 +1,172 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Evrerel.Sky;
+using Evrerel.SolarWalk;
+using UnityEngine;
+using Xunit;
+
+public class SurfaceTests : EngineTest
+{
+	// 1 January 2025, 2:24 UT: the same sky in every run.
+	const double StartJD = 2460676.6;
+
+	internal static void Frames( int n )
+	{
+		for( int i = 0; i < n; i++ )
+			EngineLoop.RunFrame();
+	}
+
+	internal static void Tap( float x, float y )
+	{
+		Input.mousePosition = new Vector3( x, y, 0 );
+		Input.SetMouseButton( 0, true );
+		Frames( 1 );
+		Input.SetMouseButton( 0, false );
+		Frames( 1 );
+	}
+
+	/// <summary>
+	/// Starts the program as the player does, at a fixed time. A touch skips the first flight,
+	/// which leaves the camera framing the Earth; the next closes the tutorial.
+	/// </summary>
+	internal static void StartSky()
+	{
+		TimeManager.Instance = null;
+		SolarWalkTimeManager.Instance.JD = StartJD;
+		new GameObject( "SkyCore" ).AddComponent<SkyCore>();
+		Frames( 1 );
+		Tap( 100, 100 );
+		Tap( 100, 100 );
+		Frames( 30 );
+	}
+
+	internal static void Wheel( float wheel )
+	{
+		Input.mousePosition = new Vector3( 100, 100, 0 );
+		Input.SetAxisRaw( "Mouse ScrollWheel", wheel );
+		Frames( 1 );
+		Input.SetAxisRaw( "Mouse ScrollWheel", 0 );
+		Frames( 60 );
+	}
+
+	internal static void FlyTo( string tag )
+	{
+		SkyCore.selection.SelectedObject = Objects.Instance.SolarObjectByTag( tag );
+		Frames( 10 );
+		for( int i = 0; i < 2000 && SkyCore.skyViewer.cameraManager.Flying; i++ )
+			Frames( 1 );
+		Frames( 30 );
+	}
+
+	// What the engine stand-in keeps of a material value; it has no getters.
+	internal static object Value( Material material, string name )
+	{
+		var values = (Dictionary<string, object>)typeof( Material ).GetField( "properties", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( material );
+		object value;
+		return values.TryGetValue( name, out value ) ? value : null;
+	}
+
+	static SolarGameObject Body( string tag )
+	{
+		return SkyCore.solar.FindObjectByTag( tag );
+	}
+
+	static T Surface<T>( string tag ) where T : BaseSurface
+	{
+		return Body( tag ).GetComponentsInChildren<T>( true ).Single();
+	}
+
+	static void AssertShowsSurface( string tag, bool surface )
+	{
+		SolarGameObject body = Body( tag );
+		float min = body.solarObject.MinAllowablePixelSize;
+		Assert.Equal( surface, SkyCore.skyViewer.PixelSize( body.solarObject ) > min );
+		Assert.Equal( surface, body.BodyObject.gameObject.activeSelf );
+		Assert.Equal( !surface, body.GetComponentsInChildren<PointBody>( true ).Single().gameObject.activeSelf );
+	}
+
+	static string MainTexture( BaseSurface surface )
+	{
+		var texture = (Texture)Value( surface.meshRenderer.sharedMaterial, "_MainTex" );
+		return texture == null ? null : texture.name;
+	}
+
+	// Whether the loader still holds the surface's texture of that level: a held one is handed out at once.
+	static bool LoaderHolds( BaseSurface surface, int lod )
+	{
+		var loader = surface.GetComponent<LodResourceLoaderObject>();
+		return LodResourceLoader.MainLoader.EnqueueLoadTextureAsync( Path.Combine( loader.texturesPath, "Main_" ), lod, null, loader.texturesType ).IsCompleted;
+	}
+
+	[Fact]
+	public void AFlightSwapsTheNearBodyToItsSurfaceAndTheFarOneToItsPointFreeingItsSurface()
+	{
+		StartSky();
+		var earth = Surface<EarthSurface>( "Earth" );
+		var mars = Surface<SolidSurface>( "Mars" );
+		AssertShowsSurface( "Earth", true );
+		AssertShowsSurface( "Mars", false );
+		Assert.True( earth.IsReady );
+		Assert.Equal( "Main_3", MainTexture( earth ) );
+		Assert.True( LoaderHolds( earth, 3 ) );
+		Assert.False( mars.IsReady );
+
+		FlyTo( "Mars" );
+		AssertShowsSurface( "Mars", true );
+		AssertShowsSurface( "Earth", false );
+		Assert.True( mars.IsReady );
+		Assert.Equal( "Main_3", MainTexture( mars ) );
+		Assert.True( LoaderHolds( mars, 3 ) );
+		Assert.False( earth.IsReady );
+		Assert.Null( earth.meshFilter.sharedMesh );
+		Assert.Null( MainTexture( earth ) );
+		Assert.False( LoaderHolds( earth, 3 ) );
+	}
+
+	[Fact]
+	public void TheLevelOfDetailFollowsTheOnScreenSize()
+	{
+		StartSky();
+		var earth = Surface<EarthSurface>( "Earth" );
+		Assert.InRange( SkyCore.skyViewer.PixelSize( Objects.earth ), 384, 768 );
+		Assert.Equal( "Main_3", MainTexture( earth ) );
+
+		// The mouse wheel zooms in to twice the size, then out to a quarter of that.
+		foreach( var step in new[] { new { wheel = 1f, min = 768f, max = 1536f, lod = 4 }, new { wheel = -3f, min = 64f, max = 384f, lod = 2 } } )
+		{
+			Wheel( step.wheel );
+			Assert.InRange( SkyCore.skyViewer.PixelSize( Objects.earth ), step.min, step.max );
+			Assert.Equal( "Main_" + step.lod, MainTexture( earth ) );
+			Assert.Equal( "Clouds_" + step.lod, ( (Texture)Value( Surface<CloudsSurface>( "Earth" ).meshRenderer.sharedMaterial, "_CloudsTex" ) ).name );
+		}
+	}
+
+	[Fact]
+	public void TheAtmosphereSetsItsScatteringValuesFromItsFields()
+	{
+		StartSky();
+		var atmosphere = Surface<AtmosphereSurface>( "Earth" );
+		// The inner part is drawn over the loaded surface with the surface's mesh.
+		Material inner = Surface<EarthSurface>( "Earth" ).meshRenderer.sharedMaterials.Single( x => x.name == "Evrerel/AtmosphereInner" );
+		Assert.Equal( atmosphere.Kr * atmosphere.ESun, (float)Value( inner, "_KrESun" ), 6 );
+		Assert.Equal( atmosphere.Km * atmosphere.ESun, (float)Value( inner, "_KmESun" ), 6 );
+		Assert.Equal( atmosphere.Kr * 4 * Mathf.PI, (float)Value( inner, "_Kr4PI" ), 6 );
+		Assert.Equal( atmosphere.Km * 4 * Mathf.PI, (float)Value( inner, "_Km4PI" ), 6 );
+		Assert.Equal( atmosphere.rayleighScaleDepth, (float)Value( inner, "_ScaleDepth" ) );
+		Assert.Equal( 1 / Mathf.Pow( atmosphere.waveLength.r, 4 ), ( (Color)Value( inner, "_InvWaveLength" ) ).r, 3 );
+
+		// The outer shell follows its fields each frame.
+		atmosphere.RayleighStrength = 2;
+		atmosphere.MieSharpness = 1;
+		atmosphere.MieStrength = 3;
+		Frames( 1 );
+		Material outer = atmosphere.meshRenderer.sharedMaterial;
+		Assert.Equal( "Evrerel/AtmosphereOuter", outer.name );
+		Assert.Equal( 2f, Value( outer, "_Rayleigh" ) );
+		// Sharpness 1: asymmetry g = 0.9.
+		var mie = (Vector4)Value( outer, "_Mie" );
+		Assert.Equal( new[] { 1.8, 0.19, 1.81, 3 }, new double[] { mie.x, mie.y, mie.z, mie.w }.Select( x => System.Math.Round( x, 4 ) ) );
+	}
+}
