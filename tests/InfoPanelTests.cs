@@ -1,3 +1,4 @@
+using System.Linq;
 using Evrerel.Interface;
 using Evrerel.Sky;
 using Evrerel.SolarWalk;
@@ -27,5 +28,20 @@ public class InfoPanelTests : EngineTest
 		Assert.Contains( "GenInfo", info.availableItems );
 		Assert.Contains( "Infographics", info.availableItems );
 		Assert.Contains( "Calendar", info.availableItems );
+	}
+
+	[Fact]
+	public void EarthsInfographicsGiveTheirLabelsAndValues()
+	{
+		PlayerPrefs.SetInt( "ShouldShowTutorial", 0 );
+		new GameObject( "SkyCore" ).AddComponent<SkyCore>();
+		EngineLoop.RunFrame();
+
+		var items = InfographicsProvider.GetInfographicsItems( (IInfoObject)Objects.earth ).ToList();
+		var radius = items.First( item => item.Name == "RADIUS" );
+		Assert.Equal( Localization.Localize( "RADIUS_TAG_NAME", "infotags" ), radius.LocalizedName );
+		Assert.Contains( "6", radius.LocalizedValue );
+		Assert.Contains( items, item => item.Name == "DISTANCE_FROM_SUN" );
+		Assert.All( items, item => Assert.False( string.IsNullOrEmpty( item.LocalizedValue ) ) );
 	}
 }
