@@ -106,8 +106,10 @@ public class SearchAndStoreTests : EngineTest
 		Assert.NotNull( picker );
 		Assert.False( events.gameObject.activeSelf );
 
+		picker.TimePickView.timePicker.Time = new TimeStruct( 2461000.5 );
 		Tap( picker.TimePickView.confirmButton );
 		Frame( 90 );
+		Assert.Equal( 2461000.5, TimeManager.Instance.JD, 0.1 );
 		Assert.False( picker.gameObject.activeSelf );
 		Assert.True( events.gameObject.activeSelf );
 		Assert.True( calendar.IsOpened );

@@ -84,7 +84,20 @@ namespace Evrerel.SolarWalk
 				searchProvider.SearchView = searchView;
 			}
 			if (calendarPanel != null)
+			{
 				((CalendarView)calendarPanel).Provider = calendarProvider;
+				// A time picked in the calendar, or its "now", moves the sky's clock.
+				calendarPanel.GetComponentsInChildren<CalendarTimePickView>(true)[0].TimePickView.JdSelected += (jd, close) =>
+				{
+					TimeManager.Instance.JD = jd;
+					close();
+				};
+				calendarPanel.GetComponentsInChildren<CalendarEventsCategoriesView>(true)[0].NowSelected += update =>
+				{
+					TimeManager.Instance.NowMode = true;
+					update();
+				};
+			}
 			// "View" on an event shows its object at the event's time.
 			calendarProvider.OnShowEvent = e =>
 			{
