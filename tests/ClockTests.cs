@@ -6,6 +6,13 @@ using Xunit;
 
 public class ClockTests : EngineTest
 {
+	// The clock is the program's own singleton: the next test gets a new one, not these limits.
+	public override void Dispose()
+	{
+		TimeManager.Instance = null;
+		base.Dispose();
+	}
+
 	static double NowJD()
 	{
 		return DateTime.UtcNow.ToOADate() + 2415018.5;
