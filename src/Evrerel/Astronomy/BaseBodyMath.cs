@@ -1,5 +1,6 @@
 using System;
 using Evrerel.MathLib;
+using Evrerel.Astronomy.Planets.Celestia;
 
 namespace Evrerel.Astronomy
 {
@@ -40,25 +41,29 @@ namespace Evrerel.Astronomy
 			return size;
 		}
 
-		public virtual bool HasRotation()
+		// The rotation, for a body that has one: its rotation model in its body frame. Without one
+		// (HasRotation false) the body keeps the orientation of its frame.
+		protected RotationModel rotationModel;
+		protected ReferenceFrame bodyFrame;
+
+		public bool HasRotation()
 		{
-			return false;
+			return rotationModel != null;
 		}
 
-		// Without a rotation (HasRotation false) the body keeps the orientation of its frame.
-		public virtual double RotationPeriod
+		public double RotationPeriod
 		{
-			get { return double.PositiveInfinity; }
+			get { return rotationModel == null ? double.PositiveInfinity : rotationModel.Period; }
 		}
 
-		public virtual QuaternionD GetEquatorOrientation(double jd)
+		public QuaternionD GetEquatorOrientation(double jd)
 		{
-			return QuaternionD.identity;
+			return rotationModel == null ? QuaternionD.identity : rotationModel.ComputeEquatorOrientation(jd) * bodyFrame.GetOrientation(jd);
 		}
 
-		public virtual QuaternionD GetSpin(double jd)
+		public QuaternionD GetSpin(double jd)
 		{
-			return QuaternionD.identity;
+			return rotationModel == null ? QuaternionD.identity : rotationModel.ComputeSpin(jd);
 		}
 
 		/// <summary>

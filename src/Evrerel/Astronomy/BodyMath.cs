@@ -11,8 +11,6 @@ namespace Evrerel.Astronomy
 	public class BodyMath : BaseBodyMath
 	{
 		readonly Orbit orbit;
-		readonly RotationModel rotationModel;
-		readonly ReferenceFrame bodyFrame;
 		readonly ReferenceFrame orbitFrame;
 
 		public static ReferenceFrame EclipticFrame { get; } = new J2000EclipticFrame();
@@ -63,26 +61,6 @@ namespace Evrerel.Astronomy
 		public override double OrbitSize(double jd)
 		{
 			return orbit == null ? 0 : orbit.BoundingRadius(jd) / 6371.0;
-		}
-
-		public override bool HasRotation()
-		{
-			return rotationModel != null;
-		}
-
-		public override double RotationPeriod
-		{
-			get { return rotationModel.Period; }
-		}
-
-		public override QuaternionD GetEquatorOrientation(double jd)
-		{
-			return rotationModel.ComputeEquatorOrientation(jd) * bodyFrame.GetOrientation(jd);
-		}
-
-		public override QuaternionD GetSpin(double jd)
-		{
-			return rotationModel.ComputeSpin(jd);
 		}
 	}
 }

@@ -23,8 +23,6 @@ namespace Evrerel.Astronomy
 	public class MultiEllipseBodyMath : BaseBodyMath
 	{
 		readonly List<EllipticalOrbit> orbits;
-		readonly RotationModel rotationModel;
-		readonly ReferenceFrame bodyFrame;
 		readonly ReferenceFrame orbitFrame;
 
 		public Func<double, Vector3D> GetCorrection { get; set; }
@@ -128,26 +126,6 @@ namespace Evrerel.Astronomy
 		public override double OrbitSize(double jd)
 		{
 			return OrbitAt(jd).BoundingRadius(jd) / 6371.0;
-		}
-
-		public override bool HasRotation()
-		{
-			return rotationModel != null;
-		}
-
-		public override double RotationPeriod
-		{
-			get { return rotationModel.Period; }
-		}
-
-		public override QuaternionD GetEquatorOrientation(double jd)
-		{
-			return rotationModel.ComputeEquatorOrientation(jd) * bodyFrame.GetOrientation(jd);
-		}
-
-		public override QuaternionD GetSpin(double jd)
-		{
-			return rotationModel.ComputeSpin(jd);
 		}
 	}
 }
