@@ -3,31 +3,31 @@ using UnityEngine;
 
 namespace Evrerel
 {
-	/// <summary>
-	/// What the program needs to know about the device it runs on.
-	/// </summary>
-	public static class Device
-	{
-		/// <summary>
-		/// Graphics tier from 0 to 10 that FeatureAvailability reads. Phones were graded by model;
-		/// the desktop player is the top tier.
-		/// </summary>
-		public static int Quality
-		{
-			get { return 10; }
-		}
+    /// <summary>
+    /// What the program needs to know about the device it runs on.
+    /// </summary>
+    public static class Device
+    {
+        /// <summary>
+        /// Graphics tier from 0 to 10 that FeatureAvailability reads. Phones were graded by model;
+        /// the desktop player is the top tier.
+        /// </summary>
+        public static int Quality
+        {
+            get { return 10; }
+        }
 
-		/// <summary>
-		/// Whether the user's clock shows AM/PM.
-		/// </summary>
-		public static bool Is12HourFormat
-		{
-			get { return CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.Contains("t"); }
-		}
+        /// <summary>
+        /// Whether the user's clock shows AM/PM.
+        /// </summary>
+        public static bool Is12HourFormat
+        {
+            get { return CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.Contains("t"); }
+        }
 
-		public static bool IsPortrait
-		{
-			get { return Screen.height > Screen.width; }
-		}
-	}
+        public static bool IsPortrait
+        {
+            get { return Screen.height > Screen.width; }
+        }
+    }
 }
