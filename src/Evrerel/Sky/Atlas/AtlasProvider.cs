@@ -28,7 +28,7 @@ namespace Evrerel.Sky.Atlas
 		{
 			get
 			{
-				if (instance == null)
+				if( instance == null )
 					instance = new AtlasProvider();
 				return instance;
 			}
@@ -40,38 +40,38 @@ namespace Evrerel.Sky.Atlas
 
 		readonly List<AtlasItem> searchResults = new List<AtlasItem>();
 
-		public void LoadAtlasForPlanet(string planetTag, float planetRadius)
+		public void LoadAtlasForPlanet( string planetTag, float planetRadius )
 		{
-			if (planetTag == planetName)
+			if( planetTag == planetName )
 				return;
 			planetName = planetTag;
 			CurrentAtlas = new PlanetAtlas();
-			CurrentAtlas.LoadAtlas(planetTag, planetRadius);
+			CurrentAtlas.LoadAtlas( planetTag, planetRadius );
 		}
 
-		public void UpdateSearchResults(string text)
+		public void UpdateSearchResults( string text )
 		{
 			SearchMode = text.Length > 0;
 			searchResults.Clear();
-			if (!SearchMode)
+			if( !SearchMode )
 				return;
-			for (int i = 0; i < CurrentAtlas.CategoriesCount; i++)
+			for( int i = 0; i < CurrentAtlas.CategoriesCount; i++ )
 			{
-				var category = CurrentAtlas.GetCategoryByIndex(i);
-				if (Holds(category.name, text) && category.fdIndexes.Count > 0)
-					searchResults.Add(new AtlasItem { Title = category.name, IsGroup = true, featureIndex = category.fdIndexes[0] });
+				var category = CurrentAtlas.GetCategoryByIndex( i );
+				if( Holds( category.name, text ) && category.fdIndexes.Count > 0 )
+					searchResults.Add( new AtlasItem { Title = category.name, IsGroup = true, featureIndex = category.fdIndexes[ 0 ] } );
 			}
-			for (int i = 0; i < CurrentAtlas.FeatureDataCount; i++)
+			for( int i = 0; i < CurrentAtlas.FeatureDataCount; i++ )
 			{
-				var name = CurrentAtlas.GetFeatureDataByIndex(i).name;
-				if (Holds(name, text))
-					searchResults.Add(new AtlasItem { Title = name, featureIndex = i });
+				var name = CurrentAtlas.GetFeatureDataByIndex( i ).name;
+				if( Holds( name, text ) )
+					searchResults.Add( new AtlasItem { Title = name, featureIndex = i } );
 			}
 		}
 
-		static bool Holds(string name, string text)
+		static bool Holds( string name, string text )
 		{
-			return name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
+			return name.IndexOf( text, StringComparison.OrdinalIgnoreCase ) >= 0;
 		}
 
 		public int GetSectionsCount()
@@ -79,27 +79,27 @@ namespace Evrerel.Sky.Atlas
 			return SearchMode ? 1 : CurrentAtlas.CategoriesCount;
 		}
 
-		public int GetItemsCount(int section)
+		public int GetItemsCount( int section )
 		{
-			return SearchMode ? searchResults.Count : CurrentAtlas.GetItemsCountInCategory(section);
+			return SearchMode ? searchResults.Count : CurrentAtlas.GetItemsCountInCategory( section );
 		}
 
-		public AtlasSection GetAtlasSection(int section)
+		public AtlasSection GetAtlasSection( int section )
 		{
-			return new AtlasSection { Title = SearchMode ? string.Empty : CurrentAtlas.GetCategoryByIndex(section).name };
+			return new AtlasSection { Title = SearchMode ? string.Empty : CurrentAtlas.GetCategoryByIndex( section ).name };
 		}
 
-		public AtlasItem GetAtlasItem(int section, int index)
+		public AtlasItem GetAtlasItem( int section, int index )
 		{
-			if (SearchMode)
-				return searchResults[index];
-			int featureIndex = CurrentAtlas.GetItemIndexByIndexInCategory(index, section);
-			return new AtlasItem { Title = CurrentAtlas.GetFeatureDataByIndex(featureIndex).name, featureIndex = featureIndex };
+			if( SearchMode )
+				return searchResults[ index ];
+			int featureIndex = CurrentAtlas.GetItemIndexByIndexInCategory( index, section );
+			return new AtlasItem { Title = CurrentAtlas.GetFeatureDataByIndex( featureIndex ).name, featureIndex = featureIndex };
 		}
 
-		public FeatureData GetFeatureData(int section, int index)
+		public FeatureData GetFeatureData( int section, int index )
 		{
-			return CurrentAtlas.GetFeatureDataByIndex(GetAtlasItem(section, index).featureIndex);
+			return CurrentAtlas.GetFeatureDataByIndex( GetAtlasItem( section, index ).featureIndex );
 		}
 	}
 }

@@ -17,25 +17,25 @@ namespace Evrerel.Sky.Atlas
 		public int kind;
 		public float drawSize;
 
-		public void Save(BinaryWriter writer)
+		public void Save( BinaryWriter writer )
 		{
-			writer.Write(name);
-			writer.Write(realSize);
-			writer.Write(lat);
-			writer.Write(lon);
-			writer.Write(loc.x);
-			writer.Write(loc.y);
-			writer.Write(loc.z);
-			writer.Write(kind);
+			writer.Write( name );
+			writer.Write( realSize );
+			writer.Write( lat );
+			writer.Write( lon );
+			writer.Write( loc.x );
+			writer.Write( loc.y );
+			writer.Write( loc.z );
+			writer.Write( kind );
 		}
 
-		public void Load(BinaryReader reader)
+		public void Load( BinaryReader reader )
 		{
 			name = reader.ReadString();
 			realSize = reader.ReadSingle();
 			lat = reader.ReadSingle();
 			lon = reader.ReadSingle();
-			loc = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+			loc = new Vector3( reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle() );
 			kind = reader.ReadInt32();
 		}
 	}
