@@ -1,3 +1,5 @@
+// Quality stands in for the phone builds' grading of the device by model: it is fixed at the top
+// tier, the desktop player's. The other members read the machine.
 using System.Globalization;
 using UnityEngine;
 
@@ -9,8 +11,7 @@ namespace Evrerel
     public static class Device
     {
         /// <summary>
-        /// Graphics tier from 0 to 10 that FeatureAvailability reads. Phones were graded by model;
-        /// the desktop player is the top tier.
+        /// Graphics tier from 0 to 10 that FeatureAvailability reads.
         /// </summary>
         public static int Quality
         {

@@ -1,10 +1,11 @@
+// Stands in for the device's safe-area query (notches, rounded corners, home bars): the desktop
+// player's window has none, so every inset is 0.
 using UnityEngine;
 
 namespace Evrerel
 {
     /// <summary>
-    /// The screen edges the interface keeps clear of (notches, rounded corners, home bars), in
-    /// pixels. The desktop player's window has none.
+    /// The screen edges the interface keeps clear of, in pixels.
     /// </summary>
     public class SafeZones
     {

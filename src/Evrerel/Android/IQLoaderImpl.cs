@@ -1,7 +1,8 @@
 namespace Evrerel.Android
 {
 	/// <summary>
-	/// A platform's texture loader; QLoaderImpl is the Android one. Nothing calls through it yet.
+	/// The type of a platform's texture loader, which QLoaderImpl, the Android one, implements. It
+	/// declares no members, as no code calls a loader through it.
 	/// </summary>
 	public interface IQLoaderImpl
 	{

@@ -1,3 +1,5 @@
+// Stands in for the receiver of the Android texture plug-in's messages: the desktop player loads
+// no textures through the plug-in, so it has no handlers.
 using UnityEngine;
 
 namespace Evrerel.Android

@@ -1,8 +1,9 @@
+// Stands in for the web-view plug-in, the in-app browser: it keeps the address it was given and
+// whether the page would be shown, and shows nothing.
 namespace Evrerel.Interface
 {
     /// <summary>
-    /// The place of a web page in the interface. There is no browser here: it keeps the address it
-    /// was given and whether it would be shown.
+    /// The place of a web page in the interface.
     /// </summary>
     public class WebView : Control
     {

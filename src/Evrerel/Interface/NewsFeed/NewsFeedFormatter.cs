@@ -47,8 +47,8 @@ namespace Evrerel.Interface.NewsFeed
         }
 
         /// <summary>
-        /// The app a link opens, named by its URL scheme: "starwalk2://..." gives "StarWalk2", any
-        /// other app "SolarWalk2"; a web link has no icon (null).
+        /// The icon key of a link, from its URL scheme: "starwalk2://..." gives "StarWalk2", a link
+        /// into another app its scheme; a web link has no icon (null).
         /// </summary>
         public static string FormatIcon(MediaLink link)
         {
@@ -57,7 +57,7 @@ namespace Evrerel.Interface.NewsFeed
             {
                 return null;
             }
-            return uri.Scheme == "starwalk2" ? "StarWalk2" : "SolarWalk2";
+            return uri.Scheme == "starwalk2" ? "StarWalk2" : uri.Scheme;
         }
     }
 }
