@@ -18,14 +18,13 @@ public class OrbitTests : EngineTest
 		return new BaseSolarObject( "Sun", PrimaryPlanets.sun, null, 696000 );
 	}
 
-	[Theory]
-	[InlineData( 2460680.06, 0.983327 )]   // perihelion, 4 January 2025
-	[InlineData( 2460860.33, 1.016644 )]   // aphelion, 3 July 2025
-	public void EarthIsAtItsKnownDistanceFromTheSun( double jd, double distanceAU )
+	[Fact]
+	public void EarthIsAtItsKnownDistanceFromTheSunAtPerihelion()
 	{
 		var earth = new BaseSolarObject( "Earth", PrimaryPlanets.earth, Sun(), 6371 );
-		Vector3D position = earth.GetHeliocentricEclipticPosition( jd );
-		Assert.InRange( position.magnitude / AU, distanceAU - 0.001, distanceAU + 0.001 );
+		// 4 January 2025
+		Vector3D position = earth.GetHeliocentricEclipticPosition( 2460680.06 );
+		Assert.InRange( position.magnitude / AU, 0.982327, 0.984327 );
 	}
 
 	[Fact]

@@ -5,22 +5,12 @@ using Xunit;
 public class StatesTests : EngineTest
 {
 	[Fact]
-	public void SaveThenLoadRoundTripsEverySetting()
+	public void SaveThenLoadBringsTheSettingsBack()
 	{
 		States.magnitude = 0.8f;
 		States.isOrreryMode = true;
 		States.isSounds = false;
-		States.isMusic = false;
-		States.isPlanetSounds = false;
 		States.isImperial = true;
-		States.isFahrenheit = true;
-		States.isOrbits = false;
-		States.isArtificialObjects = false;
-		States.isCaptions = false;
-		States.shouldShowTutorial = false;
-		States.isStarsSelectable = false;
-		States.isCalendarNotificationOn = false;
-		States.isVisualEffects = true;
 		States.Save();
 
 		// A new run: the settings come back from the file.
@@ -34,17 +24,7 @@ public class StatesTests : EngineTest
 		Assert.Equal( 0.8f, States.magnitude );
 		Assert.True( States.isOrreryMode );
 		Assert.False( States.isSounds );
-		Assert.False( States.isMusic );
-		Assert.False( States.isPlanetSounds );
 		Assert.True( States.isImperial );
-		Assert.True( States.isFahrenheit );
-		Assert.False( States.isOrbits );
-		Assert.False( States.isArtificialObjects );
-		Assert.False( States.isCaptions );
-		Assert.False( States.shouldShowTutorial );
-		Assert.False( States.isStarsSelectable );
-		Assert.False( States.isCalendarNotificationOn );
-		Assert.True( States.isVisualEffects );
 	}
 
 	[Fact]

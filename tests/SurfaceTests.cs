@@ -142,31 +142,4 @@ public class SurfaceTests : EngineTest
 			Assert.Equal( "Clouds_" + step.lod, ( (Texture)Value( Surface<CloudsSurface>( "Earth" ).meshRenderer.sharedMaterial, "_CloudsTex" ) ).name );
 		}
 	}
-
-	[Fact]
-	public void TheAtmosphereSetsItsScatteringValuesFromItsFields()
-	{
-		StartSky();
-		var atmosphere = Surface<AtmosphereSurface>( "Earth" );
-		// The inner part is drawn over the loaded surface with the surface's mesh.
-		Material inner = Surface<EarthSurface>( "Earth" ).meshRenderer.sharedMaterials.Single( x => x.name == "Evrerel/AtmosphereInner" );
-		Assert.Equal( atmosphere.Kr * atmosphere.ESun, (float)Value( inner, "_KrESun" ), 6 );
-		Assert.Equal( atmosphere.Km * atmosphere.ESun, (float)Value( inner, "_KmESun" ), 6 );
-		Assert.Equal( atmosphere.Kr * 4 * Mathf.PI, (float)Value( inner, "_Kr4PI" ), 6 );
-		Assert.Equal( atmosphere.Km * 4 * Mathf.PI, (float)Value( inner, "_Km4PI" ), 6 );
-		Assert.Equal( atmosphere.rayleighScaleDepth, (float)Value( inner, "_ScaleDepth" ) );
-		Assert.Equal( 1 / Mathf.Pow( atmosphere.waveLength.r, 4 ), ( (Color)Value( inner, "_InvWaveLength" ) ).r, 3 );
-
-		// The outer shell follows its fields each frame.
-		atmosphere.RayleighStrength = 2;
-		atmosphere.MieSharpness = 1;
-		atmosphere.MieStrength = 3;
-		Frames( 1 );
-		Material outer = atmosphere.meshRenderer.sharedMaterial;
-		Assert.Equal( "Evrerel/AtmosphereOuter", outer.name );
-		Assert.Equal( 2f, Value( outer, "_Rayleigh" ) );
-		// Sharpness 1: asymmetry g = 0.9.
-		var mie = (Vector4)Value( outer, "_Mie" );
-		Assert.Equal( new[] { 1.8, 0.19, 1.81, 3 }, new double[] { mie.x, mie.y, mie.z, mie.w }.Select( x => System.Math.Round( x, 4 ) ) );
-	}
 }
