@@ -34,7 +34,7 @@ namespace Evrerel.SolarWalk
 
 		public TimeStruct Time
 		{
-			get { return new TimeStruct(TimeStruct.ToJD(year, month, day) + (hour * 60 + minute) / 1440.0); }
+			get { return new TimeStruct(TimeStruct.ToUT(TimeStruct.ToJD(year, month, day) + (hour * 60 + minute) / 1440.0)); }
 			set
 			{
 				Stop();

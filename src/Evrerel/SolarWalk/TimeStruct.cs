@@ -1,10 +1,12 @@
 using System;
+using Evrerel.Sky;
 
 namespace Evrerel.SolarWalk
 {
 	/// <summary>
-	/// A Julian date split into calendar date and time of day (UTC): the Julian calendar before
-	/// 15 October 1582, the Gregorian one from then on; years are astronomical (0 = 1 BC).
+	/// A Julian date split into calendar date and time of day in the local time zone, as the
+	/// calendar's list shows them: the Gregorian calendar throughout; years are astronomical
+	/// (0 = 1 BC).
 	/// </summary>
 	public class TimeStruct
 	{
@@ -12,16 +14,13 @@ namespace Evrerel.SolarWalk
 
 		public TimeStruct(double jd)
 		{
+			jd += TimeUtils.LocalZoneHour(jd) / 24;
 			// Rounded to the minute; the carry can move the date to the next day.
 			double minutes = Math.Round((jd + 0.5 - Math.Floor(jd + 0.5)) * 1440);
 			double z = Math.Floor(jd + 0.5) + Math.Floor(minutes / 1440);
 			minutes %= 1440;
-			double a = z;
-			if (z >= 2299161)
-			{
-				double alpha = Math.Floor((z - 1867216.25) / 36524.25);
-				a = z + 1 + alpha - Math.Floor(alpha / 4);
-			}
+			double alpha = Math.Floor((z - 1867216.25) / 36524.25);
+			double a = z + 1 + alpha - Math.Floor(alpha / 4);
 			double b = a + 1524;
 			double c = Math.Floor((b - 122.1) / 365.25);
 			double d = Math.Floor(365.25 * c);
@@ -41,11 +40,19 @@ namespace Evrerel.SolarWalk
 
 		public double JD
 		{
-			get { return ToJD(Year, Month, Day) + (Hour * 60 + Minute) / 1440.0; }
+			get { return ToUT(ToJD(Year, Month, Day) + (Hour * 60 + Minute) / 1440.0); }
 		}
 
 		/// <summary>
-		/// The Julian date of the start of that day.
+		/// The Julian date (UT) of a local one.
+		/// </summary>
+		internal static double ToUT(double localJD)
+		{
+			return localJD - TimeUtils.LocalZoneHour(localJD - TimeUtils.LocalZoneHour(localJD) / 24) / 24;
+		}
+
+		/// <summary>
+		/// The local Julian date of the start of that day.
 		/// </summary>
 		internal static double ToJD(int year, int month, int day)
 		{
@@ -56,12 +63,8 @@ namespace Evrerel.SolarWalk
 				y -= 1;
 				m += 12;
 			}
-			double b = 0;
-			if (year > 1582 || (year == 1582 && (month > 10 || (month == 10 && day >= 15))))
-			{
-				double century = Math.Floor(y / 100);
-				b = 2 - century + Math.Floor(century / 4);
-			}
+			double century = Math.Floor(y / 100);
+			double b = 2 - century + Math.Floor(century / 4);
 			return Math.Floor(365.25 * (y + 4716)) + Math.Floor(30.6001 * (m + 1)) + day + b - 1524.5;
 		}
 
