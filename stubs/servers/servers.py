@@ -4,8 +4,9 @@
   python3 stubs/servers/servers.py [PORT [ROOT]]     (PORT 8765, ROOT = this folder)
 
 - Files: ROOT/www is served as it is, with Last-Modified and If-Modified-Since (304):
-  the calendar host (/calendars/SolarWalk2/v6/events.txt, eventTypes.txt, categories.txt)
-  and the infographics CDN (/Infographics/version.txt, /Infographics/<ver>/<lang>/<tag>@<scale>.zip).
+  the calendar host (/calendars/SolarWalk2/v6/events.txt, eventTypes.txt, categories.txt),
+  the satellites host (/satellites/<category>.json) and the infographics CDN
+  (/Infographics/version.txt, /Infographics/<ver>/<lang>/<tag>@<scale>.zip).
 - Couch views: /<db>/_design/<design>/_view/<view>?start_key=..&end_key=.. runs the view's map
   over the documents stored in ROOT/couch/<db>.json and returns the rows whose keys lie in the
   range, in couch key order: {"total_rows", "offset", "rows": [{"id", "key", "value"}]}.

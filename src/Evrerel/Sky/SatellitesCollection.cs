@@ -4,15 +4,17 @@ using System.IO;
 using System.Linq;
 using MiniJSON;
 using UnityEngine;
+using Evrerel.Network;
 using Evrerel.Astronomy.Planets.Celestia;
 
 namespace Evrerel.Sky
 {
 	/// <summary>
-	/// The satellite categories of StreamingAssets/Satellites/&lt;name&gt;.json: a localized name key
-	/// and the satellites' mean elements (epoch as a Julian date, mean motion in revolutions per
-	/// day, angles in degrees, in the Earth's mean equator). A satellite the catalogue has no
-	/// SatelliteObject row for is left out. Loaded satellites join Objects' satellite lists.
+	/// The satellite categories of StreamingAssets/Satellites/&lt;name&gt;.json, or of their copies
+	/// downloaded from the satellites server: a localized name key and the satellites' mean
+	/// elements (epoch as a Julian date, mean motion in revolutions per day, angles in degrees, in
+	/// the Earth's mean equator). A satellite the catalogue has no SatelliteObject row for is left
+	/// out. Loaded satellites join Objects' satellite lists.
 	/// </summary>
 	public static class SatellitesCollection
 	{
@@ -38,6 +40,23 @@ namespace Evrerel.Sky
 		static string Folder
 		{
 			get { return Path.Combine(Application.streamingAssetsPath, "Satellites"); }
+		}
+
+		/// <summary>
+		/// Where downloaded categories are kept; a file here is read instead of the shipped one.
+		/// </summary>
+		static string CacheFolder
+		{
+			get { return Path.Combine(Application.temporaryCachePath, "Satellites"); }
+		}
+
+		/// <summary>
+		/// This machine's server (stubs/servers) unless the environment variable
+		/// SATELLITES_SERVER_URL names another.
+		/// </summary>
+		static string ServerUrl
+		{
+			get { return Environment.GetEnvironmentVariable("SATELLITES_SERVER_URL") ?? "http://localhost:8765/satellites/"; }
 		}
 
 		/// <summary>
@@ -73,11 +92,19 @@ namespace Evrerel.Sky
 		}
 
 		/// <summary>
-		/// Reads the category again and tells the listeners.
+		/// Downloads the category's file from the server into the cache; once it is there the
+		/// category is read again from it and the listeners are told. On a failed download the
+		/// loaded satellites stay.
 		/// </summary>
 		public static void SendCategoryRequest(string name)
 		{
-			LoadCategory(name, true, true);
+			DownloadFile.Load(new Uri(ServerUrl + name + ".json"), Path.Combine(CacheFolder, name + ".json"), status =>
+			{
+				if (status == DownloadFile.DownloadStatus.Complete)
+				{
+					LoadCategory(name, true, true);
+				}
+			}, false);
 		}
 
 		/// <summary>
@@ -118,7 +145,11 @@ namespace Evrerel.Sky
 
 		static SatellitesCategory ReadCategory(string name)
 		{
-			string path = Path.Combine(Folder, name + ".json");
+			string path = Path.Combine(CacheFolder, name + ".json");
+			if (!File.Exists(path))
+			{
+				path = Path.Combine(Folder, name + ".json");
+			}
 			if (!File.Exists(path))
 			{
 				Debug.LogWarning("No satellite category " + name);

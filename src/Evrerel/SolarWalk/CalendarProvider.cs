@@ -41,8 +41,9 @@ namespace Evrerel.SolarWalk
         private List<CalendarEvent> _events = new List<CalendarEvent>();
         private Dictionary<string, CalendarEventType> _eventTypes = new Dictionary<string, CalendarEventType>();
         private List<CalendarCategory> _categories = new List<CalendarCategory>();
-        // This machine's server (stubs/servers) unless the environment variable CALENDAR_SERVER_URL names another.
-        private string serverUrl = Environment.GetEnvironmentVariable("CALENDAR_SERVER_URL") ?? "http://localhost:8765/calendars/SolarWalk2/v6/";
+        // This machine's server (stubs/servers) unless the environment variable CALENDAR_SERVER_URL
+        // names another; read at each request, as the provider lives as long as the program.
+        private string serverUrl { get { return Environment.GetEnvironmentVariable("CALENDAR_SERVER_URL") ?? "http://localhost:8765/calendars/SolarWalk2/v6/"; } }
 
         private string TimeZoneKey = "TimeZone";
 

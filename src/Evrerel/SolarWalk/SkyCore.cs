@@ -78,6 +78,10 @@ namespace Evrerel.SolarWalk
 
 			skyViewer.Init();
 			solar.Init();
+			// Once a start, as solar.Init asks for the asteroids and comets: the calendar and the
+			// satellite categories ask their servers for newer files.
+			CalendarProvider.Instance.UpdateData(null);
+			Objects.Instance.RequestSatellites();
 			InterfaceScript.Instance.SetProviders(new SolarWalkSearchProvider(), CalendarProvider.Instance);
 
 			InterfaceScript.Instance.SetOrreryMode(States.isOrreryMode, true);
