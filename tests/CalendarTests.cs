@@ -4,9 +4,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using Evrerel.Interface;
 using Evrerel.Sky;
 using Evrerel.SolarWalk;
@@ -21,32 +18,6 @@ public class CalendarTests : EngineTest
 	const string Conjunction = "42A43680-72F3-C465-8032-FC1940762696";
 	const string Occultation = "D6F59F02-528F-D5EC-9106-928AA714A25E";
 	const string MeteorShower = "7A4EAC91-E739-CA38-A4A2-D61CE0C19C2F";
-
-	/// <summary>
-	/// Runs only where python3 is found, for the local server.
-	/// </summary>
-	class FactWithPythonAttribute : FactAttribute
-	{
-		public FactWithPythonAttribute()
-		{
-			if( Python == null )
-				Skip = "python3 is missing: the local calendar server cannot start";
-		}
-	}
-
-	static string Python
-	{
-		get
-		{
-			return ( Environment.GetEnvironmentVariable( "PATH" ) ?? "" ).Split( Path.PathSeparator )
-				.Select( dir => Path.Combine( dir, "python3" ) ).FirstOrDefault( File.Exists );
-		}
-	}
-
-	static string Repository( [CallerFilePath] string file = "" )
-	{
-		return Path.GetDirectoryName( Path.GetDirectoryName( file ) );
-	}
 
 	static void Frame( int n = 1 )
 	{
@@ -179,34 +150,25 @@ public class CalendarTests : EngineTest
 		Assert.Equal( 1, provider.FindTodayIndex( provider.GetEvents() ) );
 	}
 
-	[FactWithPython]
-	public void UpdateDataDownloadsTheCalendarAndCompletesWhenNothingChanged()
+	// The server's calendar: the shipped types and categories, and these events.
+	static LocalServer CalendarServer( params string[] events )
 	{
-		// The server's files: one event of its own, the shipped types and categories.
-		string root = Path.Combine( Application.persistentDataPath, "server" );
-		string files = Path.Combine( root, "www", "calendars", "SolarWalk2", "v6" );
-		WriteEvents( files, Event( "served", "Saturn at opposition", "m", Opposition, 2461317.5, "4-6" ) );
+		var server = new LocalServer();
+		string files = Path.Combine( server.Root, "www", "calendars", "SolarWalk2", "v6" );
+		WriteEvents( files, events );
 		foreach( string name in new[] { "eventTypes.txt", "categories.txt" } )
 			File.Copy( Path.Combine( Application.streamingAssetsPath, "calendar", name ), Path.Combine( files, name ) );
+		Environment.SetEnvironmentVariable( "CALENDAR_SERVER_URL", server.Url + "/calendars/SolarWalk2/v6/" );
+		return server;
+	}
 
-		var listener = new TcpListener( IPAddress.Loopback, 0 );
-		listener.Start();
-		int port = ( (IPEndPoint)listener.LocalEndpoint ).Port;
-		listener.Stop();
-		var server = Process.Start( new ProcessStartInfo( Python )
-		{
-			ArgumentList = { Path.Combine( Repository(), "stubs", "servers", "servers.py" ), port.ToString(), root },
-			RedirectStandardOutput = true,
-			RedirectStandardError = true
-		} );
-		var answers = new List<string>();
-		server.ErrorDataReceived += ( sender, line ) => { lock( answers ) answers.Add( line.Data ); };
-		server.BeginErrorReadLine();
+	[Fact]
+	public void UpdateDataDownloadsTheCalendarAndCompletesWhenNothingChanged()
+	{
 		string url = Environment.GetEnvironmentVariable( "CALENDAR_SERVER_URL" );
+		using var server = CalendarServer( Event( "served", "Saturn at opposition", "m", Opposition, 2461317.5, "4-6" ) );
 		try
 		{
-			Assert.StartsWith( "serving", server.StandardOutput.ReadLine() );
-			Environment.SetEnvironmentVariable( "CALENDAR_SERVER_URL", "http://localhost:" + port + "/calendars/SolarWalk2/v6/" );
 			var provider = new CalendarProvider();
 			var results = new List<bool>();
 
@@ -221,15 +183,12 @@ public class CalendarTests : EngineTest
 			FramesUntil( () => results.Count == 2 );
 			Assert.Equal( new[] { true, true }, results );
 			Assert.False( provider.FailedToUpdateData );
-			lock( answers )
-				Assert.Equal( 3, answers.Count( line => line != null && line.Contains( "\" 304 " ) ) );
+			Assert.Equal( 3, server.Log.Count( line => line.Contains( "\" 304 " ) ) );
 			Assert.Equal( new[] { "served" }, provider.GetEvents().Select( e => e.EventID ) );
 		}
 		finally
 		{
 			Environment.SetEnvironmentVariable( "CALENDAR_SERVER_URL", url );
-			server.Kill();
-			server.WaitForExit();
 		}
 	}
 
@@ -266,6 +225,11 @@ public class CalendarTests : EngineTest
 	[Fact]
 	public void TheCalendarListsEventsOpensATappedOneAndShowsItsObjectAtItsTime()
 	{
+		// The server has the shipped events and one of its own, which the start downloads.
+		string shipped = File.ReadAllText( Path.Combine( Application.streamingAssetsPath, "calendar", "events.txt" ) );
+		string shippedRows = shipped.Substring( shipped.IndexOf( '[' ) + 1, shipped.LastIndexOf( ']' ) - shipped.IndexOf( '[' ) - 1 );
+		string url = Environment.GetEnvironmentVariable( "CALENDAR_SERVER_URL" );
+		using var server = CalendarServer( Event( "served", "Saturn at opposition", "m", Opposition, JD( DateTime.UtcNow ) + 3, "4-6" ), shippedRows );
 		StartScene();
 		// Paid: events of any date open.
 		StoreManager.Instance.SetPaidForTests( true );
@@ -278,6 +242,8 @@ public class CalendarTests : EngineTest
 			var calendar = (CalendarView)InterfaceScript.Instance.calendarPanel;
 			Assert.True( calendar.IsOpened );
 			var list = calendar.GetComponentInChildren<CalendarGeneralEventList>();
+			FramesUntil( () => list.Events.Any( e => e.EventID == "served" ) );
+			Assert.Contains( list.Events, e => e.EventID == "served" );
 			var events = calendar.Provider.GetEvents();
 			Assert.Equal( events, list.Events );
 			Assert.Equal( calendar.Provider.FindTodayIndex( events ), list.TodayIndex );
@@ -304,6 +270,53 @@ public class CalendarTests : EngineTest
 		finally
 		{
 			StoreManager.Instance.SetPaidForTests( false );
+			Environment.SetEnvironmentVariable( "CALENDAR_SERVER_URL", url );
+		}
+	}
+
+	[Fact]
+	public void TheTimePickersDrumsShowAndTakeTheListsLocalTime()
+	{
+		// The machine's zone is Tokyo's, 9 hours ahead of UTC all year (.NET reads TZ again once its cache is cleared).
+		string zone = Environment.GetEnvironmentVariable( "TZ" );
+		Environment.SetEnvironmentVariable( "TZ", "Asia/Tokyo" );
+		TimeZoneInfo.ClearCachedData();
+		try
+		{
+			StartScene();
+			TimeManager.Instance.JD = JD( new DateTime( 2026, 12, 21, 20, 50, 0, DateTimeKind.Utc ) );
+			Tap( InterfaceScript.Instance.topBar.MenuButton );
+			Frame( 60 );
+			var calendar = (CalendarView)InterfaceScript.Instance.calendarPanel;
+			Tap( calendar.GetComponentInChildren<CalendarGeneralEventList>().TimePickerButton );
+			Frame( 90 );
+			TimePickView view = calendar.GetComponentInChildren<CalendarTimePickView>().TimePickView;
+			DrumTimePicker drums = view.timePicker;
+
+			// The drums show the local time, as the list does; the limits read as the dates they are.
+			Assert.Equal( "Dec 22, 2026 5:50", drums.Time.Format( false ) );
+			Assert.Contains( " from Jan 1, 1000 ", view.transform.Find( "WarningText" ).GetComponent<SpriteText>().Text );
+
+			// The hour drum, the fourth of five, dragged up a row and a bit.
+			float width = drums.size.x * drums.PixelScale;
+			Input.mousePosition = new Vector2( Screen.width / 2 + drums.position.x + width * ( 3.5f / 5 - 0.5f ), Screen.height / 2 + drums.position.y );
+			Input.SetMouseButton( 0, true );
+			Frame();
+			Input.mousePosition += new Vector3( 0, 1.2f * drums.rowHeight * drums.PixelScale, 0 );
+			Frame( 2 );
+			Input.SetMouseButton( 0, false );
+			Frame( 10 );
+			Assert.Equal( "Dec 22, 2026 6:50", drums.Time.Format( false ) );
+
+			// 6:50 in Tokyo is 21:50 UTC.
+			Tap( view.confirmButton );
+			Frame( 90 );
+			Assert.Equal( JD( new DateTime( 2026, 12, 21, 21, 50, 0, DateTimeKind.Utc ) ), TimeManager.Instance.JD, 1e-4 );
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable( "TZ", zone );
+			TimeZoneInfo.ClearCachedData();
 		}
 	}
 

@@ -1,11 +1,7 @@
 using System;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Threading;
 using Evrerel.Astro.DL;
@@ -15,17 +11,9 @@ using Evrerel.Sky;
 using Evrerel.SolarWalk;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class SearchAndStoreTests : EngineTest
 {
-	readonly ITestOutputHelper output;
-
-	public SearchAndStoreTests( ITestOutputHelper output )
-	{
-		this.output = output;
-	}
-
 	static void Frame( int n = 1 )
 	{
 		for( int i = 0; i < n; i++ )
@@ -133,26 +121,47 @@ public class SearchAndStoreTests : EngineTest
 	}
 
 	[Fact]
-	public void ARefreshedSatelliteCategoryReplacesAKnownSatelliteInPlace()
+	public void TheStartTakesTheISSsNewElementsFromTheSatellitesServer()
 	{
-		Start();
-		SolarGameObject iss = SkyCore.solar.FindObjectByTag( "25544" );
-		SolarObject before = iss.solarObject;
+		// The server's category: the shipped one with the ISS half an orbit further on.
+		string category = File.ReadAllText( Path.Combine( Application.streamingAssetsPath, "Satellites", "SLW2_v7.json" ) );
+		Assert.Contains( "\"meanAnomaly\": 293.0182", category );
+		using var server = new LocalServer();
+		server.Write( "www/satellites/SLW2_v7.json", category.Replace( "\"meanAnomaly\": 293.0182", "\"meanAnomaly\": 113.0182" ) );
+		string url = Environment.GetEnvironmentVariable( "SATELLITES_SERVER_URL" );
+		Environment.SetEnvironmentVariable( "SATELLITES_SERVER_URL", server.Url + "/satellites/" );
+		try
+		{
+			// Started as the player starts; the download ends in a later frame.
+			PlayerPrefs.SetInt( "ShouldShowTutorial", 0 );
+			new GameObject( "SkyCore" ).AddComponent<SkyCore>();
+			SolarGameObject iss = SkyCore.solar.FindObjectByTag( "25544" );
+			SolarObject shippedIss = iss.solarObject;
+			var clock = Stopwatch.StartNew();
+			while( iss.solarObject == shippedIss && clock.Elapsed.TotalSeconds < 10 )
+			{
+				Thread.Sleep( 10 );
+				Frame();
+			}
+			Frame();
 
-		Objects.Instance.RequestSatellites();
-		Frame();
-
-		SolarObject after = Objects.Instance.satellitesObj.Single( x => x.id == 25544 );
-		Assert.NotSame( before, after );
-		Assert.Same( iss, SkyCore.solar.FindObjectByTag( "25544" ) );
-		Assert.Same( after, iss.solarObject );
-		Assert.Contains( SkyCore.solar.GetMissions( Objects.earth ), x => x.Mission == after );
-		Assert.DoesNotContain( SkyCore.solar.GetMissions( Objects.earth ), x => x.Mission == before );
-	}
-
-	static string ServerScript( [CallerFilePath] string testFile = "" )
-	{
-		return Path.Combine( Path.GetDirectoryName( Path.GetDirectoryName( testFile ) ), "stubs", "servers", "servers.py" );
+			// The sky shows the new ISS on the same game object, opposite where the shipped one would be.
+			SolarObject newIss = Objects.Instance.satellitesObj.Single( x => x.id == 25544 );
+			Assert.Same( newIss, iss.solarObject );
+			Assert.Contains( SkyCore.solar.GetMissions( Objects.earth ), x => x.Mission == newIss );
+			Vector3D seen = newIss.realPosition - Objects.earth.realPosition;
+			Vector3D shipped = shippedIss.baseObject.GetHeliocentricEclipticPosition( TimeManager.Instance.JD ) - Objects.earth.realPosition;
+			Assert.True( Vector3D.Distance( seen, -shipped ) < 0.01 * seen.magnitude );
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable( "SATELLITES_SERVER_URL", url );
+			// The catalogue outlives the test: the next tests get the shipped ISS back.
+			string downloaded = Path.Combine( Application.temporaryCachePath, "Satellites" );
+			if( Directory.Exists( downloaded ) )
+				Directory.Delete( downloaded, true );
+			SatellitesCollection.LoadCategory( SolarScript.MainCategoryName, false, true );
+		}
 	}
 
 	[Fact]
@@ -168,34 +177,12 @@ public class SearchAndStoreTests : EngineTest
 			W = catalogue.argOfPericenter, MA = meanAnomaly, QR = a * (1 - e), Tp = epoch - meanAnomaly / meanMotion, N = meanMotion, TA = 0, AD = a * (1 + e) };
 		var doc = new { _id = "2000253", spk_id = 2000253, subtype = "asteroid", name = catalogue.name, info = "", info_url = "", elements = new[] { elements } };
 
-		string root = Path.Combine( Path.GetTempPath(), "solar-couch-" + Guid.NewGuid().ToString( "N" ) );
-		Directory.CreateDirectory( Path.Combine( root, "www" ) );
-		Directory.CreateDirectory( Path.Combine( root, "couch" ) );
-		File.WriteAllText( Path.Combine( root, "couch", "evrerel-horizons.json" ), JsonSerializer.Serialize( new[] { doc } ) );
-		var listener = new TcpListener( IPAddress.Loopback, 0 );
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-
-		var start = new ProcessStartInfo( "python3" ) { RedirectStandardOutput = true, UseShellExecute = false };
-		foreach( string arg in new[] { ServerScript(), port.ToString(), root } )
-			start.ArgumentList.Add( arg );
-		Process server;
-		try
-		{
-			server = Process.Start( start );
-		}
-		catch( Win32Exception )
-		{
-			output.WriteLine( "SKIPPED: python3 is not available, so the local couch server (stubs/servers/servers.py) cannot run." );
-			Directory.Delete( root, true );
-			return;
-		}
+		using var server = new LocalServer();
+		server.Write( "couch/evrerel-horizons.json", JsonSerializer.Serialize( new[] { doc } ) );
 		string url = Paths.CouchServerURL;
 		try
 		{
-			Assert.StartsWith( "serving", server.StandardOutput.ReadLine() );
-			Paths.CouchServerURL = "http://localhost:" + port;
+			Paths.CouchServerURL = server.Url;
 			Start();
 			var clock = Stopwatch.StartNew();
 			while( !ObjectsDB.GetElliptical( 2000253 ).fromServer && clock.Elapsed.TotalSeconds < 20 )
@@ -219,9 +206,6 @@ public class SearchAndStoreTests : EngineTest
 		finally
 		{
 			Paths.CouchServerURL = url;
-			server.Kill();
-			server.WaitForExit();
-			Directory.Delete( root, true );
 		}
 	}
 }
