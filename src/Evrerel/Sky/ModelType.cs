@@ -1,13 +1,13 @@
 namespace Evrerel.Sky
 {
 	/// <summary>
-	/// The 3D model of a body, as the hasModel column numbers it: none (a point only), the shared
-	/// default mesh, or a mesh of its own.
+	/// The 3D model of a body, as the hasModel column numbers it: the shared default mesh (also
+	/// the type of every craft, which sets none), a mesh of its own, or none (no bodies at all).
 	/// </summary>
 	public enum ModelType
 	{
-		None = 0,
-		Simple = 1,
-		Custom = 2
+		Simple = 0,
+		Custom = 1,
+		None = 2
 	}
 }
