@@ -37,7 +37,7 @@ public class CatalogueTests : EngineTest
 			{ SkyObjectType.Dwarf, 4 },
 			{ SkyObjectType.Comet, 5 },
 			{ SkyObjectType.Satellite, 3 },     // Satellites/SLW2_v7.json
-			{ SkyObjectType.Mission, 41 },      // the entries of Missions/Missions.json with an orbit, Santa among them
+			{ SkyObjectType.Mission, Objects.Instance.santa == null ? 40 : 41 },   // the entries of Missions/Missions.json with an orbit, Santa in its season
 		};
 		Assert.Equal( expected, Objects.Instance.map.ToDictionary( pair => pair.Key, pair => pair.Value.Count ) );
 

@@ -41,15 +41,18 @@ namespace Evrerel.Sky
 			name = (string)entry["name"];
 			type = (string)entry["type"];
 			Icon = entry.ContainsKey("icon") ? (string)entry["icon"] : null;
-			launchJD = Number(entry, "launchJD");
-			stopJD = entry.ContainsKey("stopJD") ? Number(entry, "stopJD") : double.PositiveInfinity;
+			// Santa's entry is dated in one year: the sleigh flies on the same days of every year.
+			DateTime launch = TimeUtils.JDToUTC(Number(entry, "launchJD"));
+			double shift = id == 0 ? (launch.AddYears(DateTime.Now.Year - launch.Year) - launch).TotalDays : 0;
+			launchJD = Number(entry, "launchJD") + shift;
+			stopJD = entry.ContainsKey("stopJD") ? Number(entry, "stopJD") + shift : double.PositiveInfinity;
 			launchSiteID = (int)Number(entry, "launchSiteID");
 			tagLinks = new List<ObjectLink>();
 			if (entry.ContainsKey("links"))
 			{
 				foreach (Dictionary<string, object> link in (List<object>)entry["links"])
 				{
-					tagLinks.Add(new ObjectLink { objID = (string)link["obj"], startJD = Number(link, "start"), endJD = Number(link, "end") });
+					tagLinks.Add(new ObjectLink { objID = (string)link["obj"], startJD = Number(link, "start") + shift, endJD = Number(link, "end") + shift });
 				}
 			}
 			var orbit = entry.ContainsKey("orbit") ? (Dictionary<string, object>)entry["orbit"] : null;

@@ -42,7 +42,8 @@ namespace Evrerel.Sky
 		}
 
 		/// <summary>
-		/// The entries linked to the object (by its "type-id" key), as a new list.
+		/// The entries linked to the object (by its "type-id" key), as a new list; Santa's only while
+		/// the sleigh of Objects.FillSanta flies.
 		/// </summary>
 		public List<MissionData> GetMissionsForObject(SkyObject obj)
 		{
@@ -52,7 +53,7 @@ namespace Evrerel.Sky
 			}
 			var solar = obj as SolarObject;
 			string key = solar != null ? solar.objString : (int)obj.type + "-" + obj.id;
-			return missions.Where(x => x.tagLinks.Any(link => link.objID == key)).ToList();
+			return missions.Where(x => x.tagLinks.Any(link => link.objID == key) && (x.id != 0 || Objects.Instance.santa != null)).ToList();
 		}
 
 		/// <summary>

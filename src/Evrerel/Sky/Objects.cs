@@ -475,12 +475,13 @@ namespace Evrerel.Sky
             ClearMissionObjects(null);
             // Missions without OrbitData are left out. A mission that fails to build is logged and
             // skipped, and the rest are still added.
-            var usable = provider.AllMissions.Where(x => x.OrbitData != null);
+            // Mission 0 is the sleigh FillSanta made, left out outside its season.
+            var usable = provider.AllMissions.Where(x => x.OrbitData != null && (x.id != 0 || santa != null));
             foreach (MissionData md in usable)
             {
                 try
                 {
-                    MissionSolarObject mso = MissionSolarObject.CreateFromMissionData(md);
+                    MissionSolarObject mso = md.id == 0 ? santa : MissionSolarObject.CreateFromMissionData(md);
                     missionObjects.Add(mso);
                     map[SkyObjectType.Mission].Add(mso);
                 }

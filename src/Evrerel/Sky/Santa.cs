@@ -1,9 +1,13 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace Evrerel.Sky
 {
 	/// <summary>
-	/// Santa's sleigh, shown from 16 to 26 December.
+	/// Santa's sleigh: mission 0 of the mission list, flown by its SantaOrbitBuilder. Objects.FillSanta
+	/// makes it from 16 to 26 December.
 	/// </summary>
-	public class Santa : SkyObject
+	public class Santa : MissionSolarObject
 	{
 		/// <summary>
 		/// The sleigh is framed like a craft of 10 km (in Earth radii).
@@ -13,15 +17,13 @@ namespace Evrerel.Sky
 			get { return 10 / 6371.0; }
 		}
 
-		public Santa()
+		public Santa() : this(MissionDataProvider.Instance.AllMissions.First(x => x.id == 0))
 		{
-			id = 0;
-			name = "Santa";
 		}
 
-		public override SkyObjectType type
+		Santa(MissionData data) : base(0, data.name, new BaseSolarObject(data.name, new List<SolarOrbit>(), 10), true)
 		{
-			get { return SkyObjectType.Mission; }
+			baseObject.orbits = new SantaOrbitBuilder().CreateOrbits(this, data, Objects.earth);
 		}
 	}
 }
