@@ -4,6 +4,7 @@ using Evrerel.Sky;
 using Evrerel.SolarWalk;
 using UnityEngine;
 using Xunit;
+using static SurfaceTests;
 
 public class InfoPanelTests : EngineTest
 {
@@ -43,5 +44,43 @@ public class InfoPanelTests : EngineTest
 		Assert.Contains( "6", radius.LocalizedValue );
 		Assert.Contains( items, item => item.Name == "DISTANCE_FROM_SUN" );
 		Assert.All( items, item => Assert.False( string.IsNullOrEmpty( item.LocalizedValue ) ) );
+	}
+
+	static void Tap( Control control )
+	{
+		SurfaceTests.Tap( Screen.width / 2f + control.position.x, Screen.height / 2f + control.position.y );
+	}
+
+	/// <summary>
+	/// A craft sets no model type of its own and takes the enum's default, which has bodies: a mission picked
+	/// in the panel is drawn where it is, and its Figures section shows.
+	/// </summary>
+	[Fact]
+	public void AMissionPickedInTheInfoPanelIsDrawnWhereItIsAndShowsItsFigures()
+	{
+		StartSky();
+		StoreManager.Instance.SetPaidForTests( true );
+		try
+		{
+			Tap( InterfaceScript.Instance.topBar.InfoButton );
+			Frames( 30 );
+			var info = (InfoView)InterfaceScript.Instance.infoPanel;
+			Tap( info.GetComponentsInChildren<Button>().Single( x => x.name == "MenuMissions" ) );
+			Frames( 60 );
+			var list = info.GetComponentsInChildren<MissionList>().Single();
+			Tap( list.GetItem( 0, list.missionItems.FindIndex( x => x.name == "ACE" ) ) );
+			Frames( 60 );
+
+			var ace = (SolarObject)SkyCore.selection.SelectedObject;
+			Assert.Equal( "ACE", ace.name );
+			BaseBody body = SkyCore.solar.GetSolarGameObject( ace ).GetComponentsInChildren<BaseBody>().Single();
+			Assert.True( body.IsVisible );
+			Assert.True( Vector3.Distance( (Vector3)ace.position, body.transform.position ) < 1e-6f );
+			Assert.Contains( "Figures", InfoProvider.Instance.availableItems );
+		}
+		finally
+		{
+			StoreManager.Instance.SetPaidForTests( false );
+		}
 	}
 }

@@ -91,6 +91,42 @@ public class SearchAndStoreTests : EngineTest
 		Assert.Equal( "Mars", SkyCore.selection.SelectedObject.name );
 	}
 
+	/// <summary>
+	/// The sleigh is the Santa that Objects.FillSanta makes from 16 to 26 December: the sky and search show
+	/// that one in its season and none out of it, whatever the day the test runs.
+	/// </summary>
+	[Fact]
+	public void TheSleighInTheSkyAndInSearchIsTheOneFillSantaMade()
+	{
+		Start();
+		StoreManager.Instance.SetPaidForTests( true );
+		try
+		{
+			Santa santa = Objects.Instance.santa;
+			Assert.Same( santa, SkyCore.solar.FindObjectByTag( "Santa" )?.solarObject );
+			Tap( Screen.width / 2, Screen.height - 10 );
+			SearchView view = InterfaceScript.Instance.searchPanel.GetComponentInChildren<SearchView>();
+			view.Search( "Santa" );
+			Frame();
+			var found = view.CurrentTab[0].Items.Select( x => ((SolarWalkSearchItem)x).SkyObject ).Where( x => x.name == "Santa" );
+			Assert.Equal( santa == null ? new SkyObject[0] : new SkyObject[] { santa }, found.Distinct() );
+			if( santa == null )
+				return;
+
+			TapRow( view, "Santa" );
+			Frame( 10 );
+			for( int i = 0; i < 2000 && SkyCore.skyViewer.cameraManager.Flying; i++ )
+				Frame();
+			Frame( 30 );
+			Assert.Same( santa, SkyCore.selection.SelectedObject );
+			Assert.NotEmpty( SkyCore.solar.FindObjectByTag( "Santa" ).GetComponentsInChildren<SantaSurface>() );
+		}
+		finally
+		{
+			StoreManager.Instance.SetPaidForTests( false );
+		}
+	}
+
 	[Fact]
 	public void TheCalendarsTimePickerConfirmsAndIsDismissed()
 	{
