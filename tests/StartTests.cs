@@ -22,10 +22,13 @@ public class StartTests : EngineTest
 		new GameObject( "SkyCore" ).AddComponent<SkyCore>();
 	}
 
-	// The first flight, then the tutorial of a first run closed, as a user closes it.
-	static void StartAndFly()
+	// The first flight (from the clock of a new run, or from jd), then the tutorial of a first run closed, as a
+	// user closes it.
+	static void StartAndFly( double? jd = null )
 	{
 		Start();
+		if( jd != null )
+			TimeManager.Instance.JD = jd.Value;
 		Frames( FirstFlightFrames );
 		InterfaceScript.Instance.CloseAll();
 		Frames( 60 );
@@ -53,6 +56,22 @@ public class StartTests : EngineTest
 		return SkyCore.skyViewer.FollowObject.name + "/" + SkyCore.skyViewer.FollowTaggedObject.GetTag();
 	}
 
+	// A tap where the body is drawn.
+	static void TapWhereDrawn( SolarObject body )
+	{
+		Vector3D direction = body.GetDirection( SkyCore.skyViewer );
+		Vector3D centred = SkyCore.skyViewer.WorldToScreenCenteredPoint( ref direction );
+		var point = new Vector3( (float)centred.x + Screen.width / 2f, (float)centred.y + Screen.height / 2f, 0 );
+		Assert.InRange( point.x, 0, Screen.width );
+		Assert.InRange( point.y, 0, Screen.height );
+
+		Input.mousePosition = point;
+		Input.SetMouseButton( 0, true );
+		Frames( 1 );
+		Input.SetMouseButton( 0, false );
+		Frames( 1 );
+	}
+
 	[Fact]
 	public void TheStartSelectsEarthEndsTheFirstFlightAndRunsTheClock()
 	{
@@ -76,18 +95,21 @@ public class StartTests : EngineTest
 		Wheel( -3 );
 
 		SolarObject mars = Objects.Instance.SolarObjectByTag( "Mars" );
-		Vector3D direction = mars.GetDirection( SkyCore.skyViewer );
-		Vector3D centred = SkyCore.skyViewer.WorldToScreenCenteredPoint( ref direction );
-		var point = new Vector3( (float)centred.x + Screen.width / 2f, (float)centred.y + Screen.height / 2f, 0 );
-		Assert.InRange( point.x, 0, Screen.width );
-		Assert.InRange( point.y, 0, Screen.height );
-
-		Input.mousePosition = point;
-		Input.SetMouseButton( 0, true );
-		Frames( 1 );
-		Input.SetMouseButton( 0, false );
-		Frames( 1 );
+		TapWhereDrawn( mars );
 		Assert.Same( mars, SkyCore.selection.SelectedObject );
+	}
+
+	[Fact]
+	public void ATapOnALockedBodyOpensTheStoreAndKeepsTheSelection()
+	{
+		// A day on which Ceres, locked without the premium subscription, is in view at that stage.
+		StartAndFly( 2461200.5 );
+		Assert.Equal( "Sun/base", Step( -3 ) );
+		Wheel( -3 );
+
+		TapWhereDrawn( Objects.Instance.SolarObjectByTag( "Ceres" ) );
+		Assert.True( InterfaceScript.Instance.storePanel.IsOpened );
+		Assert.Same( Objects.earth, SkyCore.selection.SelectedObject );
 	}
 
 	[Fact]

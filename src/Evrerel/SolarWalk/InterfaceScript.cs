@@ -10,8 +10,9 @@ namespace Evrerel.SolarWalk
 	/// The interface root (the scene object "Interface"). It lays out the controls below it, hands
 	/// a tap on the sky to the selection, switches the orrery, holds the top bar and opens and
 	/// closes the panels: info (the top bar's info button), search (its title), calendar (its menu
-	/// button) and, on the first start, the tutorial. The top bar and the panels are copies of the
-	/// prefabs the inspector fields name; a panel starts closed.
+	/// button), the store (its sale button, or a locked pick) and, on the first start, the
+	/// tutorial. The top bar and the panels are copies of the prefabs the inspector fields name; a
+	/// panel starts closed.
 	/// </summary>
 	public class InterfaceScript : MonoBehaviour
 	{
@@ -20,6 +21,11 @@ namespace Evrerel.SolarWalk
 		/// </summary>
 		const float OrreryTime = 1f;
 
+		/// <summary>
+		/// The store's product: the premium subscription, which unlocks every object.
+		/// </summary>
+		const string PremiumProduct = "premium";
+
 		public static InterfaceScript Instance { get; private set; }
 
 		public TopBar topBar;
@@ -27,6 +33,7 @@ namespace Evrerel.SolarWalk
 		public Panel searchPanel;
 		public Panel calendarPanel;
 		public Panel tutorialPanel;
+		public Panel storePanel;
 
 		readonly List<Panel> panels = new List<Panel>();
 		readonly AnimatedFloat orreryProgress = new AnimatedFloat();
@@ -71,6 +78,7 @@ namespace Evrerel.SolarWalk
 			searchPanel = Create(searchPanel);
 			calendarPanel = Create(calendarPanel);
 			tutorialPanel = Create(tutorialPanel);
+			storePanel = Create(storePanel);
 
 			searchProvider.ItemSelected += item =>
 			{
@@ -105,6 +113,20 @@ namespace Evrerel.SolarWalk
 				SkyCore.selection.SelectObjectFromSearch(e.SelectedObject, SelectTime.Exact(e.StartDate.Value));
 			};
 
+			// A locked body tapped, a locked or store row of the search, a locked mission of the info
+			// panel and a greyed calendar event open the store; a change of the paid state drops the
+			// search's store rows. The providers outlive a start, so a handler is added once.
+			if (storePanel != null)
+				storePanel.GetComponentsInChildren<PremiumButton>(true)[0].StoreId = PremiumProduct;
+			SkyCore.selection.StoreSelected += OpenStore;
+			searchProvider.StoreSelected += OpenStore;
+			InfoProvider.Instance.StoreSelected -= OpenStore;
+			InfoProvider.Instance.StoreSelected += OpenStore;
+			calendarProvider.StoreSelected -= OpenStore;
+			calendarProvider.StoreSelected += OpenStore;
+			StoreManager.Instance.OnSubscriptionChanged -= SubscriptionChanged;
+			StoreManager.Instance.OnSubscriptionChanged += SubscriptionChanged;
+
 			if (topBar != null)
 			{
 				topBar.BackButton.OnButtonClick += b => SkyCore.selection.SelectPrevious();
@@ -118,6 +140,7 @@ namespace Evrerel.SolarWalk
 				};
 				topBar.TitleButton.OnButtonClick += b => Open(searchPanel);
 				topBar.MenuButton.OnButtonClick += b => Open(calendarPanel);
+				topBar.SaleButton.OnButtonClick += b => OpenStore();
 			}
 
 			if (States.shouldShowTutorial && tutorialPanel != null)
@@ -195,6 +218,17 @@ namespace Evrerel.SolarWalk
 		{
 			if (panel != null)
 				panel.Open();
+		}
+
+		static void OpenStore()
+		{
+			Instance.Open(Instance.storePanel);
+		}
+
+		static void SubscriptionChanged()
+		{
+			Instance.searchProvider.UpdateStoreItems();
+			Instance.searchProvider.SearchView.ResetContent();
 		}
 
 		void OpenInfo()
