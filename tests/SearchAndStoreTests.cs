@@ -49,9 +49,10 @@ public class SearchAndStoreTests : EngineTest
 		Frame();
 	}
 
-	// A tap on the middle of a control as laid out (one design unit is a pixel at this dpi).
+	// A tap on the middle of a control as laid out in a frame (one design unit is a pixel at this dpi).
 	static void Tap( Control control )
 	{
+		Frame();
 		Tap( Screen.width / 2 + control.position.x, Screen.height / 2 + control.position.y );
 	}
 
@@ -59,36 +60,52 @@ public class SearchAndStoreTests : EngineTest
 	static void TapRow( SearchView view, string name )
 	{
 		Frame();
-		var items = view.CurrentTab[0].Items;
-		Tap( view.GetItem( 0, Enumerable.Range( 0, items.Count ).First( i => ((SolarWalkSearchItem)items[i]).SkyObject.name == name ) ) );
+		var sections = view.CurrentTab.Sections;
+		int s = Enumerable.Range( 0, sections.Count ).First( i => sections[i].Items.Any( x => ((SolarWalkSearchItem)x).SkyObject.name == name ) );
+		var items = sections[s].Items;
+		Tap( view.GetItem( s, Enumerable.Range( 0, items.Count ).First( i => ((SolarWalkSearchItem)items[i]).SkyObject.name == name ) ) );
+	}
+
+	// Text typed into the field that has the focus, as the keyboard gives it in a frame.
+	static void Type( string text )
+	{
+		Input.inputString = text;
+		Frame( 2 );
 	}
 
 	[Fact]
-	public void ASearchForMarsFindsAndSelectsItAndALockedPickGoesToTheStore()
+	public void TypingASearchFindsTitanAndSelectsItTheBackControlLeavesAGroupAndALockedPickOpensTheStore()
 	{
 		Start();
 		// The title in the top bar opens the search panel.
-		Tap( Screen.width / 2, Screen.height - 10 );
+		Tap( InterfaceScript.Instance.topBar.TitleButton );
 		Panel panel = InterfaceScript.Instance.searchPanel;
 		Assert.True( panel.IsOpened );
 		SearchView view = panel.GetComponentInChildren<SearchView>();
-		var provider = (SolarWalkSearchProvider)view.Provider;
+		SearchTab top = view.CurrentTab;
+		GameObject back = panel.transform.Find( "SearchBar/BackButton" ).gameObject;
+		Assert.False( back.activeSelf );
+		TapRow( view, "dwarfs" );
+		Assert.Same( top, view.CurrentTab.Parent );
+		Tap( back.GetComponent<Button>() );
+		Assert.Same( top, view.CurrentTab );
 
-		view.Search( "Mars" );
-		Assert.Same( provider.SearchResults, view.CurrentTab );
-		TapRow( view, "Mars" );
+		Control field = panel.transform.Find( "SearchBar/SearchBar/EditField" ).GetComponent<Control>();
+		Tap( field );
+		Type( "ti" );
+		Type( "tan" );
+		TapRow( view, "Titan" );
 		Frame( 60 );
-		Assert.Equal( "Mars", SkyCore.selection.SelectedObject.name );
+		Assert.Equal( "Titan", SkyCore.selection.SelectedObject.name );
 		Assert.False( panel.IsOpened );
 
-		int storeSelected = 0;
-		provider.StoreSelected += () => storeSelected++;
-		Tap( Screen.width / 2, Screen.height - 10 );
-		view.Search( "Vesta" );
+		Tap( InterfaceScript.Instance.topBar.TitleButton );
+		Tap( field );
+		Type( "\b\b\b\b\bVesta" );
 		TapRow( view, "Vesta" );
 		Frame( 60 );
-		Assert.Equal( 1, storeSelected );
-		Assert.Equal( "Mars", SkyCore.selection.SelectedObject.name );
+		Assert.True( InterfaceScript.Instance.storePanel.IsOpened );
+		Assert.Equal( "Titan", SkyCore.selection.SelectedObject.name );
 	}
 
 	[Fact]

@@ -15,6 +15,10 @@ namespace UnityEngine
 		// Set: stand-in only. Screen pixels, origin at the bottom left.
 		public static Vector3 mousePosition { get; set; }
 
+		// Set: stand-in only. The characters typed this frame ('\b' backspace, '\n' or '\r' return), read during the
+		// next frame the EngineLoop runs.
+		public static string inputString { get; set; } = string.Empty;
+
 		public static float GetAxisRaw(string axisName)
 		{
 			float value;
@@ -55,6 +59,7 @@ namespace UnityEngine
 		internal static void EndFrame()
 		{
 			keysUp.Clear();
+			inputString = string.Empty;
 		}
 
 		internal static void Reset()
@@ -64,6 +69,7 @@ namespace UnityEngine
 			keysUp.Clear();
 			touchCount = 0;
 			mousePosition = Vector3.zero;
+			inputString = string.Empty;
 		}
 	}
 

@@ -4,8 +4,9 @@ using UnityEngine;
 namespace Evrerel.Interface
 {
     /// <summary>
-    /// A one-line edit field; every change of its text raises OnTextChanged. Hidden, it keeps its
-    /// text but takes no input.
+    /// A one-line edit field; every change of its text raises OnTextChanged. A tap gives it the
+    /// focus: then it takes the typed text each frame, as Unity's Input.inputString gives it on the
+    /// desktop (backspace deletes, return ends the edit). Hidden, it keeps its text but takes no input.
     /// </summary>
     public class EditText : Control
     {
@@ -13,6 +14,9 @@ namespace Evrerel.Interface
         string text = string.Empty;
 
         bool visible = true;
+
+        // The field that takes the typed text.
+        static EditText focused;
 
         public event Action<EditText, string> OnTextChanged;
 
@@ -48,6 +52,37 @@ namespace Evrerel.Interface
         public void SetVisibility(bool value)
         {
             visible = value;
+        }
+
+        public override void OnClick(Vector2 pos)
+        {
+            focused = this;
+        }
+
+        void Update()
+        {
+            if (focused != this || !IsVisible)
+            {
+                return;
+            }
+            string typed = text;
+            foreach (char c in Input.inputString)
+            {
+                if (c == '\b')
+                {
+                    typed = typed.Length > 0 ? typed.Substring(0, typed.Length - 1) : typed;
+                }
+                else if (c == '\n' || c == '\r')
+                {
+                    focused = null;
+                    break;
+                }
+                else
+                {
+                    typed += c;
+                }
+            }
+            SetText(typed);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace Evrerel.SolarWalk
 			if (searchPanel != null)
 			{
 				SearchView searchView = searchPanel.GetComponentsInChildren<SearchView>(true)[0];
-				searchView.Provider = searchProvider;
+				((SearchPanel)searchPanel).Provider = searchProvider;
 				searchProvider.SearchView = searchView;
 			}
 			if (calendarPanel != null)

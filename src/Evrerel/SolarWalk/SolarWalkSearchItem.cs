@@ -26,7 +26,7 @@ namespace Evrerel.SolarWalk
                 this.searchTexts = searchTexts;
         }
 
-        public SkyObject SkyObject { get; private set; }
+        public SkyObject SkyObject { get; set; }
 
         public SelectTime SelectTime { get; private set; }
 

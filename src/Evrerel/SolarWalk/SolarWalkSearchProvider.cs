@@ -210,6 +210,12 @@ namespace Evrerel.SolarWalk
                 return true;
             }
           
+            // A refreshed satellite is a new object of the same tag (SolarScript.UpdateSatellites):
+            // the row, made for the old one, takes the object the sky now moves.
+            var walkItem = (SolarWalkSearchItem)searchItem;
+            var inSky = walkItem.SkyObject is SatelliteSolarObject ? SolarScript.FindObjectByTag(walkItem.SkyObject.tag) : null;
+            if (inSky != null)
+                walkItem.SkyObject = inSky.solarObject;
             SkyObject obj = ((SolarWalkSearchItem)searchItem).SkyObject;
             // Nothing happens unless someone subscribes to ItemSelected; locked objects send the
             // user to the store instead.
