@@ -28,6 +28,8 @@ public class InfoPanelTests : EngineTest
 		Assert.Contains( "GenInfo", info.availableItems );
 		Assert.Contains( "Infographics", info.availableItems );
 		Assert.Contains( "Calendar", info.availableItems );
+		// The panel's "body - section" title stays in the top bar.
+		Assert.StartsWith( info.Title + " - ", topBar.Title.Text );
 	}
 
 	[Fact]

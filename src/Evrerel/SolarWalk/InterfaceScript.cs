@@ -43,6 +43,9 @@ namespace Evrerel.SolarWalk
 		SolarWalkSearchProvider searchProvider;
 		CalendarProvider calendarProvider;
 
+		// The selection the top bar's title was last set for; null when info mode ends.
+		SkyObject titled;
+
 		void Awake()
 		{
 			Instance = this;
@@ -160,10 +163,14 @@ namespace Evrerel.SolarWalk
 			{
 				SkyObject selected = SkyCore.selection.SelectedObject;
 				SkyObject previous = SkyCore.selection.PreviousInHistory;
-				string title = selected == null ? string.Empty : selected.Title;
 				string previousTitle = previous == null ? string.Empty : previous.ShortTitle;
-				if (topBar.Title.Text != title)
-					topBar.Title.Text = title;
+				// Set when the selection changes or info mode ends, so the info panel's "body - section"
+				// title stays.
+				if (selected != titled)
+				{
+					titled = selected;
+					topBar.Title.Text = selected == null ? string.Empty : selected.Title;
+				}
 				if (topBar.Previous.Text != previousTitle)
 					topBar.Previous.Text = previousTitle;
 				topBar.OrreryButton.SetOn(States.isOrreryMode);
@@ -203,6 +210,7 @@ namespace Evrerel.SolarWalk
 		{
 			bool closed = IsInfo;
 			IsInfo = false;
+			titled = null;
 			foreach (Panel panel in panels)
 			{
 				if (panel.IsOpened)
@@ -247,6 +255,7 @@ namespace Evrerel.SolarWalk
 		public void CloseInfo()
 		{
 			IsInfo = false;
+			titled = null;
 			if (infoPanel != null)
 				infoPanel.Close();
 		}
