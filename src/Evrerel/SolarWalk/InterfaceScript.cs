@@ -10,8 +10,9 @@ namespace Evrerel.SolarWalk
 	/// The interface root (the scene object "Interface"). It lays out the controls below it, hands
 	/// a tap on the sky to the selection, switches the orrery, holds the top bar and opens and
 	/// closes the panels: info (the top bar's info button), search (its title), calendar (its menu
-	/// button) and, on the first start, the tutorial. The top bar and the panels are copies of the
-	/// prefabs the inspector fields name; a panel starts closed.
+	/// button), the store (its sale button, or a locked pick) and, on the first start, the
+	/// tutorial. The top bar and the panels are copies of the prefabs the inspector fields name; a
+	/// panel starts closed.
 	/// </summary>
 	public class InterfaceScript : MonoBehaviour
 	{
@@ -20,6 +21,11 @@ namespace Evrerel.SolarWalk
 		/// </summary>
 		const float OrreryTime = 1f;
 
+		/// <summary>
+		/// The store's product: the premium subscription, which unlocks every object.
+		/// </summary>
+		const string PremiumProduct = "premium";
+
 		public static InterfaceScript Instance { get; private set; }
 
 		public TopBar topBar;
@@ -27,6 +33,7 @@ namespace Evrerel.SolarWalk
 		public Panel searchPanel;
 		public Panel calendarPanel;
 		public Panel tutorialPanel;
+		public Panel storePanel;
 
 		readonly List<Panel> panels = new List<Panel>();
 		readonly AnimatedFloat orreryProgress = new AnimatedFloat();
@@ -35,6 +42,9 @@ namespace Evrerel.SolarWalk
 
 		SolarWalkSearchProvider searchProvider;
 		CalendarProvider calendarProvider;
+
+		// The selection the top bar's title was last set for; null when info mode ends.
+		SkyObject titled;
 
 		void Awake()
 		{
@@ -71,6 +81,7 @@ namespace Evrerel.SolarWalk
 			searchPanel = Create(searchPanel);
 			calendarPanel = Create(calendarPanel);
 			tutorialPanel = Create(tutorialPanel);
+			storePanel = Create(storePanel);
 
 			searchProvider.ItemSelected += item =>
 			{
@@ -80,7 +91,7 @@ namespace Evrerel.SolarWalk
 			if (searchPanel != null)
 			{
 				SearchView searchView = searchPanel.GetComponentsInChildren<SearchView>(true)[0];
-				searchView.Provider = searchProvider;
+				((SearchPanel)searchPanel).Provider = searchProvider;
 				searchProvider.SearchView = searchView;
 			}
 			if (calendarPanel != null)
@@ -105,6 +116,20 @@ namespace Evrerel.SolarWalk
 				SkyCore.selection.SelectObjectFromSearch(e.SelectedObject, SelectTime.Exact(e.StartDate.Value));
 			};
 
+			// A locked body tapped, a locked or store row of the search, a locked mission of the info
+			// panel and a greyed calendar event open the store; a change of the paid state drops the
+			// search's store rows. The providers outlive a start, so a handler is added once.
+			if (storePanel != null)
+				storePanel.GetComponentsInChildren<PremiumButton>(true)[0].StoreId = PremiumProduct;
+			SkyCore.selection.StoreSelected += OpenStore;
+			searchProvider.StoreSelected += OpenStore;
+			InfoProvider.Instance.StoreSelected -= OpenStore;
+			InfoProvider.Instance.StoreSelected += OpenStore;
+			calendarProvider.StoreSelected -= OpenStore;
+			calendarProvider.StoreSelected += OpenStore;
+			StoreManager.Instance.OnSubscriptionChanged -= SubscriptionChanged;
+			StoreManager.Instance.OnSubscriptionChanged += SubscriptionChanged;
+
 			if (topBar != null)
 			{
 				topBar.BackButton.OnButtonClick += b => SkyCore.selection.SelectPrevious();
@@ -118,6 +143,7 @@ namespace Evrerel.SolarWalk
 				};
 				topBar.TitleButton.OnButtonClick += b => Open(searchPanel);
 				topBar.MenuButton.OnButtonClick += b => Open(calendarPanel);
+				topBar.SaleButton.OnButtonClick += b => OpenStore();
 			}
 
 			if (States.shouldShowTutorial && tutorialPanel != null)
@@ -137,10 +163,14 @@ namespace Evrerel.SolarWalk
 			{
 				SkyObject selected = SkyCore.selection.SelectedObject;
 				SkyObject previous = SkyCore.selection.PreviousInHistory;
-				string title = selected == null ? string.Empty : selected.Title;
 				string previousTitle = previous == null ? string.Empty : previous.ShortTitle;
-				if (topBar.Title.Text != title)
-					topBar.Title.Text = title;
+				// Set when the selection changes or info mode ends, so the info panel's "body - section"
+				// title stays.
+				if (selected != titled)
+				{
+					titled = selected;
+					topBar.Title.Text = selected == null ? string.Empty : selected.Title;
+				}
 				if (topBar.Previous.Text != previousTitle)
 					topBar.Previous.Text = previousTitle;
 				topBar.OrreryButton.SetOn(States.isOrreryMode);
@@ -180,6 +210,7 @@ namespace Evrerel.SolarWalk
 		{
 			bool closed = IsInfo;
 			IsInfo = false;
+			titled = null;
 			foreach (Panel panel in panels)
 			{
 				if (panel.IsOpened)
@@ -195,6 +226,17 @@ namespace Evrerel.SolarWalk
 		{
 			if (panel != null)
 				panel.Open();
+		}
+
+		static void OpenStore()
+		{
+			Instance.Open(Instance.storePanel);
+		}
+
+		static void SubscriptionChanged()
+		{
+			Instance.searchProvider.UpdateStoreItems();
+			Instance.searchProvider.SearchView.ResetContent();
 		}
 
 		void OpenInfo()
@@ -213,6 +255,7 @@ namespace Evrerel.SolarWalk
 		public void CloseInfo()
 		{
 			IsInfo = false;
+			titled = null;
 			if (infoPanel != null)
 				infoPanel.Close();
 		}
