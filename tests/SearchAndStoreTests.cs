@@ -190,6 +190,8 @@ public class SearchAndStoreTests : EngineTest
 			new GameObject( "SkyCore" ).AddComponent<SkyCore>();
 			SolarGameObject iss = SkyCore.solar.FindObjectByTag( "25544" );
 			SolarObject shippedIss = iss.solarObject;
+			// Picked before the refresh lands.
+			SkyCore.selection.SelectedObject = shippedIss;
 			var clock = Stopwatch.StartNew();
 			while( iss.solarObject == shippedIss && clock.Elapsed.TotalSeconds < 10 )
 			{
@@ -201,6 +203,7 @@ public class SearchAndStoreTests : EngineTest
 			// The sky shows the new ISS on the same game object, opposite where the shipped one would be.
 			SolarObject newIss = Objects.Instance.satellitesObj.Single( x => x.id == 25544 );
 			Assert.Same( newIss, iss.solarObject );
+			Assert.Same( newIss, SkyCore.selection.SelectedObject );
 			Assert.Contains( SkyCore.solar.GetMissions( Objects.earth ), x => x.Mission == newIss );
 			Vector3D seen = newIss.realPosition - Objects.earth.realPosition;
 			Vector3D shipped = shippedIss.baseObject.GetHeliocentricEclipticPosition( TimeManager.Instance.JD ) - Objects.earth.realPosition;

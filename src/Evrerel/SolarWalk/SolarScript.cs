@@ -695,7 +695,9 @@ namespace Evrerel.SolarWalk
                     {
                         // An existing satellite with the same id is replaced in place, and its
                         // game object is pointed at the new data, so the game object is kept
-                        // rather than rebuilt.
+                        // rather than rebuilt. A selected satellite is selected anew.
+                        if (ReferenceEquals(SkyCore.selection.SelectedObject, _missionsForEarth[i]))
+                            SkyCore.selection.SelectedObject = newSat;
                         _missionsForEarth[i] = newSat;
                         foreach (var gObj in _gameObjects)
                         {
