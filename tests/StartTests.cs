@@ -68,6 +68,17 @@ public class StartTests : EngineTest
 	}
 
 	[Fact]
+	public void WithTheOrreryRestoredTheFirstFlightFramesTheEnlargedEarth()
+	{
+		PlayerPrefs.SetInt( "OrreryMode", 1 );
+		Start();
+		Frames( FirstFlightFrames );
+		Assert.False( SkyCore.Instance.InitialFlight );
+		double framing = SkyCore.InfoTargetDistance( Objects.earth );
+		Assert.Equal( framing, SkyCore.skyViewer.cameraManager.CameraDistance, framing * 0.01 );
+	}
+
+	[Fact]
 	public void ATapWhereMarsIsDrawnSelectsMars()
 	{
 		StartAndFly();

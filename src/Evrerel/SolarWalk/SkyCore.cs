@@ -81,6 +81,7 @@ namespace Evrerel.SolarWalk
 			InterfaceScript.Instance.SetProviders(new SolarWalkSearchProvider(), CalendarProvider.Instance);
 
 			InterfaceScript.Instance.SetOrreryMode(States.isOrreryMode, true);
+			skyViewer.InvalidateCaches();
 			selection.SelectedObject = Objects.earth;
 			InitialFlight = true;
 		}
