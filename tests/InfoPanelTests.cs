@@ -4,6 +4,7 @@ using Evrerel.Sky;
 using Evrerel.SolarWalk;
 using UnityEngine;
 using Xunit;
+using static SurfaceTests;
 
 public class InfoPanelTests : EngineTest
 {
@@ -43,5 +44,29 @@ public class InfoPanelTests : EngineTest
 		Assert.Contains( "6", radius.LocalizedValue );
 		Assert.Contains( items, item => item.Name == "DISTANCE_FROM_SUN" );
 		Assert.All( items, item => Assert.False( string.IsNullOrEmpty( item.LocalizedValue ) ) );
+	}
+
+	static void TapInfo()
+	{
+		Vector2 button = Object.FindObjectOfType<TopBar>().InfoButton.position;
+		Tap( button.x + Screen.width / 2f, button.y + Screen.height / 2f );
+		Frames( 60 );
+	}
+
+	// The Moon's list of infographics is shorter than Mars's, whose panel was open before.
+	[Fact]
+	public void TheMoonsInfoOpensItsSectionAfterMarss()
+	{
+		StartSky();
+		FlyTo( "Mars" );
+		TapInfo();
+		TapInfo();
+		FlyTo( "Moon" );
+		TapInfo();
+
+		var info = (InfoView)InterfaceScript.Instance.infoPanel;
+		Assert.True( InterfaceScript.Instance.IsInfo );
+		Assert.Equal( "Moon", InfoProvider.Instance.Tag );
+		Assert.Equal( SliderState.OPEN, info.SliderState );
 	}
 }

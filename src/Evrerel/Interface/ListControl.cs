@@ -310,7 +310,8 @@ namespace Evrerel.Interface
             HashSet<long> visible = new HashSet<long>();
             foreach (Entry e in Entries)
             {
-                if (!IsVisible(e))
+                // Entries measured before the content changed may name items it no longer has.
+                if (!IsVisible(e) || e.index >= ItemCount(e.section))
                 {
                     continue;
                 }
