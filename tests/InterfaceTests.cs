@@ -152,6 +152,12 @@ public class InterfaceTests : EngineTest
 		Assert.Equal( new[] { button }, clicked );
 		Tap( 350, 120 );
 		Assert.Single( clicked );
+
+		// A handler that throws gets its tap once, not again each frame.
+		button.OnButtonClick += who => { throw new System.InvalidOperationException(); };
+		Tap( 150, 120 );
+		Frame( 3 );
+		Assert.Equal( 2, clicked.Count );
 	}
 
 	[Fact]

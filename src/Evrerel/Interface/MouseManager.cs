@@ -157,32 +157,34 @@ namespace Evrerel.Interface
 
         static void End(Vector2 pos)
         {
-            if (scrolled == null)
+            // A press is delivered once: it is cleared before its handlers run, as one may throw.
+            Control tapped = pressed, target = scrolled;
+            bool wasMoved = moved;
+            pressed = null;
+            scrolled = null;
+            moved = false;
+            if (target == null)
             {
-                pressed = null;
                 return;
             }
-            if (moved)
+            if (wasMoved)
             {
                 // The step of the release frame counts only as a slide, since the press is over.
                 Vector2 delta = lastTouchCount >= 2 ? Vector2.zero : pos - lastPos;
                 if (delta.magnitude / Time.deltaTime > SlideSpeed)
                 {
-                    scrolled.OnSlide(pos, delta, Time.deltaTime);
+                    target.OnSlide(pos, delta, Time.deltaTime);
                 }
-                scrolled.OnEnd();
+                target.OnEnd();
             }
             else
             {
-                pressed.OnClick(pos);
-                if (pressed != null)
+                tapped.OnClick(pos);
+                if (tapped != null)
                 {
-                    pressed.OnEnd();
+                    tapped.OnEnd();
                 }
             }
-            pressed = null;
-            scrolled = null;
-            moved = false;
         }
 
         static void UpdateRight()
