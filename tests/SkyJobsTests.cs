@@ -19,6 +19,23 @@ public class SkyJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void TwoFingersSpreadingApartZoomIn()
+	{
+		StartSky();
+		double before = SkyCore.skyViewer.cameraManager.CameraDistance;
+		float x = Screen.width / 2f, y = Screen.height / 2f;
+		// Both fingers land in one frame, 100 pixels apart, and spread to 300.
+		for( int i = 0; i <= 10; i++ )
+		{
+			Input.SetTouches( new Vector2( x - 50 - 10 * i, y ), new Vector2( x + 50 + 10 * i, y ) );
+			Frames( 1 );
+		}
+		Input.SetTouches();
+		Frames( 120 );
+		Assert.InRange( SkyCore.skyViewer.cameraManager.CameraDistance, 0, before / 2 );
+	}
+
+	[Fact]
 	public void PlanetOrbitsFollowTheOrbitsSettingWhileTheSelectionKeepsItsOwn()
 	{
 		StartSky();

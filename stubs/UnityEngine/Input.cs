@@ -9,8 +9,9 @@ namespace UnityEngine
 		static readonly HashSet<int> mouseButtons = new HashSet<int>();
 		static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
 
-		// Set: stand-in only.
-		public static int touchCount { get; set; }
+		static Touch[] touches = new Touch[0];
+
+		public static int touchCount { get { return touches.Length; } }
 
 		// Set: stand-in only. Screen pixels, origin at the bottom left.
 		public static Vector3 mousePosition { get; set; }
@@ -19,6 +20,11 @@ namespace UnityEngine
 		{
 			float value;
 			return axes.TryGetValue(axisName, out value) ? value : 0f;
+		}
+
+		public static Touch GetTouch(int index)
+		{
+			return touches[index];
 		}
 
 		public static bool GetMouseButton(int button)
@@ -46,6 +52,12 @@ namespace UnityEngine
 				mouseButtons.Remove(button);
 		}
 
+		// Stand-in only: fingers down at these screen positions, in the order they came (none: all lifted).
+		public static void SetTouches(params Vector2[] positions)
+		{
+			touches = System.Array.ConvertAll(positions, p => new Touch { position = p });
+		}
+
 		// Stand-in only: the key reads as released during the next frame the EngineLoop runs.
 		public static void SetKeyUp(KeyCode key)
 		{
@@ -62,9 +74,14 @@ namespace UnityEngine
 			axes.Clear();
 			mouseButtons.Clear();
 			keysUp.Clear();
-			touchCount = 0;
+			touches = new Touch[0];
 			mousePosition = Vector3.zero;
 		}
+	}
+
+	public struct Touch
+	{
+		public Vector2 position { get; set; }
 	}
 
 	public enum KeyCode

@@ -71,11 +71,9 @@ namespace Evrerel.Interface
             }
         }
 
-        // The position of a touch. The engine stand-in's Input holds no touch positions, so a touch
-        // reads as being at the mouse position.
         static Vector2 Touch(int index)
         {
-            return Input.mousePosition;
+            return Input.GetTouch(index).position;
         }
 
         static void Begin(Vector2 pos)
@@ -100,9 +98,10 @@ namespace Evrerel.Interface
             if (touches >= 2)
             {
                 Vector2 second = Touch(1);
-                if (lastTouchCount < 2)
+                if (lastTouchCount < 2 || !moved)
                 {
-                    // A second finger starts a two-finger gesture from where both fingers are.
+                    // A second finger, or two landing in one frame, start a two-finger gesture from
+                    // where both fingers are.
                     StartDrag(pos);
                     lastPos = pos;
                     lastSecondPos = second;
