@@ -163,18 +163,29 @@ public class SkyJobsTests : EngineTest
 		}
 	}
 
-	[Fact]
-	public void TheInfoPanelsInteriorOpensTheBodyAndClosesItAgain()
+	static void TapInfoButton()
 	{
-		StartSky();
-		// The top bar's info button, then the interior item of the info panel.
 		Vector2 button = Object.FindObjectOfType<TopBar>().InfoButton.position;
 		Tap( button.x + Screen.width / 2f, button.y + Screen.height / 2f );
 		Frames( 30 );
+	}
+
+	// The top bar's info button, then the interior item of the info panel.
+	static InfoView OpenInterior()
+	{
+		StartSky();
+		TapInfoButton();
 		Assert.True( InterfaceScript.Instance.IsInfo );
 		var info = (InfoView)InterfaceScript.Instance.infoPanel;
 		info.OnButtonClick( "MenuInterior" );
 		Frames( 150 );
+		return info;
+	}
+
+	[Fact]
+	public void TheInfoPanelsInteriorOpensTheBodyAndClosesItAgain()
+	{
+		InfoView info = OpenInterior();
 
 		SolarGameObject earth = SkyCore.solar.FindObjectByTag( "Earth" );
 		InteriorSurface interior = earth.GetComponentsInChildren<InteriorSurface>( true ).Single();
@@ -189,5 +200,19 @@ public class SkyJobsTests : EngineTest
 		Frames( 150 );
 		Assert.False( interior.gameObject.activeSelf );
 		Assert.Equal( (float)UnityEngine.Rendering.CompareFunction.NotEqual, Value( surface, "_StencilInteriorComp" ) );
+	}
+
+	// General info, then the Info button while the interior still closes.
+	[Fact]
+	public void LeavingTheInteriorTwiceInASecondGivesTheEarthBackItsSurfaces()
+	{
+		OpenInterior().OnButtonClick( "MenuGenInfo" );
+		Frames( 10 );
+		TapInfoButton();
+		Frames( 150 );
+		SolarGameObject earth = SkyCore.solar.FindObjectByTag( "Earth" );
+		Assert.Empty( earth.GetComponentsInChildren<InteriorSurface>( true ) );
+		Assert.True( earth.GetComponentsInChildren<CloudsSurface>( true ).Single().gameObject.activeSelf );
+		Assert.True( earth.GetComponentsInChildren<AuroraSurface>( true ).Single().gameObject.activeSelf );
 	}
 }

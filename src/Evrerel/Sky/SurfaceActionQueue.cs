@@ -70,7 +70,9 @@ namespace Evrerel.Sky
 			BaseSurface surface = body.GetSurface(running.SurfaceName);
 			if (surface == null)
 			{
-				Finish();
+				// Its surface is gone (a hide before it removed it): nothing is left to do or report.
+				running = null;
+				Next();
 				return;
 			}
 			surface.VisibilityChangeFinished = Finish;
