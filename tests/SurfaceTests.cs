@@ -123,6 +123,11 @@ public class SurfaceTests : EngineTest
 		Assert.Null( earth.meshFilter.sharedMesh );
 		Assert.Null( MainTexture( earth ) );
 		Assert.False( LoaderHolds( earth, 3 ) );
+
+		// Back: each body fades on its own (clones of one prefab share no animation).
+		FlyTo( "Earth" );
+		AssertShowsSurface( "Mars", false );
+		Assert.False( mars.IsReady );
 	}
 
 	[Fact]

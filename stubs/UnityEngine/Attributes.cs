@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	// Marks a private field as saved with its object; Instantiate copies every field anyway.
+	// Marks a private field as saved with its object, so Instantiate copies it.
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute
 	{

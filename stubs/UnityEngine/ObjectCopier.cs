@@ -72,16 +72,35 @@ namespace UnityEngine
 			return copy;
 		}
 
-		// A component's own fields, as Unity copies its saved state: not readonly, [NonSerialized] or delegate fields
-		// (the copy keeps what its constructor gave those).
+		// A component's own fields, as Unity copies its saved state: not readonly, [NonSerialized] or delegate fields,
+		// and of a script only those Unity saves (the copy keeps what its constructor gave the others).
 		static void CopyFields(Component original, Component copy, Dictionary<object, object> copies)
 		{
 			if (original is Behaviour behaviour)
 				((Behaviour)copy).isEnabled = behaviour.isEnabled;
 			for (Type t = original.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 				foreach (FieldInfo field in t.GetFields(Fields))
-					if (!field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute)) && !typeof(Delegate).IsAssignableFrom(field.FieldType))
+					if (!field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute)) && !typeof(Delegate).IsAssignableFrom(field.FieldType)
+						&& (t.Assembly == typeof(Object).Assembly || Saved(field)))
 						field.SetValue(copy, CopyValue(field.GetValue(original), copies));
+		}
+
+		// Unity saves a script's public and [SerializeField] fields of the types it saves.
+		static bool Saved(FieldInfo field)
+		{
+			return (field.IsPublic || field.IsDefined(typeof(SerializeField))) && Saved(field.FieldType, true);
+		}
+
+		// Primitives, enums, strings, objects, the engine's types, the program's [Serializable] classes and structs,
+		// and one-dimensional arrays and Lists of these (not of arrays or Lists).
+		static bool Saved(Type type, bool outer)
+		{
+			if (type.IsArray)
+				return outer && type.GetArrayRank() == 1 && Saved(type.GetElementType(), false);
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+				return outer && Saved(type.GetGenericArguments()[0], false);
+			return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type) || type.Assembly == typeof(Object).Assembly
+				|| type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type) && !type.FullName.StartsWith("System.");
 		}
 
 		// Objects of the copied hierarchy become their copies, other objects stay; arrays and generic collections are
