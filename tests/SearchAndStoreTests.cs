@@ -155,23 +155,31 @@ public class SearchAndStoreTests : EngineTest
 		return Path.Combine( Path.GetDirectoryName( Path.GetDirectoryName( testFile ) ), "stubs", "servers", "servers.py" );
 	}
 
-	[Fact]
-	public void TheOnlineRefreshTakesAnAsteroidsElementsFromTheServer()
+	// A server row for a catalogue body: its elements dated now, half an orbit on.
+	static object HalfAnOrbitOn( EllipticalObject catalogue, out double meanAnomaly )
 	{
-		// The server's one row: Mathilde's elements dated now, half an orbit from the catalogue's.
-		EllipticalObject catalogue = ObjectsDB.GetElliptical( 2000253 );
 		double epoch = TimeUtils.GetNowJD();
 		double meanMotion = 360 / (catalogue.period * 365.25);
-		double meanAnomaly = (catalogue.meanAnomaly + meanMotion * (epoch - catalogue.epoch) + 180) % 360;
+		meanAnomaly = (catalogue.meanAnomaly + meanMotion * (epoch - catalogue.epoch) + 180) % 360;
 		double a = catalogue.semiMajorAxis, e = catalogue.eccentricity;
 		var elements = new { JD = epoch, PR = catalogue.period * 365.25, A = a, EC = e, IN = catalogue.inclination, OM = catalogue.ascendingNode,
 			W = catalogue.argOfPericenter, MA = meanAnomaly, QR = a * (1 - e), Tp = epoch - meanAnomaly / meanMotion, N = meanMotion, TA = 0, AD = a * (1 + e) };
-		var doc = new { _id = "2000253", spk_id = 2000253, subtype = "asteroid", name = catalogue.name, info = "", info_url = "", elements = new[] { elements } };
+		return new { _id = catalogue.id.ToString(), spk_id = catalogue.id, subtype = "asteroid", name = catalogue.name, info = "", info_url = "", elements = new[] { elements } };
+	}
+
+	[Fact]
+	public void TheOnlineRefreshTakesAnAsteroidsElementsFromTheServer()
+	{
+		// Mathilde's and Eros's elements half an orbit from the catalogue's; Eros switches to its served ellipse at
+		// the served date.
+		EllipticalObject catalogue = ObjectsDB.GetElliptical( 2000253 );
+		double meanAnomaly;
+		var docs = new[] { HalfAnOrbitOn( catalogue, out meanAnomaly ), HalfAnOrbitOn( ObjectsDB.GetElliptical( 2000433 ), out _ ) };
 
 		string root = Path.Combine( Path.GetTempPath(), "solar-couch-" + Guid.NewGuid().ToString( "N" ) );
 		Directory.CreateDirectory( Path.Combine( root, "www" ) );
 		Directory.CreateDirectory( Path.Combine( root, "couch" ) );
-		File.WriteAllText( Path.Combine( root, "couch", "evrerel-horizons.json" ), JsonSerializer.Serialize( new[] { doc } ) );
+		File.WriteAllText( Path.Combine( root, "couch", "evrerel-horizons.json" ), JsonSerializer.Serialize( docs ) );
 		var listener = new TcpListener( IPAddress.Loopback, 0 );
 		listener.Start();
 		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -215,6 +223,10 @@ public class SearchAndStoreTests : EngineTest
 			Assert.True( Vector3D.Distance( position, fromServer ) < 1e-6 * position.magnitude );
 			// Half an orbit apart: on the other side of the Sun.
 			Assert.True( Vector3D.Distance( position, fromCatalogue ) > 2 * 23481.07 );
+			// Eros is drawn where its served ellipse puts it, right after the switch to it.
+			SolarObject eros = Objects.Instance.SolarObjectByTag( "Eros" );
+			Vector3D served = eros.baseObject.orbits[0].bodyMath.GetPosition( jd );
+			Assert.True( Vector3D.Distance( eros.realPosition - Objects.sun.realPosition, served ) < 1e-6 * served.magnitude );
 		}
 		finally
 		{

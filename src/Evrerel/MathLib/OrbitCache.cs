@@ -109,6 +109,9 @@ namespace Evrerel.MathLib
 			// would round off.
 			if ((k - 1) * step < _body.MinValidDate || (k + 2) * step > _body.MaxValidDate)
 				return _body.GetPosition(jd);
+			// Nor would it join the two orbits at a switch from one to the next (the period changes).
+			if (_body.OrbitPeriod((k - 1) * step) != period || _body.OrbitPeriod((k + 2) * step) != period)
+				return _body.GetPosition(jd);
 			Vector3D p0 = Sample(k - 1), p1 = Sample(k), p2 = Sample(k + 1), p3 = Sample(k + 2);
 			double t2 = t * t, t3 = t2 * t;
 			return 0.5 * (2 * p1 + (p2 - p0) * t + (2 * p0 - 5 * p1 + 4 * p2 - p3) * t2 + (3 * p1 - p0 - 3 * p2 + p3) * t3);
