@@ -85,4 +85,27 @@ public class InfoPanelTests : EngineTest
 			StoreManager.Instance.SetPaidForTests( false );
 		}
 	}
+
+	static void TapInfo()
+	{
+		Tap( Object.FindObjectOfType<TopBar>().InfoButton );
+		Frames( 60 );
+	}
+
+	// The Moon's list of infographics is shorter than Mars's, whose panel was open before.
+	[Fact]
+	public void TheMoonsInfoOpensItsSectionAfterMarss()
+	{
+		StartSky();
+		FlyTo( "Mars" );
+		TapInfo();
+		TapInfo();
+		FlyTo( "Moon" );
+		TapInfo();
+
+		var info = (InfoView)InterfaceScript.Instance.infoPanel;
+		Assert.True( InterfaceScript.Instance.IsInfo );
+		Assert.Equal( "Moon", InfoProvider.Instance.Tag );
+		Assert.Equal( SliderState.OPEN, info.SliderState );
+	}
 }

@@ -71,11 +71,9 @@ namespace Evrerel.Interface
             }
         }
 
-        // The position of a touch. The engine stand-in's Input holds no touch positions, so a touch
-        // reads as being at the mouse position.
         static Vector2 Touch(int index)
         {
-            return Input.mousePosition;
+            return Input.GetTouch(index).position;
         }
 
         static void Begin(Vector2 pos)
@@ -100,9 +98,10 @@ namespace Evrerel.Interface
             if (touches >= 2)
             {
                 Vector2 second = Touch(1);
-                if (lastTouchCount < 2)
+                if (lastTouchCount < 2 || !moved)
                 {
-                    // A second finger starts a two-finger gesture from where both fingers are.
+                    // A second finger, or two landing in one frame, start a two-finger gesture from
+                    // where both fingers are.
                     StartDrag(pos);
                     lastPos = pos;
                     lastSecondPos = second;
@@ -157,32 +156,34 @@ namespace Evrerel.Interface
 
         static void End(Vector2 pos)
         {
-            if (scrolled == null)
+            // A press is delivered once: it is cleared before its handlers run, as one may throw.
+            Control tapped = pressed, target = scrolled;
+            bool wasMoved = moved;
+            pressed = null;
+            scrolled = null;
+            moved = false;
+            if (target == null)
             {
-                pressed = null;
                 return;
             }
-            if (moved)
+            if (wasMoved)
             {
                 // The step of the release frame counts only as a slide, since the press is over.
                 Vector2 delta = lastTouchCount >= 2 ? Vector2.zero : pos - lastPos;
                 if (delta.magnitude / Time.deltaTime > SlideSpeed)
                 {
-                    scrolled.OnSlide(pos, delta, Time.deltaTime);
+                    target.OnSlide(pos, delta, Time.deltaTime);
                 }
-                scrolled.OnEnd();
+                target.OnEnd();
             }
             else
             {
-                pressed.OnClick(pos);
-                if (pressed != null)
+                tapped.OnClick(pos);
+                if (tapped != null)
                 {
-                    pressed.OnEnd();
+                    tapped.OnEnd();
                 }
             }
-            pressed = null;
-            scrolled = null;
-            moved = false;
         }
 
         static void UpdateRight()
