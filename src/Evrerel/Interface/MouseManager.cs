@@ -179,10 +179,7 @@ namespace Evrerel.Interface
             else
             {
                 tapped.OnClick(pos);
-                if (tapped != null)
-                {
-                    tapped.OnEnd();
-                }
+                tapped.OnEnd();
             }
         }
 
