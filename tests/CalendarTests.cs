@@ -19,12 +19,6 @@ public class CalendarTests : EngineTest
 	const string Occultation = "D6F59F02-528F-D5EC-9106-928AA714A25E";
 	const string MeteorShower = "7A4EAC91-E739-CA38-A4A2-D61CE0C19C2F";
 
-	static void Frame( int n = 1 )
-	{
-		for( int i = 0; i < n; i++ )
-			EngineLoop.RunFrame();
-	}
-
 	// Runs frames until done, for at most ten seconds.
 	static void FramesUntil( Func<bool> done )
 	{
@@ -34,15 +28,6 @@ public class CalendarTests : EngineTest
 			EngineLoop.RunFrame();
 			System.Threading.Thread.Sleep( 2 );
 		}
-	}
-
-	static void Tap( Control control )
-	{
-		Input.mousePosition = control.position + new Vector2( Screen.width, Screen.height ) / 2;
-		Input.SetMouseButton( 0, true );
-		Frame();
-		Input.SetMouseButton( 0, false );
-		Frame();
 	}
 
 	static double JD( DateTime time )
@@ -75,7 +60,7 @@ public class CalendarTests : EngineTest
 	{
 		PlayerPrefs.SetInt( "ShouldShowTutorial", 0 );
 		new GameObject( "SkyCore" ).AddComponent<SkyCore>();
-		Frame();
+		Frames();
 	}
 
 	[Fact]
@@ -238,7 +223,7 @@ public class CalendarTests : EngineTest
 			// No event is about the Sun.
 			SkyCore.selection.SelectedObject = Objects.sun;
 			Tap( InterfaceScript.Instance.topBar.MenuButton );
-			Frame( 60 );
+			Frames( 60 );
 			var calendar = (CalendarView)InterfaceScript.Instance.calendarPanel;
 			Assert.True( calendar.IsOpened );
 			var list = calendar.GetComponentInChildren<CalendarGeneralEventList>();
@@ -253,7 +238,7 @@ public class CalendarTests : EngineTest
 				.Where( row => row != null && Mathf.Abs( row.position.y - list.position.y ) < list.size.y / 2 - 2 * row.size.y ).ToList();
 			var tapped = rows.FirstOrDefault( row => list.GetItem( 0, list.TodayIndex + 1 ) == row ) ?? rows.Last();
 			Tap( tapped );
-			Frame( 80 );
+			Frames( 80 );
 
 			var details = calendar.GetComponentInChildren<CalendarGeneralEventView>();
 			Assert.NotNull( details );
@@ -286,10 +271,10 @@ public class CalendarTests : EngineTest
 			StartScene();
 			TimeManager.Instance.JD = JD( new DateTime( 2026, 12, 21, 20, 50, 0, DateTimeKind.Utc ) );
 			Tap( InterfaceScript.Instance.topBar.MenuButton );
-			Frame( 60 );
+			Frames( 60 );
 			var calendar = (CalendarView)InterfaceScript.Instance.calendarPanel;
 			Tap( calendar.GetComponentInChildren<CalendarGeneralEventList>().TimePickerButton );
-			Frame( 90 );
+			Frames( 90 );
 			TimePickView view = calendar.GetComponentInChildren<CalendarTimePickView>().TimePickView;
 			DrumTimePicker drums = view.timePicker;
 
@@ -301,16 +286,16 @@ public class CalendarTests : EngineTest
 			float width = drums.size.x * drums.PixelScale;
 			Input.mousePosition = new Vector2( Screen.width / 2 + drums.position.x + width * ( 3.5f / 5 - 0.5f ), Screen.height / 2 + drums.position.y );
 			Input.SetMouseButton( 0, true );
-			Frame();
+			Frames();
 			Input.mousePosition += new Vector3( 0, 1.2f * drums.rowHeight * drums.PixelScale, 0 );
-			Frame( 2 );
+			Frames( 2 );
 			Input.SetMouseButton( 0, false );
-			Frame( 10 );
+			Frames( 10 );
 			Assert.Equal( "Dec 22, 2026 6:50", drums.Time.Format( false ) );
 
 			// 6:50 in Tokyo is 21:50 UTC.
 			Tap( view.confirmButton );
-			Frame( 90 );
+			Frames( 90 );
 			Assert.Equal( JD( new DateTime( 2026, 12, 21, 21, 50, 0, DateTimeKind.Utc ) ), TimeManager.Instance.JD, 1e-4 );
 		}
 		finally
@@ -325,7 +310,7 @@ public class CalendarTests : EngineTest
 	{
 		StartScene();
 		Tap( InterfaceScript.Instance.topBar.MenuButton );
-		Frame( 60 );
+		Frames( 60 );
 		var calendar = (CalendarView)InterfaceScript.Instance.calendarPanel;
 		var list = calendar.GetComponentInChildren<CalendarGeneralEventList>();
 		double now = JD( DateTime.UtcNow );
@@ -343,7 +328,7 @@ public class CalendarTests : EngineTest
 		{
 			var greyed = rows.First( row => row.IsGrayedOut && Mathf.Abs( row.position.y - list.position.y ) < list.size.y / 2 - 2 * row.size.y );
 			Tap( greyed );
-			Frame( 80 );
+			Frames( 80 );
 			Assert.Equal( 1, store );
 			Assert.Null( calendar.GetComponentInChildren<CalendarGeneralEventView>() );
 		}

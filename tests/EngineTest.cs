@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Evrerel.Interface;
 using UnityEngine;
 using Xunit;
 
@@ -35,5 +36,28 @@ public abstract class EngineTest : IDisposable
 	public virtual void Dispose()
 	{
 		EngineLoop.Reset();
+	}
+
+	protected static void Frames( int n = 1 )
+	{
+		for( int i = 0; i < n; i++ )
+			EngineLoop.RunFrame();
+	}
+
+	// A tap with the mouse at that screen point (pixels, origin at the bottom left).
+	protected static void Tap( float x, float y )
+	{
+		Input.mousePosition = new Vector3( x, y, 0 );
+		Input.SetMouseButton( 0, true );
+		Frames();
+		Input.SetMouseButton( 0, false );
+		Frames();
+	}
+
+	// A tap on the middle of a control as laid out in a frame (one design unit is a pixel at this dpi).
+	protected static void Tap( Control control )
+	{
+		Frames();
+		Tap( Screen.width / 2f + control.position.x, Screen.height / 2f + control.position.y );
 	}
 }

@@ -48,11 +48,6 @@ public class InfoPanelTests : EngineTest
 		Assert.All( items, item => Assert.False( string.IsNullOrEmpty( item.LocalizedValue ) ) );
 	}
 
-	static void Tap( Control control )
-	{
-		SurfaceTests.Tap( Screen.width / 2f + control.position.x, Screen.height / 2f + control.position.y );
-	}
-
 	/// <summary>
 	/// A craft sets no model type of its own and takes the enum's default, which has bodies: a mission picked
 	/// in the panel is drawn where it is, and its Figures section shows.

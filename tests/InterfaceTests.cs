@@ -54,26 +54,11 @@ public class InterfaceTests : EngineTest
 		}
 	}
 
-	static void Frame( int n = 1 )
-	{
-		for( int i = 0; i < n; i++ )
-			EngineLoop.RunFrame();
-	}
-
 	static Control NewControl( string name, Transform parent )
 	{
 		var go = new GameObject( name );
 		go.transform.parent = parent;
 		return go.AddComponent<Control>();
-	}
-
-	static void Tap( float x, float y )
-	{
-		Input.mousePosition = new Vector3( x, y, 0 );
-		Input.SetMouseButton( 0, true );
-		Frame();
-		Input.SetMouseButton( 0, false );
-		Frame();
 	}
 
 	[Fact]
@@ -109,7 +94,7 @@ public class InterfaceTests : EngineTest
 		list.Anchor = new[] { Control.anchor.CENTER, Control.anchor.CENTER };
 		list.DesignSize = new Vector2( 200, 200 );
 		new GameObject( "Driver" ).AddComponent<Driver>().root = list;
-		Frame();
+		Frames();
 		Assert.Equal( 5, list.created );
 		Assert.NotNull( list.GetItem( 0, 4 ) );
 		Assert.Null( list.GetItem( 0, 5 ) );
@@ -117,14 +102,14 @@ public class InterfaceTests : EngineTest
 		// A drag of 100 pixels upwards.
 		Input.mousePosition = new Vector3( 200, 200, 0 );
 		Input.SetMouseButton( 0, true );
-		Frame();
+		Frames();
 		for( int i = 1; i <= 10; i++ )
 		{
 			Input.mousePosition = new Vector3( 200, 200 + 10 * i, 0 );
-			Frame();
+			Frames();
 		}
 		Input.SetMouseButton( 0, false );
-		Frame( 60 );
+		Frames( 60 );
 
 		Assert.Equal( 100, list.scrollPosition, 0.5f );
 		Assert.Null( list.GetItem( 0, 1 ) );
@@ -146,7 +131,7 @@ public class InterfaceTests : EngineTest
 		button.DesignSize = new Vector2( 200, 50 );
 		var clicked = new List<Button>();
 		button.OnButtonClick += who => clicked.Add( who );
-		Frame();
+		Frames();
 
 		Tap( 150, 120 );
 		Assert.Equal( new[] { button }, clicked );
@@ -156,7 +141,7 @@ public class InterfaceTests : EngineTest
 		// A handler that throws gets its tap once, not again each frame.
 		button.OnButtonClick += who => { throw new System.InvalidOperationException(); };
 		Tap( 150, 120 );
-		Frame( 3 );
+		Frames( 3 );
 		Assert.Equal( 2, clicked.Count );
 	}
 
@@ -180,7 +165,7 @@ public class InterfaceTests : EngineTest
 		tabs.AddElement( events, false );
 		tabs.AddElement( categories, false );
 		tabs.SelectElement( events );
-		Frame();
+		Frames();
 
 		Tap( 150, 780 );
 		Assert.Equal( "Categories", tabs.Selected );
@@ -196,9 +181,9 @@ public class InterfaceTests : EngineTest
 		new GameObject( "Driver" ).AddComponent<Driver>().root = ui;
 		var view = Object.Instantiate( Resources.Load<GameObject>( "Prefabs/Interface/TutorialView" ) );
 		view.transform.parent = ui.transform;
-		Frame();
+		Frames();
 		view.GetComponent<TutorialView>().Open();
-		Frame( 30 );
+		Frames( 30 );
 
 		var slide = view.GetComponentInChildren<TutorialSlide>();
 		string title = Localization.Localize( "tutorial_slide_1_title", "tutorial" );

@@ -14,40 +14,18 @@ using Xunit;
 
 public class SearchAndStoreTests : EngineTest
 {
-	static void Frame( int n = 1 )
-	{
-		for( int i = 0; i < n; i++ )
-			EngineLoop.RunFrame();
-	}
-
 	// Starts as the player does, without the tutorial, which would take the taps.
 	static void Start()
 	{
 		PlayerPrefs.SetInt( "ShouldShowTutorial", 0 );
 		new GameObject( "SkyCore" ).AddComponent<SkyCore>();
-		Frame( 10 );
-	}
-
-	static void Tap( float x, float y )
-	{
-		Input.mousePosition = new Vector3( x, y, 0 );
-		Input.SetMouseButton( 0, true );
-		Frame();
-		Input.SetMouseButton( 0, false );
-		Frame();
-	}
-
-	// A tap on the middle of a control as laid out in a frame (one design unit is a pixel at this dpi).
-	static void Tap( Control control )
-	{
-		Frame();
-		Tap( Screen.width / 2 + control.position.x, Screen.height / 2 + control.position.y );
+		Frames( 10 );
 	}
 
 	// A tap on the row the search view shows for the object of that name.
 	static void TapRow( SearchView view, string name )
 	{
-		Frame();
+		Frames();
 		var sections = view.CurrentTab.Sections;
 		int s = Enumerable.Range( 0, sections.Count ).First( i => sections[i].Items.Any( x => ((SolarWalkSearchItem)x).SkyObject.name == name ) );
 		var items = sections[s].Items;
@@ -58,7 +36,7 @@ public class SearchAndStoreTests : EngineTest
 	static void Type( string text )
 	{
 		Input.inputString = text;
-		Frame( 2 );
+		Frames( 2 );
 	}
 
 	[Fact]
@@ -83,7 +61,7 @@ public class SearchAndStoreTests : EngineTest
 		Type( "ti" );
 		Type( "tan" );
 		TapRow( view, "Titan" );
-		Frame( 60 );
+		Frames( 60 );
 		Assert.Equal( "Titan", SkyCore.selection.SelectedObject.name );
 		Assert.False( panel.IsOpened );
 
@@ -91,7 +69,7 @@ public class SearchAndStoreTests : EngineTest
 		Tap( field );
 		Type( "\b\b\b\b\bVesta" );
 		TapRow( view, "Vesta" );
-		Frame( 60 );
+		Frames( 60 );
 		Assert.True( InterfaceScript.Instance.storePanel.IsOpened );
 		Assert.Equal( "Titan", SkyCore.selection.SelectedObject.name );
 	}
@@ -112,17 +90,17 @@ public class SearchAndStoreTests : EngineTest
 			Tap( Screen.width / 2, Screen.height - 10 );
 			SearchView view = InterfaceScript.Instance.searchPanel.GetComponentInChildren<SearchView>();
 			view.Search( "Santa" );
-			Frame();
+			Frames();
 			var found = view.CurrentTab[0].Items.Select( x => ((SolarWalkSearchItem)x).SkyObject ).Where( x => x.name == "Santa" );
 			Assert.Equal( santa == null ? new SkyObject[0] : new SkyObject[] { santa }, found.Distinct() );
 			if( santa == null )
 				return;
 
 			TapRow( view, "Santa" );
-			Frame( 10 );
+			Frames( 10 );
 			for( int i = 0; i < 2000 && SkyCore.skyViewer.cameraManager.Flying; i++ )
-				Frame();
-			Frame( 30 );
+				Frames();
+			Frames( 30 );
 			Assert.Same( santa, SkyCore.selection.SelectedObject );
 			Assert.NotEmpty( SkyCore.solar.FindObjectByTag( "Santa" ).GetComponentsInChildren<SantaSurface>() );
 		}
@@ -137,19 +115,19 @@ public class SearchAndStoreTests : EngineTest
 	{
 		Start();
 		Tap( InterfaceScript.Instance.topBar.MenuButton );
-		Frame( 90 );
+		Frames( 90 );
 		Panel calendar = InterfaceScript.Instance.calendarPanel;
 		Assert.True( calendar.IsOpened );
 		var events = calendar.GetComponentInChildren<CalendarEventsCategoriesView>();
 		Tap( calendar.GetComponentInChildren<CalendarGeneralEventList>().TimePickerButton );
-		Frame( 90 );
+		Frames( 90 );
 		var picker = calendar.GetComponentInChildren<CalendarTimePickView>();
 		Assert.NotNull( picker );
 		Assert.False( events.gameObject.activeSelf );
 
 		picker.TimePickView.timePicker.Time = new TimeStruct( 2461000.5 );
 		Tap( picker.TimePickView.confirmButton );
-		Frame( 90 );
+		Frames( 90 );
 		Assert.Equal( 2461000.5, TimeManager.Instance.JD, 0.1 );
 		Assert.False( picker.gameObject.activeSelf );
 		Assert.True( events.gameObject.activeSelf );
@@ -161,7 +139,7 @@ public class SearchAndStoreTests : EngineTest
 	{
 		Start();
 		Tap( InterfaceScript.Instance.topBar.InfoButton );
-		Frame( 60 );
+		Frames( 60 );
 		var rate = InterfaceScript.Instance.infoPanel.GetComponentInChildren<RateView>();
 		Assert.NotNull( rate );
 		var center = GameObject.Find( "PanelManager" ).GetComponent<AlertManager>().RateCenter;
@@ -196,9 +174,9 @@ public class SearchAndStoreTests : EngineTest
 			while( iss.solarObject == shippedIss && clock.Elapsed.TotalSeconds < 10 )
 			{
 				Thread.Sleep( 10 );
-				Frame();
+				Frames();
 			}
-			Frame();
+			Frames();
 
 			// The sky shows the new ISS on the same game object, opposite where the shipped one would be.
 			SolarObject newIss = Objects.Instance.satellitesObj.Single( x => x.id == 25544 );
@@ -252,9 +230,9 @@ public class SearchAndStoreTests : EngineTest
 			while( !ObjectsDB.GetElliptical( 2000253 ).fromServer && clock.Elapsed.TotalSeconds < 20 )
 			{
 				Thread.Sleep( 10 );
-				Frame();
+				Frames();
 			}
-			Frame();
+			Frames();
 
 			EllipticalObject stored = ObjectsDB.GetElliptical( 2000253 );
 			Assert.True( stored.fromServer );

@@ -161,8 +161,7 @@ public class SkyJobsTests : EngineTest
 
 	static void TapInfoButton()
 	{
-		Vector2 button = Object.FindObjectOfType<TopBar>().InfoButton.position;
-		Tap( button.x + Screen.width / 2f, button.y + Screen.height / 2f );
+		Tap( Object.FindObjectOfType<TopBar>().InfoButton );
 		Frames( 30 );
 	}
 

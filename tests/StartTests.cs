@@ -9,12 +9,6 @@ public class StartTests : EngineTest
 	// The first flight: two legs of 5 s, out to the solar system and in to the Earth.
 	const int FirstFlightFrames = 700;
 
-	static void Frames( int n )
-	{
-		for( int i = 0; i < n; i++ )
-			EngineLoop.RunFrame();
-	}
-
 	// As the player starts it, with the clock of a new run.
 	static void Start()
 	{
@@ -65,11 +59,7 @@ public class StartTests : EngineTest
 		Assert.InRange( point.x, 0, Screen.width );
 		Assert.InRange( point.y, 0, Screen.height );
 
-		Input.mousePosition = point;
-		Input.SetMouseButton( 0, true );
-		Frames( 1 );
-		Input.SetMouseButton( 0, false );
-		Frames( 1 );
+		Tap( point.x, point.y );
 	}
 
 	[Fact]

@@ -12,21 +12,6 @@ public class SurfaceTests : EngineTest
 	// 1 January 2025, 2:24 UT: the same sky in every run.
 	const double StartJD = 2460676.6;
 
-	internal static void Frames( int n )
-	{
-		for( int i = 0; i < n; i++ )
-			EngineLoop.RunFrame();
-	}
-
-	internal static void Tap( float x, float y )
-	{
-		Input.mousePosition = new Vector3( x, y, 0 );
-		Input.SetMouseButton( 0, true );
-		Frames( 1 );
-		Input.SetMouseButton( 0, false );
-		Frames( 1 );
-	}
-
 	/// <summary>
 	/// Starts the program as the player does, at a fixed time. A touch skips the first flight,
 	/// which leaves the camera framing the Earth; the next closes the tutorial.
