@@ -144,6 +144,19 @@ public class SkyJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void APickAfterTheFirstPlaysASoundOfItsCategoryOnlyWithSounds()
+	{
+		StartSky();
+		SkyCore.selection.SelectedObject = Objects.Instance.SolarObjectByTag( "Mars" );
+		var audio = GameObject.Find( "Audio" ).GetComponent<AudioSource>();
+		Assert.Equal( "Planets1", audio.oneShotClip.name );
+
+		States.isSounds = false;
+		SkyCore.selection.SelectedObject = SkyCore.starsScript.GetStar( 0, 0 );
+		Assert.Equal( "Planets1", audio.oneShotClip.name );
+	}
+
+	[Fact]
 	public void TheBeltLiesBetweenTheOrbitsOfMarsAndJupiter()
 	{
 		StartSky();

@@ -17,7 +17,9 @@ namespace UnityEngine
 		public void Play() { playing = true; }
 		public void Stop() { playing = false; }
 
-		// A one-shot sound does not change the source's own play state.
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
+		// The clip of the last one-shot sound; a one-shot sound does not change the source's own play state.
+		public AudioClip oneShotClip { get; private set; }
+
+		public void PlayOneShot(AudioClip clip, float volumeScale) { oneShotClip = clip; }
 	}
 }
