@@ -40,26 +40,34 @@ public class SearchAndStoreTests : EngineTest
 	}
 
 	[Fact]
-	public void TypingASearchFindsTitanAndSelectsItTheBackControlLeavesAGroupAndALockedPickOpensTheStore()
+	public void TypingASearchShowsTheTextFindsTitanAndSelectsItTheBackControlLeavesAGroupAndThePanelAndALockedPickOpensTheStore()
 	{
 		Start();
-		// The title in the top bar opens the search panel.
+		// A tap on the sky ends the first flight; the title in the top bar opens the search panel.
+		Tap( 100, 100 );
 		Tap( InterfaceScript.Instance.topBar.TitleButton );
 		Panel panel = InterfaceScript.Instance.searchPanel;
 		Assert.True( panel.IsOpened );
 		SearchView view = panel.GetComponentInChildren<SearchView>();
 		SearchTab top = view.CurrentTab;
-		GameObject back = panel.transform.Find( "SearchBar/BackButton" ).gameObject;
-		Assert.False( back.activeSelf );
+		Button back = panel.transform.Find( "SearchBar/BackButton" ).GetComponent<Button>();
+		// The tab bar takes a tap right of its buttons.
+		Tap( 960, 656 );
+		Assert.True( panel.IsOpened );
 		TapRow( view, "dwarfs" );
 		Assert.Same( top, view.CurrentTab.Parent );
-		Tap( back.GetComponent<Button>() );
+		Tap( back );
 		Assert.Same( top, view.CurrentTab );
+		Tap( back );
+		Assert.False( panel.IsOpened );
+		Frames( 30 );
 
+		Tap( InterfaceScript.Instance.topBar.TitleButton );
 		Control field = panel.transform.Find( "SearchBar/SearchBar/EditField" ).GetComponent<Control>();
 		Tap( field );
 		Type( "ti" );
 		Type( "tan" );
+		Assert.Equal( "titan", field.GetComponentInChildren<SpriteText>().Text );
 		TapRow( view, "Titan" );
 		Frames( 60 );
 		Assert.Equal( "Titan", SkyCore.selection.SelectedObject.name );

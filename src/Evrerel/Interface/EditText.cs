@@ -4,14 +4,18 @@ using UnityEngine;
 namespace Evrerel.Interface
 {
     /// <summary>
-    /// A one-line edit field; every change of its text raises OnTextChanged. A tap gives it the
-    /// focus: then it takes the typed text each frame, as Unity's Input.inputString gives it on the
-    /// desktop (backspace deletes, return ends the edit). Hidden, it keeps its text but takes no input.
+    /// A one-line edit field that shows its text in its label; every change of its text raises
+    /// OnTextChanged. A tap gives it the focus: then it takes the typed text each frame, as Unity's
+    /// Input.inputString gives it on the desktop (backspace deletes, return ends the edit). Hidden,
+    /// it keeps its text but takes no input.
     /// </summary>
     public class EditText : Control
     {
         [SerializeField]
         string text = string.Empty;
+
+        [SerializeField]
+        SpriteText label;
 
         bool visible = true;
 
@@ -43,6 +47,7 @@ namespace Evrerel.Interface
                 return;
             }
             text = value;
+            label.Text = text;
             if (OnTextChanged != null)
             {
                 OnTextChanged(this, text);

@@ -5,8 +5,8 @@ namespace Evrerel.SolarWalk
 {
 	/// <summary>
 	/// The search panel: the search field, whose every change searches, a tab bar of the provider's
-	/// tabs, the list, and a back control, hidden at a top tab, that goes to the tab the list came
-	/// from. The back key goes back a tab too, and closes the panel at a top tab.
+	/// tabs, the list, and a back control that, as the back key, goes to the tab the list came
+	/// from, and closes the panel at a top tab.
 	/// </summary>
 	public class SearchPanel : Panel
 	{
@@ -36,15 +36,9 @@ namespace Evrerel.SolarWalk
 					element.OnButtonClick += b => _list.ShowTab(tab);
 				}
 				_editField.OnTextChanged += (who, text) => _list.Search(text);
-				_backButton.OnButtonClick += b => _list.Back();
+				_backButton.OnButtonClick += b => OnBackButtonPressed();
 				UIUtils.ChangeStyleRecursively(transform, Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
 			}
-		}
-
-		public override void Update()
-		{
-			base.Update();
-			_backButton.SetActive(_list.CurrentTab != null && _list.CurrentTab.Parent != null);
 		}
 
 		public override void OnBackButtonPressed()

@@ -5,11 +5,17 @@ using Evrerel.Interface;
 namespace Evrerel.SolarWalk
 {
 	/// <summary>
-	/// Check boxes of which one is on: tapping one selects it and raises OnElementSelected.
+	/// Check boxes of which one is on: tapping one selects it and raises OnElementSelected. The bar
+	/// takes the taps that fall between them.
 	/// </summary>
 	public class TabControl : Control
 	{
 		public Dictionary<string, CheckBox> elements = new Dictionary<string, CheckBox>();
+
+		public TabControl()
+		{
+			MouseControl = true;
+		}
 
 		CheckBox selected;
 
