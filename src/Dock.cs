@@ -188,6 +188,7 @@ public class Dock : Control
 		
 		if (zStep > 0) {
 			for (int i = 1; i < itemCount; i++) {
+				if (items [i - 1] == null || items [i] == null) continue;
 				// Items are stacked in depth one after another, so each item's z depends on the
 				// one before it.
 				float newZ = items [i - 1].transform.localPosition.z + zStep * cos;
@@ -218,6 +219,8 @@ public class Dock : Control
 
 		if (distance != 0 && deltaTime != 0) {
 			SetTargetSelection (Mathf.Clamp (TargetSelection (distance / deltaTime), minSelection, itemCount - 1));
+		} else if (targetSelection < minSelection) {
+			SetTargetSelection (Mathf.Clamp (TargetSelection (0), minSelection, itemCount - 1));
 		}
 		releaseSpeed = (targetSelection - selection) * scrollFriction;
 		SaveReleaseState ();
@@ -312,8 +315,8 @@ public class Dock : Control
 		int lastKey = firstKey + items.Count() - 1;
 		for(int i = lastKey; i >= firstKey; i--)
 		{
-			items[i].gameObject.SetActive (false);
-			if(destroy) 
+			if(items[i] != null) items[i].gameObject.SetActive (false);
+			if(destroy && items[i] != null) 
 			{
 				Object.Destroy( items[i].gameObject );
 				Object.Destroy(items[i]);
