@@ -239,7 +239,7 @@ namespace Evrerel.Interface.NewsFeed
                 int num = -1;
                 for (int i = 0; i < this.buttons.Length; i++)
                 {
-                    num = this.NextAvailableLinkIndex(news, num + 1);
+                    num = (i > 0 && num == -1) ? -1 : this.NextAvailableLinkIndex(news, num + 1);
                     bool flag = num != -1;
                     Button button = this.buttons[i];
                     button.SetActive(flag);
