@@ -22,8 +22,9 @@ namespace UnityEngine
 
 		public static RenderTexture active { get; set; }
 
-		// There is no graphics device: nothing to allocate or restore.
+		// There is no graphics device: nothing to allocate, release or restore.
 		public bool Create() { return true; }
+		public void Release() { }
 		public void MarkRestoreExpected() { }
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer)

@@ -36,6 +36,11 @@ namespace Evrerel.Interface.NewsFeed
                 // RenderTexture is created on every call.
                 int num = tex.width / this.downsample;
                 int num2 = tex.height / this.downsample;
+                if (this.blurTexture != null)
+                {
+                    this.blurTexture.Release();
+                    UnityEngine.Object.Destroy(this.blurTexture);
+                }
                 this.blurTexture = new RenderTexture(num, num2, 0);
                 this.blurTexture.Create();
                 Graphics.Blit(tex, this.blurTexture);
