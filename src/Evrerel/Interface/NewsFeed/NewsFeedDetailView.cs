@@ -180,8 +180,11 @@ namespace Evrerel.Interface.NewsFeed
             this.pictureControl.Initialize(provider, imageId);
             this.pictureControl.ImageMode = ScaleMode.ASPECT_FIT;
             Vector2 imageSize = this.pictureControl.ImageSize;
-            // Divides by zero when the image size is zero, giving a non-finite aspect.
-            this.imageAspect = imageSize.y / imageSize.x;
+            // The previous aspect is kept when the image width is zero.
+            if (imageSize.x > 0f)
+            {
+                this.imageAspect = imageSize.y / imageSize.x;
+            }
             if (this.pictureControl.ImageId != null)
             {
                 Vector2 v = this.pictureControl.get_size(true);
