@@ -56,8 +56,8 @@ namespace Evrerel.Interface
         }
 
         /// <summary>
-        /// Repeats the setter's work for an id present at start; unlike the setter, _price is used
-        /// without a null check.
+        /// Repeats the setter's work for an id present at start; like the setter, _price is used
+        /// only when assigned.
         /// </summary>
         protected virtual void Start()
         {
@@ -72,10 +72,13 @@ namespace Evrerel.Interface
                         _title.Text = Localization.Localize(title, "store");
                 }
                 
-                _price.Text = string.Empty;
-                string price = StoreManager.Instance.PriceForProduct(StoreId);
-                if (price != null)
-                    _price.Text = Localization.Localize(price) + (astericsEnabled ? "*" : string.Empty);
+                if (_price != null)
+                {
+                    _price.Text = string.Empty;
+                    string price = StoreManager.Instance.PriceForProduct(StoreId);
+                    if (price != null)
+                        _price.Text = Localization.Localize(price) + (astericsEnabled ? "*" : string.Empty);
+                }
 
                 OnButtonClick += (me) =>
                 {
