@@ -39,10 +39,11 @@ namespace Evrerel.Interface
             base.Start();
             if (!string.IsNullOrEmpty(CrossStoreId))
             {
-                _priceCross.Text = string.Empty;
+                if (_priceCross != null)
+                    _priceCross.Text = string.Empty;
                 
                 string priceCross = StoreManager.Instance.PriceForProduct(_crossStoreId);
-                if (priceCross != null)
+                if (priceCross != null && _priceCross != null)
                     _priceCross.Text = Localization.Localize(priceCross);
 
                 string price = StoreManager.Instance.PriceForProduct(StoreId);
