@@ -54,7 +54,7 @@ namespace Evrerel.Interface
             base.Update();
             // Polls the unit setting every frame and rebuilds only on a change.
             bool isImperial = SolarWalk.States.isImperial;
-            if (isImperial != _prevIsImperial)
+            if (isImperial != _prevIsImperial && _allKeys != null)
             {
                 UpdateTable();
             }
