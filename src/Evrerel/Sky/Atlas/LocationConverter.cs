@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Evrerel.MathLib;
 
@@ -26,19 +27,19 @@ namespace Evrerel.Sky.Atlas
 			string res = src.Substring( 1, second - 1 );
 			// Skips the closing quote and the comma after it; on the last field of a line there is
 			// no comma, so the remaining text is ignored.
-			src = src.Substring( second + 2 );
+			src = src.Substring( Math.Min( second + 2, src.Length ) );
 
 			return res;
 		}
 
 		/// <summary>
-		/// Parses up to the next comma with the current culture's float format; a field with no
+		/// Parses up to the next comma with the invariant culture's float format; a field with no
 		/// comma after it makes IndexOf return -1 and Substring throw.
 		/// </summary>
 		public static float GetFloat( ref string src )
 		{
 			int index = src.IndexOf( ',' );
-			float res = float.Parse( src.Substring( 0, index ) );
+			float res = float.Parse( src.Substring( 0, index ), CultureInfo.InvariantCulture );
 			src = src.Substring( index + 1 );
 			return res;
 		}
