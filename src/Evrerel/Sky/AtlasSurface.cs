@@ -142,9 +142,12 @@ namespace Evrerel.Sky
 			{
 				var f = fdata[i];
 				// Kind-0 features whose names start with "Scene" are never drawn; their combine
-				// slot keeps whatever it held before.
+				// slot holds the empty mesh.
 				if (f.kind == 0 && f.name.StartsWith("Scene"))
+				{
+					combineMeshes[i].mesh = emptyMesh;
 					continue;
+				}
 				
                 Vector3 pos = transform.TransformPoint(f.loc);
                 Vector3 toObj = (pos - origin).normalized;
