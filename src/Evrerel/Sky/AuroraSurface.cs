@@ -91,6 +91,7 @@ namespace Evrerel.Sky
 		protected override void Update ()
         {
             base.Update();
+            alphaAnim.Update(Time.deltaTime);
             UpdateMaterial();
 			
             if (prefabLoader.lodGameObject != null && prefabLoader.lodGameObject.activeSelf != lodGameObjectShouldBeActive)
@@ -122,7 +123,7 @@ namespace Evrerel.Sky
         {
             if (prefabLoader.IsReady)
             {
-                float alpha = alphaAnim.Update(Time.deltaTime);
+                float alpha = alphaAnim.Current;
                 prefabLoader.lodGameObject.transform.UpdateMaterialRecursively(x => x.SetFloat("_Opacity", mainColor.a * alpha));
             }
         }
