@@ -147,6 +147,7 @@ namespace Evrerel.Sky
 			var orbit = orbits[0];
 			// For backwward compatibility
 			this.orbits = new List<SolarOrbit>() { new SolarOrbit(orbit.name, orbit.parent, SolarOrbit.OrbitType.Orbiting, body, orbit.regularOrbit, orbit.orbit.Accuracy) };
+			_lastPositionJD = double.NaN;
 			// Listeners holding values from Period, OrbitSize or GetPosition must drop them
 			// because the orbit list was replaced.
 			if (OrbitsNeedToUpdate != null)
