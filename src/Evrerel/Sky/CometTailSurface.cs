@@ -9,7 +9,7 @@ namespace Evrerel.Sky
         public PlainLineMesh tail;
         private const float absMagnitude = 8.5f; // Absolute magnitude of comet
         private const float slope = 4;
-        private SortedDictionary<int, Vector3D> tailPath;
+        private SortedDictionary<int, Vector3D> tailPath = new SortedDictionary<int, Vector3D>();
         public float scaleDistanceKoef = 1000000f;
         public float fadeDistanceKoef = 0.8f;
         private int tailSigmentLength = 8;
@@ -26,11 +26,6 @@ namespace Evrerel.Sky
             if (showTail != tail.gameObject.activeSelf)
             {
                 tail.gameObject.SetActive(showTail);
-                // The path dictionary is created lazily the first time visibility flips; when the
-                // tail is shown the flip has already happened, so the dictionary exists before it
-                // is filled.
-                if (tailPath == null)
-                    tailPath = new SortedDictionary<int, Vector3D>();
             }
 
             if (showTail)
