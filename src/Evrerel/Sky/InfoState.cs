@@ -44,14 +44,14 @@ namespace Evrerel.Sky
 
         public static float AnimationAlpha(SkyObject obj)
         {
-            // Captured before the static infoFade is reassigned below, so the mission's own alpha
-            // and the previous parent's alpha use the earlier value.
+            // The fade for this object's type, kept local so the shared static is not changed
+            // between objects drawn in the same frame.
             float objInfoFade = infoFade;
 
             if (obj is SolarObject)
-                infoFade = BaseSurface.infoFade;
+                objInfoFade = BaseSurface.infoFade;
             if (obj is Star)
-                infoFade = StarMesh.infoFade;
+                objInfoFade = StarMesh.infoFade;
 
             // A mission is as visible as the most visible of itself, its parent as the current
             // selection, or its parent as the previous selection.
@@ -63,7 +63,7 @@ namespace Evrerel.Sky
                 var prevSkyObjectS = prevSkyObject as SolarObject;
                 if ((skyObjectS != null) &&
                     (skyObjectS.baseObject == mission.baseObject.Parent(TimeManager.Instance.JD)))
-                    res = CommonAnimationAlpha(skyObjectS, infoFade);
+                    res = CommonAnimationAlpha(skyObjectS, objInfoFade);
                 if ((prevSkyObjectS != null) &&
                     (prevSkyObjectS.baseObject == mission.baseObject.Parent(TimeManager.Instance.JD)))
                     res = Mathf.Max(res, CommonAnimationAlpha(prevSkyObjectS, objInfoFade));
