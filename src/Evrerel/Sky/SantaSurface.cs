@@ -29,13 +29,16 @@ namespace Evrerel.Sky
 
         bool Init()
         {
-            if (santaModelGameObject == null)
+            if (leftParticleSystem == null || rightParticleSystem == null)
             {
-                // Finds the model by name once; the cached reference keeps later calls from
-                // searching again.
-                var santa = transform.FindChildRecursively("tw_santa_mid");
-                if (santa == null) return false;
-                santaModelGameObject = santa.gameObject;
+                if (santaModelGameObject == null)
+                {
+                    // Finds the model by name once; the cached reference keeps later calls from
+                    // searching again.
+                    var santa = transform.FindChildRecursively("tw_santa_mid");
+                    if (santa == null) return false;
+                    santaModelGameObject = santa.gameObject;
+                }
                 // This assumes both named particle children exist under the model.
                 leftParticleSystem = santaModelGameObject.transform.Find("Particle System Left").GetComponent<ParticleSystem>();
                 rightParticleSystem = santaModelGameObject.transform.Find("Particle System Right").GetComponent<ParticleSystem>();
