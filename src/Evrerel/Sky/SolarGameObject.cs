@@ -147,9 +147,15 @@ namespace Evrerel.Sky
 		public void ResetSolarObject(SolarObject solarObj)
 		{
 			solarObject = solarObj;
-			// Both bodies are dereferenced without a check, so this assumes Create built them.
-			surfaceBody.UpdateSolarObject(solarObj);
-			pointBody.UpdateSolarObject(solarObj);
+			// Either body may be null when Create did not build it.
+			if (null != surfaceBody)
+			{
+				surfaceBody.UpdateSolarObject(solarObj);
+			}
+			if (null != pointBody)
+			{
+				pointBody.UpdateSolarObject(solarObj);
+			}
 		}
 
 		static public float InitSurfaceStateTime = 0;
