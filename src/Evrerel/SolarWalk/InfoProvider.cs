@@ -347,6 +347,8 @@ namespace Evrerel.SolarWalk
             {
                 RemoveInfoObject();
             }
+            _iObjects.Clear();
+            _infoModes.Clear();
             _iObject = SkyCore.selection.SelectedObject;
         }
 
