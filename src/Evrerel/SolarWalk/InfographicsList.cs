@@ -52,7 +52,7 @@ namespace Evrerel.SolarWalk
 
         public override int ItemCount(int section)
         {
-            return _rows.Length;
+            return _rows == null ? 0 : _rows.Length;
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Evrerel.SolarWalk
         /// </summary>
         public override void OnLayout()
         {
-            if (_itemsInfo == null)
+            if (_itemsInfo == null || _rows == null)
             {
                 return;
             }
