@@ -131,7 +131,7 @@ namespace Evrerel.SolarWalk
 					foreach (var isFahrenheit in isFahrenheitVariants)
 					{
 						var imageName = CombineImageName(magnitudeName, objectName, pixelScale, isImperial, isFahrenheit);
-						path = files.FirstOrDefault(x => x.EndsWith(imageName));
+						path = files.FirstOrDefault(x => Path.GetFileName(x) == imageName);
 						if (path != null)
 							break;
 					}
