@@ -154,7 +154,7 @@ namespace Evrerel.SolarWalk
 			UpdateAlpha(selected, activity);
 			
 			if ((alpha > 0 || selected) != gameObject.activeSelf)
-				gameObject.SetActive(activity);
+				gameObject.SetActive(alpha > 0 || selected);
 
 			if (!gameObject.activeSelf)
 				return;
