@@ -27,6 +27,7 @@ public class MissionList : ListControl
 	}
 
 	private void OnDestroy() {
+		StoreManager.Instance.OnSubscriptionChanged -= ResetContent;
 		if (Singleton<Orientation>.HasInstance)
 			Singleton<Orientation>.Instance.OrientationChanged -= OrientationChanged;
 	}
