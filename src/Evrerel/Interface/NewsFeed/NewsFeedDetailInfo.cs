@@ -95,8 +95,8 @@ namespace Evrerel.Interface.NewsFeed
                 // Height of the picture area the list leaves showing. Landscape keeps only the
                 // title bar. Portrait keeps a 16:9 picture, so on a 400x800 view it is 800 -
                 // 400*0.5625 = 575.
-                float num = (!(v.x > v.y)) ? (v.y - v.x * 0.5625f) : this.viewControlItem.DesignSize.y;
-                return v.y - num;
+                float shownHeight = (!(v.x > v.y)) ? (v.y - v.x * 0.5625f) : this.viewControlItem.DesignSize.y;
+                return v.y - shownHeight;
             }
         }
 
@@ -109,19 +109,19 @@ namespace Evrerel.Interface.NewsFeed
             get
             {
                 Vector2 v = this.get_size(true);
-                float num = (!(v.x > v.y)) ? (v.x * 0.5625f) : v.y;
+                float pictureHeight = (!(v.x > v.y)) ? (v.x * 0.5625f) : v.y;
                 float endPoint = this.EndPoint;
-                float num2 = num * 0.5f;
+                float halfPicture = pictureHeight * 0.5f;
                 // Lowest point the title bar can reach. This is half the picture height, or the
                 // height left once all three content rows fit, whichever is larger. It keeps short
                 // texts from making the offset jump.
-                float num3 = num - this.viewControlItem.DesignSize.y - this.textControlItem.DesignSize.y - this.copyrightControlItem.DesignSize.y;
-                float num4 = Mathf.Max(num2, num3);
-                float num5 = Mathf.Clamp(this.viewControlItem.BorderMax.y, num4, endPoint);
+                float contentLeft = pictureHeight - this.viewControlItem.DesignSize.y - this.textControlItem.DesignSize.y - this.copyrightControlItem.DesignSize.y;
+                float lowest = Mathf.Max(halfPicture, contentLeft);
+                float barPosition = Mathf.Clamp(this.viewControlItem.BorderMax.y, lowest, endPoint);
                 // If the lower bound equals endPoint this divides by zero, which happens when the
                 // content rows fill exactly half the picture.
-                float num6 = (num5 - num4) / (endPoint - num4);
-                return 1f - num6;
+                float progress = (barPosition - lowest) / (endPoint - lowest);
+                return 1f - progress;
             }
         }
 
@@ -171,17 +171,17 @@ namespace Evrerel.Interface.NewsFeed
 
         private void SetTexts(NewsFeedItem news, bool translated)
         {
-            string text = (!translated) ? NewsFeedFormatter.FormatOriginalName(news) : NewsFeedFormatter.FormatName(news);
-            this.titleControl.Text = text;
-            if (string.IsNullOrEmpty(text))
+            string title = (!translated) ? NewsFeedFormatter.FormatOriginalName(news) : NewsFeedFormatter.FormatName(news);
+            this.titleControl.Text = title;
+            if (string.IsNullOrEmpty(title))
             {
                 // An empty title or date gets zero height, so the title bar does not keep a blank
                 // line.
                 this.titleControl.DesignSize = new Vector2(this.titleControl.DesignSize.x, 0f);
             }
-            string text2 = NewsFeedFormatter.FormatDate(news);
-            this.dateControl.Text = text2;
-            if (string.IsNullOrEmpty(text2))
+            string date = NewsFeedFormatter.FormatDate(news);
+            this.dateControl.Text = date;
+            if (string.IsNullOrEmpty(date))
             {
                 this.dateControl.DesignSize = new Vector2(this.dateControl.DesignSize.x, 0f);
             }
@@ -236,39 +236,39 @@ namespace Evrerel.Interface.NewsFeed
             {
                 // Buttons are filled in order with the related links. Buttons left over are
                 // hidden, and links beyond the button count are dropped.
-                int num = -1;
+                int linkIndex = -1;
                 for (int i = 0; i < this.buttons.Length; i++)
                 {
-                    num = (i > 0 && num == -1) ? -1 : this.NextAvailableLinkIndex(news, num + 1);
-                    bool flag = num != -1;
+                    linkIndex = (i > 0 && linkIndex == -1) ? -1 : this.NextAvailableLinkIndex(news, linkIndex + 1);
+                    bool hasLink = linkIndex != -1;
                     Button button = this.buttons[i];
-                    button.SetActive(flag);
-                    if (flag)
+                    button.SetActive(hasLink);
+                    if (hasLink)
                     {
-                        MediaLink link = news.Links[num];
+                        MediaLink link = news.Links[linkIndex];
                         // The first SpriteText child, including inactive ones, is taken as the
                         // button label.
                         SpriteText textNormal = button.GetComponentsInChildren<SpriteText>(true)[0];
                         textNormal.Text = NewsFeedFormatter.FormatLinkTitle(link);
                         float textWidth = textNormal.GetTextWidth(textNormal.Text);
                         Sprite sprite = button.GetChild<Sprite>("Icon", false);
-                        float num2 = 10f;
-                        string text = NewsFeedFormatter.FormatIcon(link);
+                        float labelLeft = 10f;
+                        string icon = NewsFeedFormatter.FormatIcon(link);
                         // With no icon key, the default icon is removed and the label starts where
                         // the icon did.
-                        if (sprite != null && string.IsNullOrEmpty(text))
+                        if (sprite != null && string.IsNullOrEmpty(icon))
                         {
-                            num2 = sprite.BorderMin.x;
+                            labelLeft = sprite.BorderMin.x;
                             UnityEngine.Object.Destroy(sprite.gameObject);
                         }
-                        else if (!string.IsNullOrEmpty(text))
+                        else if (!string.IsNullOrEmpty(icon))
                         {
                             if (sprite != null)
                             {
                                 UnityEngine.Object.Destroy(sprite.gameObject);
                             }
                             // Any key other than "StarWalk2" gets the solarWalk icon.
-                            GameObject original = (!(text == "StarWalk2")) ? this.solarWalkIconPrefab : this.starWalkIconPrefab;
+                            GameObject original = (!(icon == "StarWalk2")) ? this.solarWalkIconPrefab : this.starWalkIconPrefab;
                             sprite = Utils.CreateComponent<Sprite>(original);
                             sprite.name = "Icon";
                             sprite.transform.parent = button.transform;
@@ -276,10 +276,10 @@ namespace Evrerel.Interface.NewsFeed
                             // front of the button face.
                             sprite.transform.localPosition = Vector3.back;
                             // The label is pushed past the icon's full width plus its two borders.
-                            num2 = sprite.BorderMax.x + sprite.BorderMin.x + sprite.DesignSize.x;
+                            labelLeft = sprite.BorderMax.x + sprite.BorderMin.x + sprite.DesignSize.x;
                             sprite.gameObject.transform.ChangeStyleRecursively(new Func<string, Color>(Styles.Instance.ColorByKey), new Func<string, int>(Styles.Instance.FontSizeByKey));
                         }
-                        textNormal.BorderMin.x = num2;
+                        textNormal.BorderMin.x = labelLeft;
                         button.OnButtonClick = delegate(Button obj)
                         {
                             Audio.PlayClick();
@@ -302,7 +302,7 @@ namespace Evrerel.Interface.NewsFeed
             float x = v.x;
             // A size change, such as rotation, forces text re-wrap, re-highlighting and a content
             // reset even when nothing else is dirty.
-            bool flag = v != this.prevSize;
+            bool sizeChanged = v != this.prevSize;
             // The spacer row must be sized before FakeOffset is read, because FakeOffset compares
             // against the title bar's position.
             this.fakeControlItem.DesignSize.y = this.GetItemSpace(0, 0);
@@ -326,11 +326,11 @@ namespace Evrerel.Interface.NewsFeed
             this.arrowControl.transform.localScale = new Vector3(1f, Mathf.Sign(fakeOffset - 0.5f), 1f);
             this.textControl.SetExpectedWidth(x - this.textControl.BorderMin.x - this.textControl.BorderMax.x);
             // Row height is rounded to whole pixels and then to an even size.
-            float num = this.EvenSize(this.WholePixel(this.textControl.DesignSize.y + this.textControl.BorderMin.y + this.textControl.BorderMax.y));
-            this.textControlItem.DesignSize = new Vector2(this.textControlItem.DesignSize.x, num);
+            float textHeight = this.EvenSize(this.WholePixel(this.textControl.DesignSize.y + this.textControl.BorderMin.y + this.textControl.BorderMax.y));
+            this.textControlItem.DesignSize = new Vector2(this.textControlItem.DesignSize.x, textHeight);
             this.LayoutLinks();
-            bool flag2 = flag;
-            if (this.shouldUpdateText || flag)
+            bool contentChanged = sizeChanged;
+            if (this.shouldUpdateText || sizeChanged)
             {
                 this.shouldUpdateText = false;
                 this.textControl.Text = this.HightlightHrefs(this.text);
@@ -347,12 +347,12 @@ namespace Evrerel.Interface.NewsFeed
                 {
                     this.textControl.DesignSize = new Vector2(this.textControl.DesignSize.x, 0f);
                 }
-                flag2 = true;
+                contentChanged = true;
             }
             this.copyrightControl.SetExpectedWidth(x - this.copyrightControl.BorderMin.x - this.copyrightControl.BorderMax.x);
-            float num2 = this.EvenSize(this.WholePixel(this.copyrightControl.DesignSize.y + this.copyrightControl.BorderMin.y + this.copyrightControl.BorderMax.y));
-            this.copyrightControlItem.DesignSize = new Vector2(this.copyrightControlItem.DesignSize.x, num2);
-            if (this.shouldUpdateCopyright || flag)
+            float copyrightHeight = this.EvenSize(this.WholePixel(this.copyrightControl.DesignSize.y + this.copyrightControl.BorderMin.y + this.copyrightControl.BorderMax.y));
+            this.copyrightControlItem.DesignSize = new Vector2(this.copyrightControlItem.DesignSize.x, copyrightHeight);
+            if (this.shouldUpdateCopyright || sizeChanged)
             {
                 this.shouldUpdateCopyright = false;
                 this.copyrightControl.Text = this.HightlightHrefs(this.copyright);
@@ -361,7 +361,7 @@ namespace Evrerel.Interface.NewsFeed
                 {
                     this.copyrightControl.DesignSize = new Vector2(this.copyrightControl.DesignSize.x, 0f);
                 }
-                flag2 = true;
+                contentChanged = true;
             }
             // prevSize is updated only after both texts and LayoutLinks have compared against it.
             // Updating earlier would skip the size-change work.
@@ -369,7 +369,7 @@ namespace Evrerel.Interface.NewsFeed
             {
                 this.prevSize = v;
             }
-            if (flag2)
+            if (contentChanged)
             {
                 // A content change resets rows and scrolls back to the spacer row.
                 this.ResetContent();
@@ -390,33 +390,33 @@ namespace Evrerel.Interface.NewsFeed
             {
                 return text;
             }
-            int num = 0;
+            int shift = 0;
             Color color = Styles.Instance.ColorByKey("linkColor");
             // The link colour as hex RGB with alpha dropped, e.g. (1, 0.5, 0) gives "#FF7F00".
-            string text2 = string.Format("#{0:X2}{1:X2}{2:X2}", new object[]
+            string hexColor = string.Format("#{0:X2}{1:X2}{2:X2}", new object[]
             {
                 (byte)(255f * color.r),
                 (byte)(255f * color.g),
                 (byte)(255f * color.b)
             });
-            string str = string.Format("<color={0}>", text2);
-            string text3 = "</color>";
+            string openTag = string.Format("<color={0}>", hexColor);
+            string closeTag = "</color>";
             // Each wrap lengthens the text by this many characters. StartTag positions refer to
-            // the original text, so num shifts them into the growing string.
-            int num2 = str.Length + text3.Length;
+            // the original text, so shift moves them into the growing string.
+            int wrapLength = openTag.Length + closeTag.Length;
             foreach (TagProcessing.HrefInfo current in tagProcessingResult.Hrefs)
             {
                 // The anchor text runs from the first '>' after the tag start to the next "</a>".
                 // It is wrapped in a colour tag and the anchor tags are kept.
-                int num3 = text.IndexOf(">", current.StartTag + num);
-                int num4 = text.IndexOf("</a>", current.StartTag + num);
-                if (num3 >= 0 && num4 >= 0)
+                int anchorStart = text.IndexOf(">", current.StartTag + shift);
+                int anchorEnd = text.IndexOf("</a>", current.StartTag + shift);
+                if (anchorStart >= 0 && anchorEnd >= 0)
                 {
-                    string text4 = text.Substring(0, num3 + 1);
-                    string text5 = text.Substring(num3 + 1, num4 - num3 - 1);
-                    string text6 = text.Substring(num4, text.Length - num4);
-                    text = text4 + str + text5 + text3 + text6;
-                    num += num2;
+                    string before = text.Substring(0, anchorStart + 1);
+                    string anchorText = text.Substring(anchorStart + 1, anchorEnd - anchorStart - 1);
+                    string after = text.Substring(anchorEnd, text.Length - anchorEnd);
+                    text = before + openTag + anchorText + closeTag + after;
+                    shift += wrapLength;
                 }
             }
             return text;
@@ -429,48 +429,45 @@ namespace Evrerel.Interface.NewsFeed
             {
                 this.shouldUpdateLinks = false;
                 // A button is capped at half the width in portrait and a quarter in landscape.
-                float num = (v.x <= v.y) ? (v.x / 2f) : (v.x / 4f);
-                float num2 = 0f;
-                Button[] array = this.buttons;
-                for (int i = 0; i < array.Length; i++)
+                float maxWidth = (v.x <= v.y) ? (v.x / 2f) : (v.x / 4f);
+                float widest = 0f;
+                for (int i = 0; i < this.buttons.Length; i++)
                 {
-                    Button button = array[i];
+                    Button button = this.buttons[i];
                     if (button.gameObject.activeSelf)
                     {
                         SpriteText textNormal = button.GetComponentsInChildren<SpriteText>(true)[0];
                         float textWidth = textNormal.GetTextWidth(textNormal.Text);
-                        float num3 = this.EvenSize(this.WholePixel(textWidth));
+                        float textSize = this.EvenSize(this.WholePixel(textWidth));
                         // Each button is at least 140 wide unless the cap is smaller. All visible
                         // buttons then take the widest one's width, so they look uniform.
-                        float num4 = Mathf.Max(140f, button.get_sufficient_size(false, true).x);
-                        button.DesignSize.x = this.EvenSize(this.WholePixel(Mathf.Min(num4, num)));
-                        num2 = Mathf.Max(num2, button.DesignSize.x);
+                        float width = Mathf.Max(140f, button.get_sufficient_size(false, true).x);
+                        button.DesignSize.x = this.EvenSize(this.WholePixel(Mathf.Min(width, maxWidth)));
+                        widest = Mathf.Max(widest, button.DesignSize.x);
                     }
                 }
-                Button[] array2 = this.buttons;
-                for (int j = 0; j < array2.Length; j++)
+                for (int j = 0; j < this.buttons.Length; j++)
                 {
-                    Button button2 = array2[j];
+                    Button button2 = this.buttons[j];
                     if (button2.gameObject.activeSelf)
                     {
-                        button2.DesignSize.x = num2;
+                        button2.DesignSize.x = widest;
                     }
                 }
             }
-            float num5 = 0f;
-            Button[] array3 = this.buttons;
-            for (int k = 0; k < array3.Length; k++)
+            float rowWidth = 0f;
+            for (int k = 0; k < this.buttons.Length; k++)
             {
-                Button button3 = array3[k];
+                Button button3 = this.buttons[k];
                 if (button3.gameObject.activeSelf)
                 {
                     // Buttons are packed right to left, each placed after the total width of those
                     // before it.
-                    button3.BorderMax.x = num5;
-                    num5 += button3.DesignSize.x;
+                    button3.BorderMax.x = rowWidth;
+                    rowWidth += button3.DesignSize.x;
                 }
             }
-            this.buttonsContainer.DesignSize.x = num5;
+            this.buttonsContainer.DesignSize.x = rowWidth;
             if (v.x > v.y)
             {
                 // In landscape the buttons sit beside the text in a 64-high bar.
@@ -482,11 +479,11 @@ namespace Evrerel.Interface.NewsFeed
             {
                 // In portrait the buttons are centred horizontally below the text block. The bar
                 // grows by the button row height only when some button is visible.
-                float y = this.WholePixel((v.x - num5) / 2f);
-                float num6 = this.textContainer.DesignSize.y + this.textContainer.BorderMin.y + this.textContainer.BorderMax.y;
-                this.buttonsContainer.BorderMax = new Vector2(y, num6);
-                float num7 = 64f + this.buttonsContainer.DesignSize.y * ((num5 != 0f) ? 1 : 0);
-                this.viewControlItem.DesignSize.y = num7;
+                float y = this.WholePixel((v.x - rowWidth) / 2f);
+                float textBlockHeight = this.textContainer.DesignSize.y + this.textContainer.BorderMin.y + this.textContainer.BorderMax.y;
+                this.buttonsContainer.BorderMax = new Vector2(y, textBlockHeight);
+                float barHeight = 64f + this.buttonsContainer.DesignSize.y * ((rowWidth != 0f) ? 1 : 0);
+                this.viewControlItem.DesignSize.y = barHeight;
                 this.textContainer.DesignSize.x = v.x;
             }
         }

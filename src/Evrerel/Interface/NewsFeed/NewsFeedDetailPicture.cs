@@ -34,23 +34,23 @@ namespace Evrerel.Interface.NewsFeed
             {
                 // With the default downsample of 6, a 1200x900 texture blurs at 200x150. A new
                 // RenderTexture is created on every call.
-                int num = tex.width / this.downsample;
-                int num2 = tex.height / this.downsample;
+                int width = tex.width / this.downsample;
+                int height = tex.height / this.downsample;
                 if (this.blurTexture != null)
                 {
                     this.blurTexture.Release();
                     UnityEngine.Object.Destroy(this.blurTexture);
                 }
-                this.blurTexture = new RenderTexture(num, num2, 0);
+                this.blurTexture = new RenderTexture(width, height, 0);
                 this.blurTexture.Create();
                 Graphics.Blit(tex, this.blurTexture);
-                RenderTexture temporary = RenderTexture.GetTemporary(num, num2, 0);
+                RenderTexture temporary = RenderTexture.GetTemporary(width, height, 0);
                 for (int i = 0; i < this.blurIterations; i++)
                 {
                     // The blur radius scales with the texture size and grows by one per iteration.
                     // Shader passes 1 and 2 blur in two directions, ping-ponging between
                     // blurTexture and a temporary.
-                    this.blurMaterial.SetVector("_Parameter", new Vector4(this.blurSize * (float)num + (float)i, this.blurSize * (float)num2 + (float)i, 0f, 1f));
+                    this.blurMaterial.SetVector("_Parameter", new Vector4(this.blurSize * width + i, this.blurSize * height + i, 0f, 1f));
                     this.blurMaterial.mainTexture = this.blurTexture;
                     Graphics.Blit(this.blurTexture, temporary, this.blurMaterial, 1);
                     this.blurTexture.MarkRestoreExpected();
@@ -107,22 +107,22 @@ namespace Evrerel.Interface.NewsFeed
             base.OnLayout();
             if (this.imageSprite != null && this.imageSprite.material != null && this.ImageSize != Vector2.zero && this.size != Vector2.zero)
             {
-                float num = this.ImageSize.x / this.size.x;
-                float num2 = this.ImageSize.y / this.size.y;
+                float ratioX = this.ImageSize.x / this.size.x;
+                float ratioY = this.ImageSize.y / this.size.y;
                 // Scales the image to cover the view (aspect fill). Dividing by the smaller ratio
                 // makes the tighter axis 1 and leaves the other above 1, and the UV is centred.
-                float num3 = Math.Min(num, num2);
+                float minRatio = Math.Min(ratioX, ratioY);
                 // At modeProgress 0 the zoom is 1.1 and at 1 it is 1.0.
-                Vector2 vector = new Vector2(num / num3, num2 / num3) * (1.1f - 0.1f * this.modeProgress);
-                this.imageSprite.uv_size = vector;
-                this.imageSprite.uv_left = (vector.x - 1f) / 2f;
-                this.imageSprite.uv_top = (vector.y - 1f) / 2f;
+                Vector2 uvSize = new Vector2(ratioX / minRatio, ratioY / minRatio) * (1.1f - 0.1f * this.modeProgress);
+                this.imageSprite.uv_size = uvSize;
+                this.imageSprite.uv_left = (uvSize.x - 1f) / 2f;
+                this.imageSprite.uv_top = (uvSize.y - 1f) / 2f;
                 this.imageSprite.Anchor = new Control.anchor[]
                 {
                     Control.anchor.CENTER,
                     Control.anchor.CENTER
                 };
-                this.imageSprite.DesignSize = new Vector2(this.ImageSize.x / num, this.ImageSize.y / num2) / this.PixelScale;
+                this.imageSprite.DesignSize = new Vector2(this.ImageSize.x / ratioX, this.ImageSize.y / ratioY) / this.PixelScale;
                 this.imageSprite.alpha = 1f - this.modeProgress;
                 this.imageSprite.UpdateMesh();
                 // Alpha is set again after UpdateMesh, which may reset it.

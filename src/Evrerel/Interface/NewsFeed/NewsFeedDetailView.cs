@@ -80,11 +80,11 @@ namespace Evrerel.Interface.NewsFeed
             {
                 return;
             }
-            bool flag = NewsFeedFormatter.IsTranslated(this.item);
-            this.translateButton.SetActive(flag);
+            bool translated = NewsFeedFormatter.IsTranslated(this.item);
+            this.translateButton.SetActive(translated);
             // The right bar container is sized to fit the share button, plus the translate button
             // and its margin when it is shown.
-            this.detailBarRightContainer.DesignSize.x = this.shareButton.DesignSize.x + ((!flag) ? 0f : (this.translateButton.DesignSize.x + this.translateButton.BorderMax.x));
+            this.detailBarRightContainer.DesignSize.x = this.shareButton.DesignSize.x + ((!translated) ? 0f : (this.translateButton.DesignSize.x + this.translateButton.BorderMax.x));
         }
 
         public void SetNews(NewsFeedProvider provider, NewsFeedItem item)
@@ -166,8 +166,8 @@ namespace Evrerel.Interface.NewsFeed
             {
                 // Fades the bar and info from their current state to the opposite: 1 means shown
                 // and 0 means full screen.
-                int num = (!this.IsFullScreen) ? 0 : 1;
-                this.fullScreenAnimation.StartAnimation(1 - num, num, Curve.Linear, 0.25f);
+                int current = (!this.IsFullScreen) ? 0 : 1;
+                this.fullScreenAnimation.StartAnimation(1 - current, current, Curve.Linear, 0.25f);
             }
             else
             {
