@@ -87,8 +87,7 @@ namespace Evrerel.Sky
                 throw new InvalidOperationException("Unknown Planet Express");
             }
 
-            // 149597870.7 converts AU to kilometres.
-            EllipticalOrbit transObjectElement = new EllipticalOrbit(transObjectPericenter * 149597870.7, transObjectEccentricity, transObjectInclination, transObjectAscendingNode, transObjectArgumentOfPericenter, transObjectMeanAnomaly, transObjectPeriod, transObjectElementsEpoch);
+            EllipticalOrbit transObjectElement = new EllipticalOrbit(transObjectPericenter * AstroConstants.AU, transObjectEccentricity, transObjectInclination, transObjectAscendingNode, transObjectArgumentOfPericenter, transObjectMeanAnomaly, transObjectPeriod, transObjectElementsEpoch);
             BodyMath transObjectBodyMath = new BodyMath(transObjectElement, null, BodyMath.EclipticFrame, BodyMath.EclipticFrame);
             SolarOrbit transObjectOrbit = new SolarOrbit(missionData.name, planet, SolarOrbit.OrbitType.Orbiting, transObjectBodyMath, IsRegular(transObjectEccentricity));
             // The elliptical orbit has no finish, so the mission stays on it from the elements
