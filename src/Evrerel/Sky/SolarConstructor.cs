@@ -141,7 +141,7 @@ namespace Evrerel.Sky
 				
 				return new MultiEllipseBodyMath( 
 					new List<EllipticalOrbit>{e, orbit}, /// ellipse
-					new UniformRotationModel((double) rotationPeriod, (double) eq0, 2451545.0, meridian, n),
+					new UniformRotationModel(rotationPeriod, eq0, PrimaryPlanets.J2000, meridian, n),
 					BodyMath.EclipticFrame, PrimaryPlanets.sun );
 			}
 
@@ -215,7 +215,7 @@ namespace Evrerel.Sky
 					break;
 			}
 			
-			return new UniformRotationModel(period, 0, 2451545.0, RotationRateRad, PoleRightAscensionRad);
+			return new UniformRotationModel(period, 0, PrimaryPlanets.J2000, RotationRateRad, PoleRightAscensionRad);
 		}
 
 		static void CompareParameters(double par, double limit, string str, string name)

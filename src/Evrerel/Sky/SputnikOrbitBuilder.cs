@@ -150,7 +150,7 @@ namespace Evrerel.Sky
 				double a = (finishPericenter + finishApocenter) / 2;
 				// Kepler period with mu = 398600.4 km³/s², divided by 86400 to give days. Here a =
 				// 6519 km, which gives about 0.0608 days (about 87.3 minutes).
-				double finishPeriod = 2.0 * 3.14159265358979323846 * Math.Sqrt(a * a * a / 398600.4) / 86400.0;
+				double finishPeriod = 2.0 * Math.PI * Math.Sqrt(a * a * a / 398600.4) / 86400.0;
 				double argOfPericenter = 196.1141;
 				double finishMeanAnomaly = 335.0657;
 				double finishAscNode = 25.0237;
@@ -181,7 +181,7 @@ namespace Evrerel.Sky
 
 				eccentricity = (apocenter - pericenter) / (apocenter + pericenter);
 				a = (pericenter + apocenter) / 2;
-				period = 2.0 * 3.14159265358979323846 * Math.Sqrt(a * a * a / 398600.4) / 86400.0;
+				period = 2.0 * Math.PI * Math.Sqrt(a * a * a / 398600.4) / 86400.0;
 				ascendingNode = 235.0;
 				argOfPeriapsis = 0.0;
 				meanAnomaly = 75.0;

@@ -76,9 +76,8 @@ namespace Evrerel.SolarWalk
 
         public void UpdateFOV()
         {
-            // Degrees to radians. Tangent is tan(fov/2), and SetZNear and the viewer's pixel maths
-            // both use it.
-            var fov = 0.017453292f * MainCamera.fieldOfView;
+            // Tangent is tan(fov/2), and SetZNear and the viewer's pixel maths both use it.
+            var fov = Mathf.Deg2Rad * MainCamera.fieldOfView;
             var coeff = 0.5f * fov;
 
             Tangent = Mathf.Tan(coeff);
