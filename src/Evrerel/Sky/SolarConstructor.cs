@@ -200,22 +200,22 @@ namespace Evrerel.Sky
 		static UniformRotationModel CometRotationModel(EllipticalObject ellipticalObject)
 		{
 			double period = 10; // Это середина диапазона, мы не знаем вращение достоверно
-			double RotationRateRad = 0;
-			double PoleRightAscensionRad = 0;
+			double inclination = 0;
+			double ascendingNode = 0;
 
 			switch (ellipticalObject.id)
 			{
 				case 1000012: //"1P/Halley")
 					period = 0.5168458333333333;
-					RotationRateRad = 64.1;
-					PoleRightAscensionRad = 69.3;
+					inclination = 64.1;
+					ascendingNode = 69.3;
 					break;
 				case 1000093: //"9P/Tempel 1")
 					period = 1.6958333333333335;
 					break;
 			}
 			
-			return new UniformRotationModel(period, 0, PrimaryPlanets.J2000, RotationRateRad, PoleRightAscensionRad);
+			return new UniformRotationModel(period, 0, PrimaryPlanets.J2000, inclination, ascendingNode);
 		}
 
 		static void CompareParameters(double par, double limit, string str, string name)
