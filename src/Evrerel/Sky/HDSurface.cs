@@ -7,12 +7,12 @@ using Evrerel.Sky.HiRes;
 namespace Evrerel.Sky
 {
     /// <summary>
-    /// Drives an Obj6 child that draws the body in high detail and swaps it with the owner
+    /// Drives an HDSurfaceImpl child that draws the body in high detail and swaps it with the owner
     /// surface's own mesh renderer depending on on-screen size.
     /// </summary>
     public class HDSurface : BaseSurface
     {
-        private Obj6 _hdSurfaceImpl;
+        private HDSurfaceImpl _hdSurfaceImpl;
 
         public BaseSurface owner;
 
@@ -63,11 +63,11 @@ namespace Evrerel.Sky
         void Start()
         {
             var go = new GameObject();
-            go.name = "Obj6";
+            go.name = "HDSurfaceImpl";
 
             go.transform.parent = this.transform;
 
-            _hdSurfaceImpl = go.AddComponent<Obj6>();
+            _hdSurfaceImpl = go.AddComponent<HDSurfaceImpl>();
 
             const int drawLayer = 4;
             const int rendLayer = 5;
@@ -103,7 +103,7 @@ namespace Evrerel.Sky
             this.gameObject.SetLayerRecursively(gameObject.layer);
             _hdSurfaceImpl.transform.localRotation = Quaternion.identity;
 
-            // Starts hidden; Update turns it on only when the body is large enough and Obj6
+            // Starts hidden; Update turns it on only when the body is large enough and HDSurfaceImpl
             // reports ready.
             _hdSurfaceImpl.ShouldRender = false;
         }
@@ -151,7 +151,7 @@ namespace Evrerel.Sky
             }
 
             // Switches to high detail once the body covers more than half the shorter screen side,
-            // e.g. over 540 pixels on a 1920x1080 screen, and only while Obj6 is ready, so exactly
+            // e.g. over 540 pixels on a 1920x1080 screen, and only while HDSurfaceImpl is ready, so exactly
             // one of the two renderers draws.
             if (baseBody.bodyObject.PixelSize > Mathf.Min(Screen.width, Screen.height) / 2 &&
                 _hdSurfaceImpl.IsReady)

@@ -10,7 +10,7 @@ namespace Evrerel.Sky.HiRes
 	/// from HiRes/&lt;body&gt;/&lt;layer&gt;/&lt;texture&gt;_&lt;level&gt;. Layer objects are put on the draw layer, or on
 	/// the render layer when it draws through a camera of its own (hasCamera).
 	/// </summary>
-	public class Obj6 : MonoBehaviour
+	public class HDSurfaceImpl : MonoBehaviour
 	{
 		public readonly List<GameObject> layers = new List<GameObject>();
 		public bool hasCamera;
