@@ -78,7 +78,6 @@ namespace Evrerel.Sky
             // 0.45, and linear between. For example, a size of 0.275 gives 0.5.
             var alpha = Mathf.InverseLerp((float)window, arg, obj.verticalScreenSize);
             prominenceShouldBeActive = !alpha.Zero();
-            prominenceShouldBeActive = !alpha.Zero();
             pro.material.SetFloat("_DistanceFade", alpha);
         }
 
