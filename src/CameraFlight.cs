@@ -269,7 +269,8 @@ public class CameraFlight
         // Requires a queued flight; currentFlight is null otherwise.
         Sky.InfoState.prevSkyObject = currentFlight.A;
         Sky.InfoState.skyObject = currentFlight.B;
-        // Animates from 1 to 0, matching the value passed to UpdateGlobalMultiplier during motion.
+        // Animates from 0 to 1 (the target comes first), the value passed to UpdateGlobalMultiplier
+        // during motion.
         _flightAnimation.StartAnimation(1, 0, Curve.NonLinear, currentFlight.FlightTime ());
         Sky.Objects.Instance.ResetGlobalMultiplier (SolarWalk.States.isOrreryMode);
     }
