@@ -144,8 +144,8 @@ namespace Evrerel.SolarWalk
             if (resetCurrentObject)
             {
                 UpdateCurrentObject();
-                // UpdateCurrentObject pops until _iObject is null, which leaves both lists empty.
-                // A non-empty stack here means it went out of step.
+                // UpdateCurrentObject pops until _iObject is null and empties both lists, so the
+                // new selection is the only entry.
                 if (_iObjects.Count == 0)
                 {
                     _iObjects.Add(_iObject);
