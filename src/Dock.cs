@@ -315,11 +315,14 @@ public class Dock : Control
 		int lastKey = firstKey + items.Count() - 1;
 		for(int i = lastKey; i >= firstKey; i--)
 		{
-			if(items[i] != null) items[i].gameObject.SetActive (false);
-			if(destroy && items[i] != null) 
+			if(items[i] != null)
 			{
-				Object.Destroy( items[i].gameObject );
-				Object.Destroy(items[i]);
+				items[i].gameObject.SetActive (false);
+				if(destroy) 
+				{
+					Object.Destroy( items[i].gameObject );
+					Object.Destroy(items[i]);
+				}
 			}
 			items.Remove (i);
 		}			
