@@ -103,4 +103,28 @@ public class InfoPanelTests : EngineTest
 		Assert.Equal( "Moon", InfoProvider.Instance.Tag );
 		Assert.Equal( SliderState.OPEN, info.SliderState );
 	}
+
+	// In portrait the slider moves up and down: the rating banner shows while the slider is closed and
+	// goes while it is open, as in landscape.
+	[Fact]
+	public void ThePortraitRatingBannerFollowsTheSlider()
+	{
+		Screen.width = 720;
+		Screen.height = 1280;
+		StartSky();
+		TapInfo();
+		var info = (InfoView)InterfaceScript.Instance.infoPanel;
+		var rate = info.GetComponentsInChildren<RateView>( true ).Single();
+		var slide = info.GetComponentsInChildren<Button>().Single( x => x.name == "SlideButton" );
+		Assert.Equal( -rate.DesignSize.y, rate.BorderMin.y );
+
+		Tap( slide );
+		Frames( 60 );
+		Assert.Equal( SliderState.CLOSED, info.SliderState );
+		Assert.Equal( 0, rate.BorderMin.y );
+
+		Tap( slide );
+		Frames( 60 );
+		Assert.Equal( -rate.DesignSize.y, rate.BorderMin.y );
+	}
 }

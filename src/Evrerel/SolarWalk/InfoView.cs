@@ -536,13 +536,13 @@ namespace Evrerel.SolarWalk
 			{
 				progress = 1f;
 			}
-			// Recompute the banner offset only when the slider has actually moved horizontally.
-			// This means that in portrait, where the slider moves vertically, the banner is not
-			// repositioned on every frame.
-			if (prevSliderProgress != sliderPanel.transform.position.x)
+			// Recompute the banner offset only when its progress has changed, in either
+			// orientation and whether the slider, its state or the appearance moved it.
+			float bannerProgress = (1 - progress) * AppearanceProgress;
+			if (prevSliderProgress != bannerProgress)
 			{
-				rateView.BorderMin.y = ((1 - progress) * AppearanceProgress - 1) * rateView.DesignSize.y;
-				prevSliderProgress = sliderPanel.transform.position.x;
+				rateView.BorderMin.y = (bannerProgress - 1) * rateView.DesignSize.y;
+				prevSliderProgress = bannerProgress;
 			}
 		}
 		
