@@ -67,12 +67,12 @@ namespace Evrerel.Interface
 
         public void Colorize(Color c)
         {
+            // Styles are reapplied to the whole row first, so they can't overwrite the backgrounds'
+            // colour.
+            UIUtils.ChangeStyleRecursively(transform, Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
+
             leftBack.color = c;
             rightBack.color = c;
-
-            // Reapplying styles afterwards restyles the whole row, including the backgrounds that
-            // were just coloured.
-            UIUtils.ChangeStyleRecursively(transform, Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
         }
     }
 
