@@ -165,15 +165,14 @@ namespace Evrerel.Sky
 
             // The sort runs on a copy, and the finished list replaces the map entry in one
             // reference swap. Fill waits for the thread, so the map is never written from two
-            // threads at once. The thread writes into Instance, not this, and the stars field
-            // keeps the unsorted order.
+            // threads at once. The stars field keeps the unsorted order.
             Thread thr = new Thread(() => {
 
-                List<SkyObject> stars = new List<SkyObject>(Instance.map[SkyObjectType.Star]);
+                List<SkyObject> stars = new List<SkyObject>(map[SkyObjectType.Star]);
                 stars.Sort((SkyObject x, SkyObject y) => {
                     return Star.Compare(x as Star, y as Star);
                 });
-                Instance.map[SkyObjectType.Star] = stars;
+                map[SkyObjectType.Star] = stars;
                 return;
             });
 
