@@ -409,7 +409,7 @@ namespace Evrerel.SolarWalk
 		GameObject activeSliderGameObject;
 		
 		private string rateStr = string.Empty;
-		private float prevSliderProgress = float.MinValue;
+		private float prevBannerProgress = float.MinValue;
 		List<WebView> webViewList = new List<WebView>();
 		
 		public float ExternalProgress { get; set; }
@@ -539,10 +539,10 @@ namespace Evrerel.SolarWalk
 			// Recompute the banner offset only when its progress has changed, in either
 			// orientation and whether the slider, its state or the appearance moved it.
 			float bannerProgress = (1 - progress) * AppearanceProgress;
-			if (prevSliderProgress != bannerProgress)
+			if (prevBannerProgress != bannerProgress)
 			{
 				rateView.BorderMin.y = (bannerProgress - 1) * rateView.DesignSize.y;
-				prevSliderProgress = bannerProgress;
+				prevBannerProgress = bannerProgress;
 			}
 		}
 		
